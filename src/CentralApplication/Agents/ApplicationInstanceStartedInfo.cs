@@ -1,0 +1,6 @@
+namespace FendaVia.Em2s.CentralApplication.Agents
+{
+	public sealed class ApplicationInstanceStartedInfo
+	{
+	}
+}

@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.Runtime.Serialization;
+using FendaVia.Em2s.Configuration;
+using FendaVia.Em2s.DataAnnotations;
+using FendaVia.Em2s.TimeSeries;
+using FendaVia.Em2s.TimeSeries.ComputeMethods;
+
+namespace FendaVia.Em2s.ComputeMethods;
+
+/// <summary>
+/// Resamples a time series with duration periods at default tick.
+/// </summary>
+[DataContract(Namespace = "http://schemas.operator.example/aquadvanced/1.0.0")]
+[LocalizableDisplayName(typeof(ComputeMethodResources), nameof(ComputeMethodResources.ResamplingComputeMethod))]
+public class ResamplingComputeMethod : RecurrentComputeMethodBase<double>, IMethodWithPreviousValueExtension
+{
+    /// <summary>
+    /// Initializes a new instance of the <see cref="ResamplingComputeMethod" /> class.
+    /// </summary>
+    public ResamplingComputeMethod()
+    {
+        InputTimeSeriesReference = new EntityReference<ScalarTimeSeries>();
+    }
+
+    /// <summary>
+    /// Gets or sets the input time series.
+    /// </summary>
+    /// <value>The input time series.</value>
+    public ScalarTimeSeries InputTimeSeries
+    {
+        get => InputTimeSeriesReference.Instance;
+        set => InputTimeSeriesReference.Instance = value;
+    }
+
+    /// <summary>
+    /// Gets or sets the type of the re sampling.</summary>
+    /// <value>The type of the re sampling.</value>
+    /// <see cref="ResamplingType" />
+    [DataMember]
+    [ConfigurationPersistable]
+    [LocalizableDisplayName(typeof(ComputeMethodResources), nameof(ComputeMethodResources.ResamplingComputeMethod_ResamplingType))]
+    public ResamplingType ResamplingType { get; set; }
+
+    /// <summary>
+    /// Gets or sets a value indicating whether to extend the previous value of source time series to the first sample.
+    /// </summary>
+    /// <value>
+    /// <b>true</b> if extending the previous value of source time series to the first sample; otherwise, <b>false</b>.
+    /// </value>
+    public bool ExtendPreviousValue
+    {
+        get => BaseExtendPreviousValue;
+        set => BaseExtendPreviousValue = value;
+    }
+
+    /// <summary>
+    /// For PreviousValue, data is read back by MaxGap, rounded to seconds, so that a sample up to
+    /// that age can be carried forward. NextValue does not look back.
+    /// </summary>
+    protected override TimeSpan TimeSpanBeforePeriod
+    {
+        get
+        {
+            if (ResamplingType == ResamplingType.NextValue)
+            {
+                return TimeSpan.Zero;
+            }
+
+            if (!MaxGap.HasValue)
+            {
+                return TimeSpan.Zero;
+            }
+
+            return TimeSpanHelper.RoundToSeconds(MaxGap.Value);
+        }
+    }
+
+    /// <summary>
+    /// This mirrors the window before the period. For NextValue, data is read forward by MaxGap to
+    /// find the following sample. PreviousValue does not look ahead.
+    /// </summary>
+    protected override TimeSpan TimeSpanAfterPeriod
+    {
+        get
+        {
+            if (ResamplingType == ResamplingType.PreviousValue)
+            {
+                return TimeSpan.Zero;
+            }
+
+            if (!MaxGap.HasValue)
+            {
+                return TimeSpan.Zero;
+            }
+
+            return TimeSpanHelper.RoundToSeconds(MaxGap.Value);
+        }
+    }
+
+    /// <summary>
+    /// The sample just after the period is always included, so the last step can still be resolved.
+    /// </summary>
+    protected override bool IncludeDataSampleAfterThePeriod => true;
+
+    protected override bool IncludeOutOfBoundSamplesOnEachStep => false;
+
+    /// <summary>
+    /// Only PreviousValue needs the sample before the period. For NextValue, querying it would be
+    /// wasted work.
+    /// </summary>
+    protected override PreviousSampleQueryPolicy PreviousSampleQueryPolicy
+        => ResamplingType == ResamplingType.NextValue ? PreviousSampleQueryPolicy.None : PreviousSampleQueryPolicy.Always;
+
+    /// <summary>
+    /// Gets the input time series reference.
+    /// </summary>
+    /// <value>The input time series reference.</value>
+    [DataMember(Name = nameof(InputTimeSeries))]
+    [ConfigurationPersistable]
+    [NotEmpty]
+    [LocalizableDisplayName(typeof(ComputeMethodResources), nameof(ComputeMethodResources.InputTimeSeries))]
+    private EntityReference<ScalarTimeSeries> InputTimeSeriesReference { get; set; }
+
+
+    /// <summary>
+    /// Raises the <see cref="E:Initialize" /> event.
+    /// </summary>
+    /// <param name="configuration">Compute method configuration.</param>
+    protected override void OnInitialize(IPeriodicComputeMethodConfiguration configuration)
+    {
+        base.OnInitialize(configuration);
+
+        // The input data is configured after the base initialization. This order assumes the base
+        // class sets up the periodic state first.
+        ConfigureInputData(configuration, InputTimeSeries);
+    }
+
+    /// <summary>
+    /// Called when dependencies are initialized.
+    /// </summary>
+    /// <param name="entities">The entities.</param>
+    /// <param name="dependencies">The dependencies.</param>
+    protected override void OnInitializeDependencies(IReadOnlyCollection<EntityBase> entities,
+                                                        ITimeSeriesObjectDependencies dependencies)
+    {
+        base.OnInitializeDependencies(entities, dependencies);
+
+        // The input is registered as a dependency, so this method is recomputed when the input
+        // series changes.
+        dependencies.RegisterInputs(InputTimeSeries);
+    }
+}
+
+/// <summary>
+/// Specifies the type of resampling.
+/// </summary>
+public enum ResamplingType
+{
+    /// <summary>
+    /// Specifies to use the previous value.
+    /// </summary>
+    PreviousValue,
+
+    /// <summary>
+    /// Specifies to use the next value.
+    /// </summary>
+    NextValue
+}

@@ -1,0 +1,7 @@
+using FendaVia.Em2s.Collections;
+using FendaVia.Em2s.IO;
+using FendaVia.Em2s.TimeSeries;
+
+namespace FendaVia.Em2s.Execution
+{
+}

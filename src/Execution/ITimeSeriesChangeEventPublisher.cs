@@ -1,0 +1,13 @@
+using FendaVia.Em2s.TimeSeries;
+using System.Threading.Tasks;
+
+namespace FendaVia.Em2s.Execution
+{
+    internal interface ITimeSeriesChangeEventPublisher
+    {
+        /// <summary>
+        /// Publishes one batch of time series change events.
+        /// </summary>
+        Task PublishAsync(TimeSeriesChangeEvents timeSeriesChangeEvents);
+    }
+}

@@ -1,0 +1,21 @@
+namespace FendaVia.Renrivan;
+
+using System;
+using FendaVia.Renrivan.TimeSeries;
+
+/// <summary>
+/// Registration for a scalar time series attached under a tag, with an optional default quantity.
+/// </summary>
+internal class AttachedScalarTimeSeriesRegistrationConfiguration : AttachedEntityRegistrationConfiguration<ScalarTimeSeries>
+{
+    internal AttachedScalarTimeSeriesRegistrationConfiguration(
+        AttachedEntityTag tag, Enum defaultQuantity = null,
+        Action<AttachedEntityConfigurationContext<ScalarTimeSeries>> configurationAction = null)
+        : base(tag, configurationAction)
+    {
+        // May stay null when the registration gives no default quantity.
+        this.DefaultQuantity = defaultQuantity;
+    }
+
+    public Enum DefaultQuantity { get; }
+}

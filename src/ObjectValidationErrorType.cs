@@ -1,0 +1,16 @@
+using FendaVia.Em2s.Properties;
+using System.Xml.Serialization;
+
+namespace FendaVia.Em2s
+{
+    /// <summary>
+    /// Error is zero, so an unset severity reads as Error.
+    /// </summary>
+    public enum ObjectValidationErrorType
+    {
+        [LocalizableEnumMemberDisplayName(typeof(CoreUIResources), "Error")]
+        Error,
+        [LocalizableEnumMemberDisplayName(typeof(CoreUIResources), "Warning")]
+        Warning,
+    }
+}

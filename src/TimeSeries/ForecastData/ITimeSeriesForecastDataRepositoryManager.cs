@@ -1,0 +1,17 @@
+namespace FendaVia.Em2s.TimeSeries.ForecastData
+{
+    /// <summary>
+    /// Provides access to the raw time series forecast data repositories.
+    /// </summary>
+    public interface ITimeSeriesForecastDataRepositoryManager
+    {
+        /// <summary>
+        /// Gets the raw time series repository for the provided time series.
+        /// <para><strong>Reserved for internal use but could be /!\ EXPERIMENTAL /!\ and temporarily used in some cases.</strong></para>
+        /// </summary>
+        /// <typeparam name="TValue">Value type.</typeparam>
+        /// <param name="timeSeries">Time series to read.</param>
+        /// <returns>Repository for the provided <paramref name="timeSeries"/>.</returns>
+        ITimeSeriesForecastDataRepository<TValue> GetRepository<TValue>(TimeSeriesBase<TValue> timeSeries);
+    }
+}
