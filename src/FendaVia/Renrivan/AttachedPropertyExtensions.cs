@@ -1,6 +1,6 @@
-namespace FendaVia.Renrivan;
+namespace FendaVia.Em2s;
 
-using FendaVia.Renrivan.Entities.Extensibility;
+using FendaVia.Em2s.Entities.Extensibility;
 
 /// <summary>
 /// Provides extension methods that simplify working with <see cref="EntityBase.AttachedProperties" />.

@@ -1,4 +1,4 @@
-namespace FendaVia.Renrivan;
+namespace FendaVia.Em2s;
 
 /// <summary>
 /// Maps an entity type to the attached property types registered for it; lookups also match keys

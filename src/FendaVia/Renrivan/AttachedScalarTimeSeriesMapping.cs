@@ -1,7 +1,7 @@
-namespace FendaVia.Renrivan;
+namespace FendaVia.Em2s;
 
 using System.Runtime.Serialization;
-using FendaVia.Renrivan.TimeSeries;
+using FendaVia.Em2s.TimeSeries;
 
 [DataContract(Namespace = "http://schemas.vendor.example/platform/1.0.0")]
 [LocalizableDisplayName(typeof(EntitiesResources), "AttachedScalarTimeSeries")]

@@ -1,7 +1,7 @@
-namespace FendaVia.Renrivan;
+namespace FendaVia.Em2s;
 
 using System;
-using FendaVia.Renrivan.TimeSeries;
+using FendaVia.Em2s.TimeSeries;
 
 /// <summary>
 /// Registration for a scalar time series attached under a tag, with an optional default quantity.

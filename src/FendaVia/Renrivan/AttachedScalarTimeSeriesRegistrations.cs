@@ -1,6 +1,6 @@
-using FendaVia.Renrivan.TimeSeries;
+using FendaVia.Em2s.TimeSeries;
 
-namespace FendaVia.Renrivan;
+namespace FendaVia.Em2s;
 
 /// <summary>
 /// Maps an entity type to the scalar time series registrations for it, matched the same way as the

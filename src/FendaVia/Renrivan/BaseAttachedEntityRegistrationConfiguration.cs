@@ -1,4 +1,4 @@
-namespace FendaVia.Renrivan;
+namespace FendaVia.Em2s;
 
 /// <summary>
 /// Holds one attached entity registration: the entity type to attach, the tag it is attached under,

@@ -1,8 +1,8 @@
-namespace FendaVia.Renrivan;
+namespace FendaVia.Em2s;
 
 using System.Collections.ObjectModel;
-using FendaVia.Renrivan.Configuration;
-using FendaVia.Renrivan.TimeSeries;
+using FendaVia.Em2s.Configuration;
+using FendaVia.Em2s.TimeSeries;
 
 /// <summary>
 /// Adds registered attached properties, attached entities and scalar time series to entities. The

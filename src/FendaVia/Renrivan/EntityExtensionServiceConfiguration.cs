@@ -1,6 +1,6 @@
-namespace FendaVia.Renrivan;
+namespace FendaVia.Em2s;
 
-using FendaVia.Renrivan.Configuration;
+using FendaVia.Em2s.Configuration;
 
 /// <summary>
 /// Reads the registration maps from the configuration side of the application.

@@ -1,5 +1,5 @@
-namespace FendaVia.Renrivan;
-using FendaVia.Renrivan.Execution;
+namespace FendaVia.Em2s;
+using FendaVia.Em2s.Execution;
 
 /// <summary>
 /// Reads the registration maps from the execution side of the application.

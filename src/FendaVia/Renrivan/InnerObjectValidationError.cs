@@ -1,4 +1,4 @@
-namespace FendaVia.Renrivan;
+namespace FendaVia.Em2s;
 
 using System.Collections.ObjectModel;
 using System.Runtime.Serialization;

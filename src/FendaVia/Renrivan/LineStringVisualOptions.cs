@@ -1,7 +1,7 @@
-namespace FendaVia.Renrivan;
+namespace FendaVia.Em2s;
 
 using System.Runtime.Serialization;
-using FendaVia.Renrivan.Configuration;
+using FendaVia.Em2s.Configuration;
 
 /// <summary>
 /// Represents visual options of a line string.

@@ -1,9 +1,9 @@
-namespace FendaVia.Renrivan;
+namespace FendaVia.Em2s;
 
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
-using FendaVia.Renrivan.Configuration;
+using FendaVia.Em2s.Configuration;
 
 /// <summary>
 /// Represents a location.

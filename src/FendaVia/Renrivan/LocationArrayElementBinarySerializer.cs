@@ -1,7 +1,7 @@
-namespace FendaVia.Renrivan;
+namespace FendaVia.Em2s;
 
 using System.IO;
-using FendaVia.Renrivan.Collections;
+using FendaVia.Em2s.Collections;
 
 /// <summary>
 /// Writes a location as two doubles, latitude then longitude, 16 bytes per element; Deserialize has
