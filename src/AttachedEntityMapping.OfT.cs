@@ -9,7 +9,7 @@ namespace FendaVia.Em2s;
 /// Representa um mapeamento de uma entidade para uma attached entity
 /// </summary>
 /// <typeparam name="TEntity"></typeparam>
-[DataContract(Name = "AttachedEntityMappingOf{0}", Namespace = Constants.ContractNamespace)]
+[DataContract(Name = "AttachedEntityMappingOf{0}", Namespace = Em2sConstants.Em2sXmlNamespace)]
 [LocalizableDisplayName(typeof(EntitiesResources), nameof(EntitiesResources.AttachedEntity))]
 [TechnicalEntity]
 public class AttachedEntityMapping<TEntity> : AttachedEntityMapping, IAttachedEntityMappingInternal

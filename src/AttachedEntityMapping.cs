@@ -9,7 +9,7 @@ namespace FendaVia.Em2s;
 /// <summary>
 /// Representa uma attached entity mapping básica sem interface IEntityService
 /// </summary>
-[DataContract(Name = "AttachedEntity", Namespace = Constants.ContractNamespace)]
+[DataContract(Name = "AttachedEntity", Namespace = Em2sConstants.Em2sXmlNamespace)]
 [LocalizableDisplayName(typeof(EntitiesResources), nameof(EntitiesResources.AttachedEntity))]
 public abstract class AttachedEntityMapping : EntityBase, ITimeSeriesDependency
 {

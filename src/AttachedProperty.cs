@@ -7,7 +7,7 @@ namespace FendaVia.Em2s;
 /// Representa uma propriedade não mapeada individualmente para as entidades da aplicação
 /// Essas propriedades permitem dados ciclo de vida independente da entidade a que pertencem
 /// </summary>
-[DataContract(Name = "AttachedProperty", Namespace = Constants.ContractNamespace)]
+[DataContract(Name = "AttachedProperty", Namespace = Em2sConstants.Em2sXmlNamespace)]
 [LocalizableDisplayName(typeof(EntitiesResources), nameof(EntitiesResources.AttachedProperty))]
 public abstract class AttachedProperty
 {

@@ -1,4 +1,3 @@
-using FendaVia.Em2s.Validation;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -11,7 +10,7 @@ namespace FendaVia.Em2s
     /// <summary>
     /// Represents an error element in a collection.
     /// </summary>
-    [DataContract(Namespace = EntityXmlSerializer.Namespace)]
+    [DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
     public class CollectionElementValidationError
     {
         #region Fields
@@ -80,7 +79,7 @@ namespace FendaVia.Em2s
     /// <summary>
     /// Represents an error in a collection.
     /// </summary>
-    [DataContract(Namespace = EntityXmlSerializer.Namespace)]
+    [DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
     public class CollectionValidationError : ObjectValidationError
     {
         #region Fields

@@ -1,4 +1,3 @@
-using FendaVia.Em2s.Properties;
 
 namespace FendaVia.Em2s
 {

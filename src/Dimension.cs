@@ -7,7 +7,7 @@ namespace FendaVia.Em2s
     /// <summary>
     /// Represents a dimensional coordinate of a physical quantity (<a href="http://en.wikipedia.org/wiki/Dimension_(physics)" target="_blank">read on wikipedia</a>).
     /// </summary>
-    [DataContract(Namespace = EntityXmlSerializer.Namespace)]
+    [DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
     [LocalizableDisplayName(typeof(EntitiesResources), nameof(EntitiesResources.Dimension))]
     public sealed class Dimension : EntityBase, IDimension
     {

@@ -11,7 +11,7 @@ namespace FendaVia.Em2s
     /// <summary>
     /// List of the entities that overlap on a duplicated entity.
     /// </summary>
-    [DataContract(Namespace = EntityXmlSerializer.Namespace)]
+    [DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
     public sealed class DuplicatedEntities
     {
         #region Fields

@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Runtime.Serialization;
-using FendaVia.Diagnostics.Validation;
 
 namespace FendaVia.Em2s;
 

@@ -1,7 +1,7 @@
 using System.Diagnostics.Contracts;
-using FendaVia.Linq.Expressions;
 using System.Collections.ObjectModel;
 using FendaVia.Em2s.TimeSeries;
+using Contract = System.Diagnostics.Contracts.ContractReboot;
 
 namespace FendaVia.Em2s
 {

@@ -1,5 +1,6 @@
 using System.Diagnostics.Contracts;
 using FendaVia.Em2s.TimeSeries;
+using Contract = System.Diagnostics.Contracts.ContractReboot;
 
 namespace FendaVia.Em2s
 {

@@ -1,7 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Linq.Expressions;
 using System.Runtime.Serialization;
-using FendaVia.Diagnostics.Validation;
 using FendaVia.Em2s.Collections;
 using FendaVia.Em2s.Configuration;
 using FendaVia.Em2s.Entities;
@@ -14,7 +13,7 @@ namespace FendaVia.Em2s;
 /// data written earlier.
 /// </summary>
 [DataContract(Name = "EntityBase", Namespace = "http://schemas.fendavia.com/em2s/1.0.0")]
-public abstract class EntityBase : IEntityBase
+public abstract class EntityBase : IEntityBase, IAttachableEntity, IInnerObject, IValidatableObject, IContextualValidatableObject, IVersionContextValidatableObject, IConfigurationVersionValidatableObject
 {
     private object root;
     private string name;

@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
-using FendaVia.Diagnostics.Validation;
 
 namespace FendaVia.Em2s;
 

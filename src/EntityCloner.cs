@@ -1,6 +1,4 @@
 using Microsoft.Extensions.Configuration;
-using FendaVia.Diagnostics.Attributes;
-using FendaVia.Em2s.IO.Attributes;
 using FendaVia.Em2s.TimeSeries;
 using FendaVia.Em2s.TimeSeries.ForecastData;
 using System;

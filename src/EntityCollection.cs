@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
-using FendaVia.Diagnostics.Validation;
 
 namespace FendaVia.Em2s;
 

@@ -7,7 +7,7 @@ namespace FendaVia.Em2s;
 /// <summary>
 /// Utilizado para procurar entidades cujas propriedades respeitem os critérios especificados.
 /// </summary>
-[DataContract(Namespace = Constants.ContractNamespace)]
+[DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
 public sealed class EntityCriteria
 {
     /// <summary>

@@ -11,7 +11,7 @@ namespace FendaVia.Em2s;
 /// <summary>
 /// Representa uma alteração a uma propriedade de uma entidade.
 /// </summary>
-[DataContract(Namespace = Constants.ContractNamespace)]
+[DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
 public sealed class EntityPropertyChange
 {
     /// <summary>

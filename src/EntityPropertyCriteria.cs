@@ -6,7 +6,7 @@ namespace FendaVia.Em2s;
 /// <summary>
 /// Representa um critério de pesquisa aplicável a uma propriedade de uma entidade.
 /// </summary>
-[DataContract(Namespace = Constants.ContractNamespace)]
+[DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
 public sealed class EntityPropertyCriteria
 {
     /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using FendaVia.Em2s.Properties;
 using System.ComponentModel.DataAnnotations;
 
 namespace FendaVia.Em2s

@@ -11,7 +11,7 @@ namespace FendaVia.Em2s;
 /// Fornece as informações necessárias para a criação de referências a entidades.
 /// </summary>
 /// <typeparam name="TEntity">O tipo da entidade a que esta referência diz respeito.</typeparam>
-[DataContract(Name = "EntityReferenceOf{0}", Namespace = Constants.ContractNamespace)]
+[DataContract(Name = "EntityReferenceOf{0}", Namespace = Em2sConstants.Em2sXmlNamespace)]
 public class EntityReference<TEntity> : EntityReference, IEntityReference
     where TEntity : IEntityBase
 {
@@ -134,7 +134,7 @@ public class EntityReference<TEntity> : EntityReference, IEntityReference
 /// <summary>
 /// Fornece as informações necessárias para a criação de referências a entidades.
 /// </summary>
-[DataContract(Name = "EntityReference", Namespace = Constants.ContractNamespace)]
+[DataContract(Name = "EntityReference", Namespace = Em2sConstants.Em2sXmlNamespace)]
 public abstract class EntityReference
 {
     /// <summary>
@@ -271,7 +271,7 @@ public abstract class EntityReference
             // null. A reference with no Id returns null.
             if (id.HasValue && !ownerPathInitialized)
             {
-                throw new InvalidOperationException(StringHelper.FormatCurrentUICulture(CoreResources.EntityReferenceOwnerPathNotInitialized, nameof(Em2sSection.IncludeEntityReferencesOwnerPath)));
+                throw new InvalidOperationException(StringHelper.FormatCurrentUICulture(CoreResources.EntityReferenceOwnerPathNotInitialized, nameof(ObjectCriteria.IncludeEntityReferencesOwnerPath)));
             }
             else
             {
@@ -309,7 +309,7 @@ public abstract class EntityReference
             }
             else if (id.HasValue && !nameInitialized)
             {
-                throw new InvalidOperationException(StringHelper.FormatCurrentUICulture(CoreResources.EntityReferenceNameNotInitialized, nameof(Em2sSection.IncludeEntityReferencesName)));
+                throw new InvalidOperationException(StringHelper.FormatCurrentUICulture(CoreResources.EntityReferenceNameNotInitialized, nameof(ObjectCriteria.IncludeEntityReferencesName)));
             }
             else
             {
@@ -337,7 +337,7 @@ public abstract class EntityReference
             }
             else if (id.HasValue && !mnemonicInitialized)
             {
-                throw new InvalidOperationException(StringHelper.FormatCurrentUICulture(CoreResources.EntityReferenceMnemonicNotInitialized, nameof(Em2sSection.IncludeEntityReferencesMnemonic)));
+                throw new InvalidOperationException(StringHelper.FormatCurrentUICulture(CoreResources.EntityReferenceMnemonicNotInitialized, nameof(ObjectCriteria.IncludeEntityReferencesMnemonic)));
             }
             else
             {
@@ -388,7 +388,7 @@ public abstract class EntityReference
             }
             else if (id.HasValue && !descriptionInitialized)
             {
-                throw new InvalidOperationException(StringHelper.FormatCurrentUICulture(CoreResources.EntityReferenceDescriptionNotInitialized, nameof(Em2sSection.IncludeEntityReferencesDescription)));
+                throw new InvalidOperationException(StringHelper.FormatCurrentUICulture(CoreResources.EntityReferenceDescriptionNotInitialized, nameof(ObjectCriteria.IncludeEntityReferencesDescription)));
             }
             else
             {

@@ -7,7 +7,7 @@ namespace FendaVia.Em2s;
 /// <summary>
 /// Representa o path das entidades que possuem a entidade referenciada.
 /// </summary>
-[DataContract(Name = "EntityReferenceOwnerPath", Namespace = Constants.ContractNamespace)]
+[DataContract(Name = "EntityReferenceOwnerPath", Namespace = Em2sConstants.Em2sXmlNamespace)]
 public sealed class EntityReferenceOwnerPath
 {
     /// <summary>

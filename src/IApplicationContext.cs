@@ -8,7 +8,7 @@ namespace FendaVia.Em2s
     /// Gives the current version and simulation alongside service resolution through
     /// IServiceProvider.
     /// </summary>
-    public interface IApplicationContext: IServiceProvider
+    public interface IApplicationContext: System.IServiceProvider
     {
         ConfigurationVersion Version { get; }
 

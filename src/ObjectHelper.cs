@@ -2,7 +2,6 @@ namespace FendaVia.Em2s
 {
     using NetTopologySuite.Geometries;
     using FendaVia.Em2s.Configuration;
-    using FendaVia.Em2s.Diagnostics;
     using System;
     using System.Collections;
     using System.Collections.Concurrent;

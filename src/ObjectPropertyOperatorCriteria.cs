@@ -1,5 +1,4 @@
 using System;
-using FendaVia.Em2s.Properties;
 
 namespace FendaVia.Em2s
 {

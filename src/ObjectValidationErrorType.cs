@@ -1,4 +1,3 @@
-using FendaVia.Em2s.Properties;
 using System.Xml.Serialization;
 
 namespace FendaVia.Em2s

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using FendaVia.Em2s.Properties;
 using System.Xml.Serialization;
 
 namespace FendaVia.Em2s

@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.Runtime.Serialization;
 using FendaVia.Em2s.Configuration;
 using FendaVia.Em2s.DataAnnotations;
-using FendaVia.Em2s.Diagnostics;
 using FendaVia.Em2s.Execution;
 using Microsoft.Extensions.Logging;
 

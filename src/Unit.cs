@@ -3,7 +3,7 @@ using System.Diagnostics.Contracts;
 using System.Runtime.Serialization;
 using FendaVia.Em2s.Configuration;
 using FendaVia.Em2s.DataAnnotations;
-using FendaVia.Linq.Expressions;
+using Contract = System.Diagnostics.Contracts.ContractReboot;
 
 namespace FendaVia.Em2s
 {

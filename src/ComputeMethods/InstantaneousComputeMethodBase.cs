@@ -11,7 +11,7 @@ namespace FendaVia.Em2s.ComputeMethods;
 /// Classe de base pour les méthodes de calcul qui se font instantanément.
 /// </summary>
 /// <typeparam name="TValue">Type de la valeur de sortie.</typeparam>
-[DataContract(Name = "InstantaneousComputeMethodBase{0}", Namespace = Constants.Xml.Namespace)]
+[DataContract(Name = "InstantaneousComputeMethodBase{0}", Namespace = Em2sConstants.Em2sXmlNamespace)]
 public abstract class InstantaneousComputeMethodBase<TValue> : InstantComputeMethodBase<TValue>,
     IMethodWithInvalidAndMissingFiltering
 {

@@ -12,7 +12,7 @@ namespace FendaVia.Em2s.ComputeMethods;
 /// Classe de base pour les méthodes de calcul qui se font instantanément.
 /// </summary>
 /// <typeparam name="TValue">Type de la valeur de sortie.</typeparam>
-[DataContract(Name = "InstantaneousComputeMethodWithTimeWindowBase{0}", Namespace = Constants.Xml.Namespace)]
+[DataContract(Name = "InstantaneousComputeMethodWithTimeWindowBase{0}", Namespace = Em2sConstants.Em2sXmlNamespace)]
 public abstract class InstantaneousComputeMethodWithTimeWindowBase<TValue> : InstantaneousComputeMethodBase<TValue>, IMethodWithPreviousValueExtension
 {
     /// <summary>

@@ -1,5 +1,4 @@
 using System.Runtime.Serialization;
-using FendaVia.Em2s.Properties;
 using System.Xml.Serialization;
 
 namespace FendaVia.Em2s.ComputeMethods

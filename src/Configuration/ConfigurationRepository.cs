@@ -17,6 +17,7 @@ namespace FendaVia.Em2s.Configuration
     using FendaVia.Em2s.Diagnostics;
     using FendaVia.Em2s.Entities;
     using Lordetro.Em2s.Bus;
+    using Contract = System.Diagnostics.Contracts.ContractReboot;
 
     /// <summary>
     /// Implements the <see cref="IConfigurationRepository"/> interface adding additional capabilities and capabilities.

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.ObjectModel;
-using FendaVia.Diagnostics;
 
 namespace FendaVia.Em2s.Configuration
 {

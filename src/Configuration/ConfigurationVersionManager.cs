@@ -31,6 +31,7 @@ using FendaVia.Em2s.TimeSeries;
 using Lordetro.Em2s;
 
 using static System.Linq.Enumerable;
+using Contract = System.Diagnostics.Contracts.ContractReboot;
 
 /// <summary>
 /// Gère les versions d'une configuration.

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics.Contracts;
+using Contract = System.Diagnostics.Contracts.ContractReboot;
 
 namespace FendaVia.Em2s.Data
 {

@@ -1,4 +1,3 @@
-using Em2s.Entities;
 using FendaVia.Em2s.TimeSeries;
 using System.Collections;
 using System.Reflection;

@@ -1,4 +1,3 @@
-using Em2s.Entities;
 using FendaVia.Em2s.Metadata;
 using System.Collections.Concurrent;
 

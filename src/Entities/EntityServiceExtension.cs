@@ -1,4 +1,3 @@
-using FendaVia.Em2s.Diagnostics;
 using System.Collections;
 using System.Reflection;
 

@@ -1,5 +1,4 @@
 using FendaVia.Em2s.Collections;
-using FendaVia.Em2s.IO;
 using FendaVia.Em2s.TimeSeries;
 
 namespace FendaVia.Em2s.Execution

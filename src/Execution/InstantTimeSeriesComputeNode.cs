@@ -6,6 +6,7 @@ using FendaVia.Em2s.Diagnostics;
 using Lordetro.Em2s.Application.Observability;
 using FendaVia.Em2s.Traces;
 using System.Diagnostics;
+using Contract = System.Diagnostics.Contracts.ContractReboot;
 
 /// <summary>
 /// Computes a series whose compute method is instant: one output value per synchronized input time,

@@ -5,6 +5,7 @@ using System.Diagnostics.Contracts;
 using FendaVia.Em2s.TimeSeries;
 using Lordetro.Em2s.Application.Observability;
 using FendaVia.Em2s.Traces;
+using Contract = System.Diagnostics.Contracts.ContractReboot;
 
 /// <summary>
 /// Class defines a way to compute output time series.

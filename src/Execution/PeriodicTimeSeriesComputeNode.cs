@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Diagnostics.Contracts;
 using Lordetro.Em2s.Application.Observability;
 using FendaVia.Em2s.Traces;
+using Contract = System.Diagnostics.Contracts.ContractReboot;
 
 /// <summary>
 /// Computes a periodic series: one value per period time in the interval, each from inputs queried

@@ -15,7 +15,7 @@ public static class EntityBaseExtensions
         ObjectComparer comparer = new(new ObjectComparerOptions());
         // The visitor context limits which members are compared, so the changes reported follow
         // the data member and configuration persistence rules rather than every property.
-        ObjectComparerResult comparerResult = comparer.Compare(entityBase, other, DataMemberOrConfigurationPersistableObjectVisitorContext.Instance);
+        ObjectComparerResults comparerResult = comparer.Compare(entityBase, other, DataMemberOrConfigurationPersistableObjectVisitorContext.Instance);
         foreach (ObjectComparerDifference objectComparerDifference in comparerResult.Differences)
         {
             yield return new EntityPropertyChange(objectComparerDifference);

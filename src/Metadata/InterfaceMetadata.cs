@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using FendaVia.Em2s.Metadata.Client;
 
 /// <summary>
 /// Describes an interface contract type and the interfaces it inherits, linking each base back to

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel.DataAnnotations;
 using System.Reflection;
-using FendaVia.Em2s.Metadata.Client;
 
 /// <summary>
 /// Common description of a property, field or enum field: its names, tags, type and client view.

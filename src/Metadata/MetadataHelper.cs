@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
-using Common;
 
 /// <summary>
 /// Works out data contract names and namespaces from DataContract, InterfaceDataContract and

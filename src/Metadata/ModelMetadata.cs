@@ -7,21 +7,6 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
-using Common;
-using Metadata.Client;
-
-/// <summary>
-/// This interface was kept purely for backwards compatibility and match independence.
-/// For new application should always register <see cref="ModelMetadata"/> directly in the DI and inject it in the constructor when needed.
-/// </summary>
-public interface IModelMetadata : IDisposable
-{
-    LocalizableString GetDisplayName(Type type);
-
-    LocalizableString GetDisplayName(PropertyInfo property);
-
-    PropertyMetadata GetProperty(PropertyInfo property);
-}
 
 /// <summary>
 /// Registry of type metadata, found by CLR type or case-insensitive contract full name.

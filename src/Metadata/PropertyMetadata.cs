@@ -1,7 +1,6 @@
 namespace FendaVia.Em2s.Metadata;
 
 using System.Reflection;
-using Common;
 
 /// <summary>
 /// Property member description that reads and writes through reflection and records the persistence

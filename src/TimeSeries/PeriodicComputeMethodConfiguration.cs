@@ -11,6 +11,7 @@ namespace FendaVia.Em2s.TimeSeries
     using FendaVia.Em2s.Diagnostics;
     using FendaVia.Em2s.Diagnostics.Tracing;
     using FendaVia.Em2s.Persistence;
+    using Contract = System.Diagnostics.Contracts.ContractReboot;
 
     [SuppressMessage("Style", "IDE1006:Naming Styles", Justification = "Explicit interface implementation")]
     internal sealed class PeriodicComputeMethodConfiguration : ComputeMethodConfigurationBase, IPeriodicComputeMethodConfiguration, IPeriodicComputeMethodConfigurationPeriod

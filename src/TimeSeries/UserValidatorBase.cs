@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics.Contracts;
 using System.Runtime.Serialization;
+using Contract = System.Diagnostics.Contracts.ContractReboot;
 
 namespace FendaVia.Em2s.TimeSeries
 {

@@ -7,7 +7,6 @@ using FendaVia.Em2s.TimeSeries;
 using FendaVia.Em2s.TimeSeries.ComputeMethods;
 using System.Collections.Generic;
 using System.Linq;
-using FendaVia.Em2s.ArgumentValidation;
 
 namespace FendaVia.Em2s.ComputeMethods.State
 {

@@ -1,4 +1,3 @@
-using FendaVia.Em2s.ArgumentValidation;
 using FendaVia.Em2s.ComputeMethods.Standard;
 using FendaVia.Em2s.TimeSeries;
 

@@ -2,7 +2,6 @@ using Lordetro.Em2s.Application.Observability;
 using FendaVia.Em2s.Traces;
 using System;
 using System.IO;
-using FendaVia.Em2s.IO;
 using FendaVia.Em2s.Execution;
 using FendaVia.Em2s.TimeSeries;
 

@@ -1,0 +1,45 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Lordetro.Em2s.Bus
+{
+    /// <summary>
+    /// The in-process event bus: it hands each event to the <see cref="IInternalEventHandler{TEvent}"/> services.
+    /// </summary>
+    public sealed class InternalEventBus : IInternalEventBus
+    {
+        private readonly IServiceProvider serviceProvider;
+
+        /// <summary>
+        /// Creates the bus.
+        /// </summary>
+        /// <param name="serviceProvider">The services holding the handlers.</param>
+        public InternalEventBus(IServiceProvider serviceProvider)
+        {
+            this.serviceProvider = serviceProvider;
+        }
+
+        /// <inheritdoc />
+        public Task PublishAsync<TEvent>(TEvent @event, CancellationToken cancellationToken = default)
+            where TEvent : IInternalEvent
+        {
+            _ = Task.Run(() => this.PublishAndWaitAsync(@event, cancellationToken), cancellationToken);
+            return Task.CompletedTask;
+        }
+
+        /// <inheritdoc />
+        public Task PublishAndWaitAsync<TEvent>(TEvent @event, CancellationToken cancellationToken = default)
+            where TEvent : IInternalEvent
+        {
+            var context = new ReceptionContext<TEvent>(@event);
+            return Task.WhenAll(this.serviceProvider.GetServices<IInternalEventHandler<TEvent>>()
+                .Select(handler => handler.HandleAsync(context, cancellationToken)));
+        }
+
+        private sealed record ReceptionContext<TEvent>(TEvent Event) : IInternalEventReceptionContext<TEvent>
+            where TEvent : IInternalEvent;
+    }
+}

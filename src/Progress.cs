@@ -1,0 +1,32 @@
+namespace FendaVia.Em2s
+{
+    /// <summary>
+    /// Keeps the last progress reported.
+    /// </summary>
+    public sealed class Progress : IProgress
+    {
+        /// <summary>
+        /// Gets the last value reported, from 0 to 1.
+        /// </summary>
+        public decimal Value { get; private set; }
+
+        /// <summary>
+        /// Gets the name of the last step reported.
+        /// </summary>
+        public string Operation { get; private set; }
+
+        /// <inheritdoc />
+        public void Report(decimal? value, string operation)
+        {
+            if (value.HasValue)
+            {
+                this.Value = value.Value;
+            }
+
+            if (operation != null)
+            {
+                this.Operation = operation;
+            }
+        }
+    }
+}
