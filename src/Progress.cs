@@ -3,7 +3,7 @@ namespace FendaVia.Em2s
     /// <summary>
     /// Keeps the last progress reported.
     /// </summary>
-    public sealed class Progress : IProgress
+    public class Progress : IProgress
     {
         /// <summary>
         /// Gets the last value reported, from 0 to 1.
@@ -16,7 +16,7 @@ namespace FendaVia.Em2s
         public string Operation { get; private set; }
 
         /// <inheritdoc />
-        public void Report(decimal? value, string operation)
+        public virtual void Report(decimal? value, string operation)
         {
             if (value.HasValue)
             {
