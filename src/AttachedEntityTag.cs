@@ -36,7 +36,7 @@ namespace FendaVia.Em2s {
         /// <param name="obj2"></param>
         /// <returns></returns>
         public static bool operator ==(AttachedEntityTag obj1, AttachedEntityTag obj2)
-            => obj1 is not null && obj2 is not null && obj1.Equals(obj2);
+            => obj1 is null ? obj2 is null : obj2 is not null && obj1.Equals(obj2);
 
         /// <summary>
         /// Disuguaglianza per questo tag

@@ -136,6 +136,7 @@ namespace FendaVia.Em2s
             // The new array keeps the element type of the source, so an array typed by a base type
             // can still hold elements of derived types.
             Array? clonedArray = Array.CreateInstance(elementType, typedArray.Length); ;
+            convertedNodes[instance] = clonedArray;
 
             for (int i = 0; i < typedArray.Length; i++)
             {

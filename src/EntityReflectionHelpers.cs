@@ -362,8 +362,8 @@ namespace FendaVia.Em2s
             {
                 if (x == null)
                 {
-                    // Returns true when only x is null.
-                    return y != null;
+                    // Two nulls are equal.
+                    return y == null;
                 }
                 if (y == null)
                 {

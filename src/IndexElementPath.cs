@@ -68,7 +68,7 @@ namespace FendaVia.Em2s
         {
             var invoke = Expression.Call(
                                 StringFormatMethod,
-                                Expression.Constant(CoreResources.MemberPathPropertyDoesNotExists),
+                                Expression.Constant(CoreResources.MemberPathIndexerDoesNotExists),
                                 Expression.Constant(dynamicObject.OriginalPath),
                                 Expression.Property(targetType, TypeFullNameProperty));
             // Typed as object so both branches of the condition share the type of GetValue.

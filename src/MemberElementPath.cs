@@ -89,9 +89,9 @@ namespace FendaVia.Em2s {
       Expression messageExpression = Expression.Call(
         StringFormatMethod,
         Expression.Constant(CoreResources.MemberPathPropertyDoesNotExists),
-        Expression.Constant(dynamicProperty.OriginalPath),
         Expression.Constant(dynamicProperty.Name),
-        Expression.Property(targetType, TypeFullNameProperty));
+        Expression.Property(targetType, TypeFullNameProperty),
+        Expression.Constant(dynamicProperty.OriginalPath));
       // Throw is typed as object so both branches of the Condition share the type of
       // PropertyInfo.GetValue.
       return Expression.Throw(

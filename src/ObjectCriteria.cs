@@ -56,6 +56,7 @@ namespace FendaVia.Em2s
             this.IncludeEntityReferencesDescription = criteria.IncludeEntityReferencesDescription;
             this.IncludeEntityReferencesMnemonic = criteria.IncludeEntityReferencesMnemonic;
             this.IncludeEntityReferencesName = criteria.IncludeEntityReferencesName;
+            this.IncludeEntityReferenceAdditionalInformation = criteria.IncludeEntityReferenceAdditionalInformation;
             this.ReferenceId = criteria.ReferenceId;
             // ParentCriteria is copied by reference, so both criteria share the same parent
             // criteria instance.

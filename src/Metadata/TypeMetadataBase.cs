@@ -300,9 +300,9 @@ namespace FendaVia.Em2s.Metadata
                 {
                     throw new InvalidOperationException(
                         StringHelper.FormatCurrentCulture(
-                            MetadataResources.MemberMetadataNotFound,
-                            ReflectionHelper.GetShortTypeName(this.ClrType),
-                            clientMemberMetadata.DataMemberName));
+                            MetadataResources.MemberMetadataNotFoundInType,
+                            clientMemberMetadata.DataMemberName,
+                            ReflectionHelper.GetShortTypeName(this.ClrType)));
                 }
 
                 memberMetadata.ApplyClientMetadata(clientMemberMetadata);

@@ -136,13 +136,13 @@ public sealed class InnerObjectValidationError : ObjectValidationError
         if (propertyName != null)
         {
             return errors.Any(static error => error.Type == ObjectValidationErrorType.Error)
-                ? StringHelper.FormatCurrentCulture(CoreResources.InnerObjectContainsErrors, propertyName)
-                : StringHelper.FormatCurrentCulture(CoreResources.InnerObjectContainsWarnings, propertyName);
+                ? StringHelper.FormatCurrentCulture(CoreResources.InnerObjectWithoutPropertyContainsErrors, propertyName)
+                : StringHelper.FormatCurrentCulture(CoreResources.InnerObjectWithoutPropertyContainsWarnings, propertyName);
         }
 
         return errors.Any(static error => error.Type == ObjectValidationErrorType.Error)
-            ? CoreResources.InnerObjectWithoutPropertyContainsErrors
-            : CoreResources.InnerObjectWithoutPropertyContainsWarnings;
+            ? CoreResources.InnerObjectContainsErrors
+            : CoreResources.InnerObjectContainsWarnings;
     }
     
     [OnDeserialized]
