@@ -152,19 +152,3 @@ public class ResamplingComputeMethod : RecurrentComputeMethodBase<double>, IMeth
         dependencies.RegisterInputs(InputTimeSeries);
     }
 }
-
-/// <summary>
-/// Specifies the type of resampling.
-/// </summary>
-public enum ResamplingType
-{
-    /// <summary>
-    /// Specifies to use the previous value.
-    /// </summary>
-    PreviousValue,
-
-    /// <summary>
-    /// Specifies to use the next value.
-    /// </summary>
-    NextValue
-}

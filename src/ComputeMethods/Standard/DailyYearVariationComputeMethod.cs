@@ -2,7 +2,6 @@ using FendaVia.Em2s.DataAnnotations;
 using System;
 using System.Runtime.Serialization;
 using FendaVia.Em2s.Configuration;
-using FendaVia.Em2s.ComputeMethods.ComputeEngine;
 using FendaVia.Em2s.TimeSeries;
 using FendaVia.Em2s.TimeSeries.ComputeMethods;
 using System.ComponentModel.DataAnnotations;

@@ -7,26 +7,26 @@ namespace FendaVia.Em2s.ComputeMethods.State
     /// Type de changement d'état.
     /// </summary>
     [DataContract(Namespace = "http://schemas.lordetro-env.com/aquadvanced/1.0.0")]
-    [global::System.ComponentModel.LocalizableDisplayName(typeof(ComputeMethodResources), "EquipmentChangeStateLabel")]
+    [LocalizableDisplayName(typeof(ComputeMethodResources), "EquipmentChangeStateLabel")]
     public enum EquipmentChangeState
     {
         /// <summary>
         /// Les deux types de changement d'état sont pris en compte (par défaut).
         /// </summary>
         [EnumMember]
-        [global::System.ComponentModel.LocalizableEnumMemberDisplayName(typeof(ComputeMethodResources), nameof(ComputeMethodResources.EquipmentChangeStateBoth))]
+        [LocalizableEnumMemberDisplayName(typeof(ComputeMethodResources), nameof(ComputeMethodResources.EquipmentChangeStateBoth))]
         Both,
         /// <summary>
         /// Seuls les passages de marche à l'arrêt sont pris en compte.
         /// </summary>
         [EnumMember]
-        [global::System.ComponentModel.LocalizableEnumMemberDisplayName(typeof(ComputeMethodResources), nameof(ComputeMethodResources.EquipmentChangeStateOnToOff))]
+        [LocalizableEnumMemberDisplayName(typeof(ComputeMethodResources), nameof(ComputeMethodResources.EquipmentChangeStateOnToOff))]
         OnToOff,
         /// <summary>
         /// Seuls les passages d'arrêt à marche sont pris en compte.
         /// </summary>
         [EnumMember]
-        [global::System.ComponentModel.LocalizableEnumMemberDisplayName(typeof(ComputeMethodResources), nameof(ComputeMethodResources.EquipmentChangeStateOffToOn))]
+        [LocalizableEnumMemberDisplayName(typeof(ComputeMethodResources), nameof(ComputeMethodResources.EquipmentChangeStateOffToOn))]
         OffToOn
     }
 }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.Serialization;
 using FendaVia.Em2s.Configuration;
-using FendaVia.Em2s.ComputeMethods.ComputeEngine;
 using FendaVia.Em2s.TimeSeries;
 using FendaVia.Em2s.TimeSeries.ComputeMethods;
 
