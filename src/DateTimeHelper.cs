@@ -137,6 +137,45 @@ namespace FendaVia.Em2s
         }
 
         /// <summary>
+        /// Converts a local time of a time zone to UTC, also where daylight saving time makes the local time
+        /// skipped or repeated. A skipped time (the clocks jump from 02:00 to 03:00, the time is 02:30) gives, going
+        /// forward, the instant after the jump that reads as much past it (03:30) and, going backward, the instant
+        /// before the jump that reads as much before it (01:30). A repeated time gives its first instant going
+        /// forward and its last one going backward.
+        /// </summary>
+        /// <param name="dateTime">A local date and time of <paramref name="timeZone"/>; its kind is ignored.</param>
+        /// <param name="timeZone">The time zone.</param>
+        /// <param name="isForward"><see langword="true"/> when the time was reached by moving forward in time.</param>
+        /// <returns>The UTC date and time, of kind <see cref="DateTimeKind.Utc"/>.</returns>
+        /// <exception cref="ArgumentNullException"><paramref name="timeZone"/> is <see langword="null"/>.</exception>
+        public static DateTime ConvertTimeToUtcWithDaylightSavings(this DateTime dateTime, TimeZoneInfo timeZone, bool isForward)
+        {
+            ValidationHelper.IsNotNull(timeZone, nameof(timeZone));
+
+            DateTime local = DateTime.SpecifyKind(dateTime, DateTimeKind.Unspecified);
+            TimeSpan offset;
+            if (timeZone.IsInvalidTime(local))
+            {
+                // The offsets in force a few hours before and after the jump; a jump never lasts that long.
+                TimeSpan before = timeZone.GetUtcOffset(local.AddHours(-3));
+                TimeSpan after = timeZone.GetUtcOffset(local.AddHours(3));
+                offset = isForward ? before : after;
+            }
+            else if (timeZone.IsAmbiguousTime(local))
+            {
+                // The larger offset is the one of the first pass.
+                TimeSpan[] offsets = timeZone.GetAmbiguousTimeOffsets(local);
+                offset = isForward ? offsets.Max() : offsets.Min();
+            }
+            else
+            {
+                offset = timeZone.GetUtcOffset(local);
+            }
+
+            return DateTime.SpecifyKind(local - offset, DateTimeKind.Utc);
+        }
+
+        /// <summary>
         /// Adds ticks to a date, clamping the result to [<see cref="DateTime.MinValue"/>, <see cref="UtcMaxValueInSeconds"/>]
         /// (a date already above the upper bound is not moved down by a positive addition).
         /// </summary>

@@ -1,4 +1,3 @@
-using FendaVia.Em2s.Domain;
 using System;
 using System.Runtime.Serialization;
 

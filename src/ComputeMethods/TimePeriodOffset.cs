@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using FendaVia.Em2s.Configuration;
 
 namespace FendaVia.Em2s.ComputeMethods;
 
