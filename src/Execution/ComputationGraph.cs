@@ -1,7 +1,6 @@
 using Microsoft.Extensions.Logging;
 using FendaVia.Em2s.TimeSeries;
 using FendaVia.Em2s.Traces;
-using FendaVia.Em2s.Traces.OpenTelemetry;
 using Lordetro.Em2s.Application.Observability;
 using System;
 using System.Collections.Concurrent;

@@ -6,7 +6,6 @@ using System.Linq;
 using FendaVia.Em2s.Collections;
 using FendaVia.Em2s.TimeSeries;
 using FendaVia.Em2s.Traces;
-using FendaVia.Em2s.Traces.OpenTelemetry;
 
 using Microsoft.Extensions.Logging;
 

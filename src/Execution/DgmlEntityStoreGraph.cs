@@ -80,8 +80,8 @@ namespace FendaVia.Em2s.Execution
             timeSeriesTypeProperty = graph.Properties.Add("TimeSeriesType", typeof(TimeSeriesType), "TimeSeriesType");
             afterDurationProperty = graph.Properties.Add("AfterDuration", typeof(TimeSpan), "After Duration");
             beforeDurationProperty = graph.Properties.Add("BeforeDuration", typeof(TimeSpan), "Before Duration");
-            includeBeginningDataSampleProperty = graph.Properties.Add("IncludeBeginningDataSample", typeof(TimeSpan), "Include Beginning Data Sample");
-            includeEndingDataSampleProperty = graph.Properties.Add("IncludeEndingDataSample", typeof(TimeSpan), "Include Ending Data Sample");
+            includeBeginningDataSampleProperty = graph.Properties.Add("IncludeBeginningDataSample", typeof(bool), "Include Beginning Data Sample");
+            includeEndingDataSampleProperty = graph.Properties.Add("IncludeEndingDataSample", typeof(bool), "Include Ending Data Sample");
             computeIncompleteLastPeriodProperty = graph.Properties.Add("ComputeIncompleteLastPeriod", typeof(bool), "Compute Incomplete Last Period");
             periodCalendarProperty = graph.Properties.Add("Calendar", typeof(IPeriodicCalendar), "Calendar");
             intervalsProperty = graph.Properties.Add("Intervals", typeof(string), "Intervals");

@@ -2,7 +2,6 @@ namespace FendaVia.Em2s.Execution;
 
 using System.Diagnostics.Contracts;
 using FendaVia.Em2s.TimeSeries;
-using FendaVia.Em2s.Diagnostics;
 using Lordetro.Em2s.Application.Observability;
 using FendaVia.Em2s.Traces;
 using System.Diagnostics;

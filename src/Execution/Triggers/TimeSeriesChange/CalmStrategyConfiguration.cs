@@ -1,9 +1,9 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using System.Reactive.Concurrency;
 using System.Runtime.Serialization;
 using FendaVia.Em2s.Configuration;
 namespace FendaVia.Em2s.Execution.Triggers.TimeSeriesChange;
+using System.Reactive.Concurrency;
 /// <summary>
 /// Persisted as a data contract, so renaming the class or its members changes the stored
 /// configuration shape.

@@ -1,9 +1,9 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using System.Reactive.Concurrency;
 using System.Runtime.Serialization;
 using FendaVia.Em2s.Configuration;
 namespace FendaVia.Em2s.Execution.Triggers.TimeSeriesChange;
+using System.Reactive.Concurrency;
 
 /// <summary>
 /// Persisted as a data contract; the two settings together choose between a pacing and a dropping

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Reactive;
-using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using FendaVia.Em2s.TimeSeries;
 
 namespace FendaVia.Em2s.Execution.Triggers.TimeSeriesChange;
+using System.Reactive.Concurrency;
 
 /// <summary>
 /// Fires on the first change instead of waiting for quiet, then limits the rate to at most one

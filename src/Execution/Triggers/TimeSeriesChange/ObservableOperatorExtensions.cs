@@ -1,9 +1,9 @@
 using System;
 using System.Reactive;
-using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 
 namespace FendaVia.Em2s.Execution.Triggers.TimeSeriesChange;
+using System.Reactive.Concurrency;
 
 public static class ObservableOperatorExtensions
 {

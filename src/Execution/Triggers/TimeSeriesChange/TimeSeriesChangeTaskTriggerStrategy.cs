@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive;
-using System.Reactive.Concurrency;
 using System.Reactive.Linq;
 using FendaVia.Em2s.TimeSeries;
 
 namespace FendaVia.Em2s.Execution.Triggers.TimeSeriesChange;
+using System.Reactive.Concurrency;
 
 /// <summary>
 /// Narrows the shared change stream to the given series and lets subclasses shape when the task

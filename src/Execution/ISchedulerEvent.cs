@@ -1,0 +1,13 @@
+namespace FendaVia.Em2s.Execution
+{
+    /// <summary>
+    /// Represents a named event notified to the scheduler through <see cref="IScheduler.NotifyEvent(ISchedulerEvent)"/>.
+    /// </summary>
+    public interface ISchedulerEvent
+    {
+        /// <summary>
+        /// Gets the name of the event.
+        /// </summary>
+        string Name { get; }
+    }
+}
