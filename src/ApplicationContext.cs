@@ -10,7 +10,7 @@ namespace FendaVia.Em2s
    internal class ApplicationContext : IApplicationContext
    {
       private readonly IVersionedApplicationContext versionedApplicationContext;
-      private readonly IServiceProvider serviceProvider;
+      private readonly System.IServiceProvider serviceProvider;
       /// <summary>
       /// Resolved once on first access and cached for the lifetime of this instance, so later
       /// changes to the scoped context are not picked up.
@@ -18,7 +18,7 @@ namespace FendaVia.Em2s
       private IApplicationContext innerContext;
 
       public ApplicationContext(IVersionedApplicationContext versionedApplicationContext,
-         IServiceProvider serviceProvider)
+         System.IServiceProvider serviceProvider)
       {
          this.versionedApplicationContext = versionedApplicationContext;
          this.serviceProvider = serviceProvider;

@@ -8,9 +8,9 @@ namespace FendaVia.Em2s
    /// </summary>
    internal class ConfigurationApplicationContext : IApplicationContext
    {
-      private readonly IServiceProvider serviceProvider;
+      private readonly System.IServiceProvider serviceProvider;
 
-      public ConfigurationApplicationContext(IServiceProvider serviceProvider, ConfigurationVersion version)
+      public ConfigurationApplicationContext(System.IServiceProvider serviceProvider, ConfigurationVersion version)
       {
          this.serviceProvider = serviceProvider;
          this.Version = version;

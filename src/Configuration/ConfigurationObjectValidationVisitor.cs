@@ -450,7 +450,7 @@ namespace FendaVia.Em2s.Configuration
             }
         }
 
-        private interface IValidationContext : IObjectValidationContext
+        private interface IValidationContext : IObjectValidationContext, IConfigurationVersionObjectValidationContext
         {
             IValidationContext PreviousContext
             {

@@ -22,8 +22,6 @@ using NetTopologySuite.Geometries;
 
 using Nito.AsyncEx;
 
-using FendaVia.Em2s.Configuration.Path.Search;
-using FendaVia.Em2s.Configuration.Path.Search.Properties;
 using FendaVia.Em2s.Data;
 using FendaVia.Em2s.Diagnostics;
 using FendaVia.Em2s.TimeSeries;

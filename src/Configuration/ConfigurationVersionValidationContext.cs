@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using FendaVia.Em2s.Configuration.Entities;
 using FendaVia.Em2s.Metadata;
 
 namespace FendaVia.Em2s.Configuration

@@ -1,5 +1,3 @@
-using FendaVia.Em2s.Configuration.Entities;
-
 namespace FendaVia.Em2s.Configuration
 {
     /// <summary>

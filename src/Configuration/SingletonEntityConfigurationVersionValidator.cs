@@ -1,4 +1,3 @@
-using FendaVia.Em2s.Configuration.Entities;
 using FendaVia.Em2s.Diagnostics;
 
 namespace FendaVia.Em2s.Configuration

@@ -71,7 +71,7 @@ namespace FendaVia.Em2s.Execution
 		{
 			// Lookup goes to the application itself, so any of its services is reachable, not only
 			// the cached ones.
-			return ((IServiceProvider)this.application).TryGetService(serviceType);
+			return this.application.TryGetService(serviceType);
 		}
 	}
 }

@@ -52,7 +52,7 @@ namespace FendaVia.Em2s.Execution
 		public object TryGetService(Type serviceType)
 		{
 			// Delegates to the application as service provider on every call, with no caching.
-			return ((IServiceProvider)this.Application).TryGetService(serviceType);
+			return this.Application.TryGetService(serviceType);
 		}
 	}
 }

@@ -67,7 +67,7 @@ namespace FendaVia.Em2s.Execution
 		{
 			// Falls through to the application's own lookup for any service the context does not
 			// expose.
-			return ((IServiceProvider)this.application).TryGetService(serviceType);
+			return this.application.TryGetService(serviceType);
 		}
 	}
 }

@@ -87,7 +87,7 @@ namespace FendaVia.Em2s.Execution
 		/// <inheritdoc />
 		public object TryGetService(Type serviceType)
 		{
-			return ((IServiceProvider)this.application).TryGetService(serviceType);
+			return this.application.TryGetService(serviceType);
 		}
 
 		/// <summary>Registers a background task.</summary>

@@ -1,4 +1,3 @@
-using FendaVia.Em2s.UI;
 using System.Runtime.Serialization;
 
 namespace FendaVia.Em2s.Execution;

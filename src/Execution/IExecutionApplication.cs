@@ -1,5 +1,4 @@
 using FendaVia.Em2s.Configuration;
-using FendaVia.Em2s.Json;
 using System.Collections.ObjectModel;
 using FendaVia.Em2s.Metadata;
 

@@ -3,7 +3,7 @@ using System.Threading;
 
 namespace FendaVia.Em2s.Execution
 {
-    public interface ITaskExecutionContext : System.IServiceProvider
+    public interface ITaskExecutionContext : IServiceProvider
     {
         IExecutionApplication Application { get; }
         IExecutionContext ExecutionContext { get; }

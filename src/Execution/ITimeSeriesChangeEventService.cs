@@ -1,4 +1,5 @@
 using FendaVia.Em2s.TimeSeries;
+using FendaVia.Em2s.Execution.Triggers.TimeSeriesChange;
 using System;
 
 namespace FendaVia.Em2s.Execution

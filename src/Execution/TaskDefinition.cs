@@ -111,7 +111,7 @@ namespace FendaVia.Em2s.Execution
                 var instance = workflow;
                 if (instance == null)
                 {
-                    instance = workflowFactory.Create(new TaskWorkflowCreationContext(serviceProvider));
+                    instance = workflowFactory.Create(new TaskWorkflowCreationContext(serviceProvider.ToEm2sServiceProvider()));
                 }
 
                 return instance;

@@ -1,8 +1,6 @@
 #pragma warning disable SA1602 // Enumeration items should be documented
 namespace FendaVia.Em2s.Execution
 {
-    using System;
-
     /// <summary>
     ///     Provides information to create an instance of <see cref="ITaskWorkflow"/>.
     /// </summary>

@@ -5,8 +5,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Em2s.Core.Application;
-using Em2s.Core.TimeSeries;
 using FendaVia.Em2s.Data;
 using FendaVia.Em2s.TimeSeries;
 using FendaVia.Em2s.Traces;

@@ -1,5 +1,3 @@
-using FendaVia.Em2s.UI;
-
 namespace FendaVia.Em2s.Execution
 {
     /// <summary>

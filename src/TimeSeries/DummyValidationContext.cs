@@ -1,3 +1,5 @@
+using FendaVia.Em2s.Metadata;
+
 namespace FendaVia.Em2s.TimeSeries
 {
     /// <summary>
@@ -13,5 +15,16 @@ namespace FendaVia.Em2s.TimeSeries
         }
 
         public static DummyValidationContext Instance => instance;
+
+        public IModelMetadata ModelMetadata => null;
+
+        public void AddError(ObjectValidationError error)
+        {
+        }
+
+        public object TryGetService(Type serviceType)
+        {
+            return null;
+        }
     }
 }

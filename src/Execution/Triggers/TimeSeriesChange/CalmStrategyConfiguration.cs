@@ -8,7 +8,7 @@ namespace FendaVia.Em2s.Execution.Triggers.TimeSeriesChange;
 /// Persisted as a data contract, so renaming the class or its members changes the stored
 /// configuration shape.
 /// </summary>
-[DataContract(Namespace = Em2sConstant.BaseXmlNamespace)]
+[DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
 [LocalizableDisplayName(typeof(EntitiesUIResources), nameof(EntitiesUIResources.CalmStrategyConfiguration))]
 public class CalmStrategyConfiguration : TimeSeriesChangeStrategyConfiguration
 {

@@ -9,7 +9,7 @@ namespace FendaVia.Em2s.Execution.Triggers.TimeSeriesChange;
 /// Persisted as a data contract; the two settings together choose between a pacing and a dropping
 /// timing strategy.
 /// </summary>
-[DataContract(Namespace = Em2sConstant.BaseXmlNamespace)]
+[DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
 [LocalizableDisplayName(typeof(EntitiesUIResources), nameof(EntitiesUIResources.ImmediateStrategyConfiguration))]
 public class ImmediateStrategyConfiguration : TimeSeriesChangeStrategyConfiguration
 {

@@ -7,7 +7,7 @@ namespace FendaVia.Em2s.Execution.Triggers.TimeSeriesChange;
 /// <summary>
 /// Base for persisted strategy choices; each subclass builds its runtime strategy from a context.
 /// </summary>
-[DataContract(Namespace = Em2sConstant.BaseXmlNamespace)]
+[DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
 [LocalizableDisplayName(typeof(EntitiesUIResources), nameof(EntitiesUIResources.TimeSeriesChangeStrategyConfiguration))]
 public abstract class TimeSeriesChangeStrategyConfiguration
 {
