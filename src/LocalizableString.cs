@@ -58,20 +58,24 @@ namespace FendaVia.Em2s
         /// <summary>
         /// Gets the text in the current UI culture; the key itself when the resources do not hold it.
         /// </summary>
-        public string Value
-        {
-            get
-            {
-                if (this.resourceType == null)
-                {
-                    return this.text;
-                }
+        public string Value => this.GetValue(CultureInfo.CurrentUICulture);
 
-                var manager = (ResourceManager)this.resourceType
-                    .GetProperty("ResourceManager", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
-                    ?.GetValue(null);
-                return manager?.GetString(this.resourceKey, CultureInfo.CurrentUICulture) ?? this.resourceKey;
+        /// <summary>
+        /// Gets the text in a given culture; the key itself when the resources do not hold it.
+        /// </summary>
+        /// <param name="culture">The culture.</param>
+        /// <returns>The text.</returns>
+        public string GetValue(CultureInfo culture)
+        {
+            if (this.resourceType == null)
+            {
+                return this.text;
             }
+
+            var manager = (ResourceManager)this.resourceType
+                .GetProperty("ResourceManager", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)
+                ?.GetValue(null);
+            return manager?.GetString(this.resourceKey, culture) ?? this.resourceKey;
         }
 
         /// <summary>

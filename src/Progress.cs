@@ -6,6 +6,11 @@ namespace FendaVia.Em2s
     public class Progress : IProgress
     {
         /// <summary>
+        /// Gets a progress that ignores what is reported.
+        /// </summary>
+        public static IProgress None { get; } = new NoProgress();
+
+        /// <summary>
         /// Gets the last value reported, from 0 to 1.
         /// </summary>
         public decimal Value { get; private set; }
@@ -26,6 +31,16 @@ namespace FendaVia.Em2s
             if (operation != null)
             {
                 this.Operation = operation;
+            }
+        }
+
+        /// <summary>
+        /// A progress that ignores what is reported.
+        /// </summary>
+        private sealed class NoProgress : IProgress
+        {
+            public void Report(decimal? value, string operation)
+            {
             }
         }
     }

@@ -849,7 +849,7 @@ public sealed class ConfigurationVersionManager : IConfigurationVersionManager, 
                     entitiesLoadingProgress.Report(0, ConfigurationUIResources.LoadingEntities);
 
                     entities = new ReadOnlyEntitySet(
-                        repository.Get(new Data.ObjectCriteria()).Cast<EntityBase>(),
+                        repository.Get(new ObjectCriteria()).Cast<EntityBase>(),
                         configuration);
 
                     this.log.LogDebug(ConfigurationResources.ConfigurationVersionManagerEntitiesLoaded, currentVersion.Name, currentVersion.Id);

@@ -213,7 +213,7 @@ namespace FendaVia.Em2s.Execution
 
                 // A workflow that returns normally after cancellation was requested still counts
                 // as Canceled.
-                status = taskContextExecution.CancellationToken.IsCancellationRequested ? TaskInstanceStatus.Canceled : TaskInstanceStatus.Done;
+                status = taskContextExecution.CancellationToken.IsCancellationRequested ? TaskInstanceStatus.Canceled : TaskInstanceStatus.Completed;
             }
             catch (OperationCanceledException )
             {
