@@ -4,6 +4,7 @@ using System.Threading;
 
 using FendaVia.Em2s.Collections;
 using FendaVia.Em2s.TimeSeries;
+using FendaVia.Em2s.TimeSeries.DataContainers;
 using FendaVia.Em2s.TimeSeries.ForecastData;
 using FendaVia.Em2s.Traces;
 

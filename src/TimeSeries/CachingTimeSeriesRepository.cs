@@ -3,6 +3,7 @@ namespace FendaVia.Em2s.TimeSeries
 	using Execution;
 	using Diagnostics;
 	using Collections;
+	using DataContainers;
 	using System;
 	using System.Collections.Concurrent;
 	using System.Collections.Generic;

@@ -9,7 +9,7 @@ namespace FendaVia.Em2s.TimeSeries;
 /// The type of data contained in the <see cref="TimeSeries{TValue}"/> configured by
 /// the derived compute method.
 /// </typeparam>
-[DataContract(Namespace = DataContractNamespace.Common, Name = "ComputeMethodBase{0}")]
+[DataContract(Namespace = Em2sConstants.Em2sXmlNamespace, Name = "ComputeMethodBase{0}")]
 public abstract class ComputeMethodBase<TValue> : ComputeMethodBase
 {
     internal ComputeMethodBase()

@@ -25,7 +25,7 @@ namespace FendaVia.Em2s.TimeSeries;
 /// </list>
 /// </para>
 /// </summary>
-[DataContract(Namespace = DataContractNamespace.Common, Name = "ComputeMethodBase")]
+[DataContract(Namespace = Em2sConstants.Em2sXmlNamespace, Name = "ComputeMethodBase")]
 public abstract class ComputeMethodBase : IContextualValidatableObject, IConfigurationVersionValidatableObject, ITimeSeriesObject
 {
     /// <summary>

@@ -6,7 +6,7 @@ namespace FendaVia.Em2s.TimeSeries;
 /// <summary>
 /// One input and output pair of a conversion.
 /// </summary>
-[DataContract(Name = "ConversionElement", Namespace = DataContractNamespace.Common)]
+[DataContract(Name = "ConversionElement", Namespace = Em2sConstants.Em2sXmlNamespace)]
 [LocalizableDisplayName(typeof(EntitiesResources), "ConversionElement")]
 public class ConversionElement
 {

@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 
 namespace FendaVia.Em2s.TimeSeries
 {
-    [DataContract(Namespace = ServiceContractHelper.NamespaceUri)]
+    [DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
     [LocalizableDisplayName(typeof(TimeSeriesUIResources), "FaultIndicator")]
     public class FaultIndicator
     {

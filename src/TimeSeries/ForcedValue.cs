@@ -7,7 +7,7 @@ namespace FendaVia.Em2s.TimeSeries
     /// </summary>
     /// <typeparam name="T">The type of the value.</typeparam>
     [DataContract(Name = "ForcedValueOf{0}",
-        Namespace = ServiceContractHelper.NamespaceUri)]
+        Namespace = Em2sConstants.Em2sXmlNamespace)]
     public sealed class ForcedValue<T>
     {
         [DataMember(Name = "Value")]

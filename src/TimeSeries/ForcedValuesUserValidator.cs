@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 namespace FendaVia.Em2s.TimeSeries
 {
     [DataContract(Name = "ForcedValuesUserValidatorOf{0}",
-        Namespace = ServiceContractHelper.NamespaceUri)]
+        Namespace = Em2sConstants.Em2sXmlNamespace)]
     [LocalizableDisplayName(typeof(TimeSeriesUIResources), "ForcedValuesUserValidator")]
     public class ForcedValuesUserValidator<TValue> : UserValidatorBase<TValue>
     {

@@ -6,7 +6,7 @@ namespace FendaVia.Em2s.TimeSeries
     /// <summary>
     /// Represents the base interface for all time series.
     /// </summary>
-    public interface ITimeSeriesBase : IEntityBase, IIdentifiable<Guid>, IVersionableObject
+    public interface ITimeSeriesBase : IEntityBase, IIdentifiable<Guid>, IVersionableObject, ITimeSeries
     {
         /// <summary>
         /// Gets the source configuration.

@@ -8,7 +8,7 @@ namespace FendaVia.Em2s.TimeSeries;
 /// <typeparam name="TValue">
 /// The type of value computed by this method.
 /// </typeparam>
-[DataContract(Namespace = DataContractNamespace.Common, Name = "InstantComputeMethodBase{0}")]
+[DataContract(Namespace = Em2sConstants.Em2sXmlNamespace, Name = "InstantComputeMethodBase{0}")]
 public abstract class InstantComputeMethodBase<TValue> : ComputeMethodBase<TValue>
 {
     /// <summary>

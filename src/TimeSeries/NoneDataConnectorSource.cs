@@ -7,7 +7,7 @@ namespace FendaVia.Em2s.TimeSeries
     /// Provides the functionnality for "none" data connector source.
     /// </summary>
     [ExcludeFromCodeCoverage]
-    [DataContract(Namespace = Em2sNamespaces.Default)]
+    [DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
     [LocalizableDisplayName(typeof(TimeSeriesResources), "NoneDataConnectorSource")]
     public class NoneDataConnectorSource : TimeSeriesSource<double>
     {

@@ -4,8 +4,6 @@ namespace FendaVia.Em2s.TimeSeries
     using System.Diagnostics.CodeAnalysis;
     using FendaVia.Em2s.Configuration;
     using FendaVia.Em2s.Diagnostics;
-    using FendaVia.Em2s.Diagnostics.Tracing;
-    using FendaVia.Em2s.Persistence;
 
     /// <summary>
     /// Holds the settings for recomputing periodic results: whether recomputation is forced, and

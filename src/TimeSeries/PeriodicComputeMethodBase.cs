@@ -3,13 +3,12 @@ namespace FendaVia.Em2s.TimeSeries
     using System;
     using System.Runtime.Serialization;
     using FendaVia.Em2s.Configuration;
-    using FendaVia.Em2s.Persistence;
 
     /// <summary>
     /// Defines a base class for a periodic time computable method.
     /// </summary>
     /// <typeparam name="TValue">The type of the values</typeparam>
-    [DataContract(Name = "PeriodicComputeMethodBase{0}", Namespace = EntityAttributes.Em2sNamespace)]
+    [DataContract(Name = "PeriodicComputeMethodBase{0}", Namespace = Em2sConstants.Em2sXmlNamespace)]
     public abstract class PeriodicComputeMethodBase<TValue> : ComputeMethodBase<TValue>, IPeriodicComputeMethod
     {
         /// <summary>

@@ -9,8 +9,6 @@ namespace FendaVia.Em2s.TimeSeries
     using FendaVia.Em2s.Configuration;
     using FendaVia.Em2s.DataAnnotations;
     using FendaVia.Em2s.Diagnostics;
-    using FendaVia.Em2s.Diagnostics.Tracing;
-    using FendaVia.Em2s.Persistence;
     using Contract = System.Diagnostics.Contracts.ContractReboot;
 
     [SuppressMessage("Style", "IDE1006:Naming Styles", Justification = "Explicit interface implementation")]

@@ -7,8 +7,6 @@ namespace FendaVia.Em2s.TimeSeries
     using FendaVia.Em2s.Configuration;
     using FendaVia.Em2s.DataAnnotations;
     using FendaVia.Em2s.Diagnostics;
-    using FendaVia.Em2s.Diagnostics.Tracing;
-    using FendaVia.Em2s.Persistence;
 
     /// <summary>
     /// Defines the input window configuration coming for a time series input for the compute method.

@@ -9,7 +9,7 @@ namespace FendaVia.Em2s.TimeSeries;
 /// Represents the <see cref="ScalarTimeSeries"/> compute method that computes the aggregation of a given
 /// input time series. The aggregation is performed for the same time as the computed one.
 /// </summary>
-[DataContract(Namespace = DataContractNamespace.Common, Name = "ScalarAggregation")]
+[DataContract(Namespace = Em2sConstants.Em2sXmlNamespace, Name = "ScalarAggregation")]
 [LocalizableDisplayName(typeof(TimeSeriesUIResources), "ScalarAggregation")]
 [Metadata.MetadataTag("ac:generic")]
 [Metadata.MetadataTag("ac:time-based")]

@@ -9,7 +9,7 @@ namespace FendaVia.Em2s.TimeSeries
     /// Flags a flat-lining signal. A sample fails when the value has stayed within MinVariation of
     /// a reference value for longer than MaxTimeSpan.
     /// </summary>
-    [DataContract(Namespace = ServiceContractHelper.NamespaceUri)]
+    [DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
     [LocalizableDisplayName(typeof(TimeSeriesUIResources), "ScalarDeadbandValidator")]
     public class ScalarDeadbandValidator : ValidatorBase<double>
     {

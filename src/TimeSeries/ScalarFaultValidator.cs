@@ -10,7 +10,7 @@ namespace FendaVia.Em2s.TimeSeries
     /// Compares the latest sample before the validated time on each indicator's series with that
     /// indicator's value.
     /// </summary>
-    [DataContract(Namespace = ServiceContractHelper.NamespaceUri)]
+    [DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
     [LocalizableDisplayName(typeof(TimeSeriesUIResources), "ScalarFaultValidator")]
     public class ScalarFaultValidator : ValidatorBase<double>
     {

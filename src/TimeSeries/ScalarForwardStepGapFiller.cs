@@ -8,7 +8,7 @@ namespace FendaVia.Em2s.TimeSeries
     /// <summary>
     /// Provides the functionnality to fill scalar gaps using forward step method.
     /// </summary>
-    [DataContract(Namespace = Em2sNamespaces.Default)]
+    [DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
     [LocalizableDisplayName(typeof(TimeSeriesUIResources), "ScalarForwardStepGapFiller")]
     public class ScalarForwardStepGapFiller : GapFillerBase<double>
     {

@@ -9,7 +9,7 @@ namespace FendaVia.Em2s.TimeSeries
     /// <summary>
     /// Provides the functionnality to fill gaps using linear interpolation method.
     /// </summary>
-    [DataContract(Namespace = Em2sNamespaces.Default)]
+    [DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
     [LocalizableDisplayName(typeof(TimeSeriesUIResources), "ScalarLinearInterpolationGapFiller")]
     public class ScalarLinearInterpolationGapFiller : GapFillerBase<double>
     {

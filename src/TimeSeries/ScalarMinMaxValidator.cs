@@ -20,7 +20,7 @@ namespace FendaVia.Em2s.TimeSeries
   /// </summary>
   /// <threadsafety static="true" instance="false"/>
   [ LocalizableDisplayName( typeof( TimeSeriesUIResources ), nameof( TimeSeriesUIResources.ScalarMinMaxValidator ) ) ]
-  [ DataContract( Namespace = ConfigurationVersions.Version100Namespace ) ]
+  [ DataContract( Namespace = Em2sConstants.Em2sXmlNamespace ) ]
   public class ScalarMinMaxValidator : ValidatorBase<Double>
   {
     #region Constructor

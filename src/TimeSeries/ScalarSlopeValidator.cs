@@ -29,7 +29,7 @@ namespace FendaVia.Em2s.TimeSeries
   /// </summary>
   /// <threadsafety static="true" instance="false"/>
   [ LocalizableDisplayName( typeof( TimeSeriesUIResources ), nameof( TimeSeriesUIResources.ScalarSlopeValidator ) ) ]
-  [ DataContract( Namespace = ConfigurationVersions.Version100Namespace ) ]
+  [ DataContract( Namespace = Em2sConstants.Em2sXmlNamespace ) ]
   public class ScalarSlopeValidator : ValidatorBase< Double >
   {
     #region Constructor

@@ -11,15 +11,13 @@ namespace FendaVia.Em2s.TimeSeries
     using FendaVia.Em2s.Configuration;
     using FendaVia.Em2s.DataAnnotations;
     using FendaVia.Em2s.Diagnostics;
-    using FendaVia.Em2s.Diagnostics.Tracing;
-    using FendaVia.Em2s.Persistence;
 
     #region Conversion
 
     /// <summary>
     /// Defines a time series table conversion.
     /// </summary>
-    [DataContract(Name = "ScalarTableConversion", Namespace = EntityAttributes.Em2sNamespace)]
+    [DataContract(Name = "ScalarTableConversion", Namespace = Em2sConstants.Em2sXmlNamespace)]
     [LocalizableDisplayName(typeof(TimeSeriesUIResources), "ScalarTableConversion")]
     public class ScalarTableConversion : InstantaneousComputeMethodBase<double>
     {

@@ -7,7 +7,7 @@ namespace FendaVia.Em2s.TimeSeries
     /// <summary>
     /// Represents scalar time series.
     /// </summary>
-    [DataContract(Namespace = Em2sNamespaces.Default)]
+    [DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
     [LocalizableDisplayName(typeof(TimeSeriesUIResources), "ScalarTimeSeries")]
     public class ScalarTimeSeries : TimeSeriesBase<double>
     {

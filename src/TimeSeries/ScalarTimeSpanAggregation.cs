@@ -9,7 +9,7 @@ namespace FendaVia.Em2s.TimeSeries;
 /// time series. The aggregation is performed for each time span computed by <see cref="TimeSpan"/>, <paramref name="time"/>
 /// and <see cref="TimeSpanType.Absolute"/>.
 /// </summary>
-[DataContract(Namespace = DataContractNamespace.Common, Name = "ScalarTimeSpanAggregation")]
+[DataContract(Namespace = Em2sConstants.Em2sXmlNamespace, Name = "ScalarTimeSpanAggregation")]
 [LocalizableDisplayName(typeof(TimeSeriesUIResources), "ScalarTimeSpanAggregation")]
 [Metadata.MetadataTag("ac:generic")]
 [Metadata.MetadataTag("ac:time-based")]

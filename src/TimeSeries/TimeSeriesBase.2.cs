@@ -12,6 +12,7 @@ using Microsoft.Extensions.Configuration;
 using FendaVia.Em2s.Configuration;
 using FendaVia.Em2s.Execution;
 using FendaVia.Em2s.TimeSeries.ForecastData;
+using FendaVia.Em2s.TimeSeries.DataContainers;
 using FendaVia.Em2s.Collections;
 using FendaVia.Em2s.TimeSeries.Dependencies;
 using Contract = System.Diagnostics.Contracts.ContractReboot;
@@ -22,7 +23,7 @@ namespace FendaVia.Em2s.TimeSeries
     /// <summary>
     /// TimeSeries containing samples of type <typeparamref name="TValue"/>.
     /// </summary>
-    [DataContract(Name = "TimeSeriesBaseOf{0}", Namespace = XmlHelper.Em2SNamespace)]
+    [DataContract(Name = "TimeSeriesBaseOf{0}", Namespace = Em2sConstants.Em2sXmlNamespace)]
     public abstract class TimeSeriesBase<TValue> : TimeSeriesBase, ITimeSeries<TValue>
     {
         /// <summary>
@@ -1550,7 +1551,7 @@ namespace FendaVia.Em2s.TimeSeries
             // The gap filler receives the merged input view built above, so it sees this series'
             // current candidate values instead of the stored ones; without the two replacements it
             // would reconstruct from stale data.
-            var replacementSamples = targetGapFiller.GapFillInternal(inputDataSamples, new DataSamplesGapFilling<TValue>(dataSamples.ToArray(), intervalTime)).ToList();
+            var replacementSamples = targetGapFiller.GapFillInternal(inputDataSamples, new DataSamplesGapFilling<TValue>(dataSamples.ToArray(), intervalTime), DummyGapFillingContext.Instance).ToList();
 #pragma warning restore CS0612 // Type or member is obsolete
 
             if (replacementSamples?.Count > 0)
@@ -1590,7 +1591,7 @@ namespace FendaVia.Em2s.TimeSeries
             }
         }
 
-        [DataContract(Namespace = XmlHelper.Em2SNamespace)]
+        [DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
         private sealed class CodedInstantComputeMethodBase : InstantComputeMethodBase<TValue>
         {
             private readonly CodedInstantComputeMethod<TValue> instantComputeMethod;
@@ -1643,7 +1644,7 @@ namespace FendaVia.Em2s.TimeSeries
             }
         }
 
-        [DataContract(Namespace = XmlHelper.Em2SNamespace)]
+        [DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
         private sealed class CodedPeriodicComputeMethodBase : PeriodicComputeMethodBase<TValue>
         {
             private readonly CodedPeriodicComputeMethod<TValue> periodicComputeMethod;

@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
+using FendaVia.Em2s.TimeSeries.DataContainers;
 namespace FendaVia.Em2s.TimeSeries
 {
     public static class TimeSeriesDataContainerManagerExtensions

@@ -1,6 +1,7 @@
 #pragma warning disable CA1062
 namespace FendaVia.Em2s.TimeSeries;
 
+using FendaVia.Em2s.Execution;
 using FendaVia.Em2s.TimeSeries.ForecastData;
 
 /// <summary>

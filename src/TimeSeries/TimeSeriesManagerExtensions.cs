@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using FendaVia.Em2s.Execution;
+using FendaVia.Em2s.TimeSeries.DataContainers;
 
 using FendaVia.Em2s.Diagnostics;
 using Contract = System.Diagnostics.Contracts.ContractReboot;

@@ -3,6 +3,7 @@ namespace FendaVia.Em2s.TimeSeries
 {
     using System;
     using Microsoft.Extensions.Options;
+    using FendaVia.Em2s.Execution;
 
     /// <summary>
     ///     Provides extension methods for <see cref="IServiceCollection"/> to create and configure <see cref="ITimeSeriesManager"/>.

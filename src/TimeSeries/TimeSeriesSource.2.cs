@@ -6,20 +6,17 @@ using System.Threading;
 using System.Threading.Tasks;
 using Collections;
 using Configuration;
-using ExecutionEngine;
-using ExecutionEngine.Tasks;
-using FeatureManagement;
-using Diagnostics.CodeAnalysis;
+using Microsoft.FeatureManagement;
+using System.Diagnostics.CodeAnalysis;
+using System.Diagnostics.Contracts;
 using Execution;
 using TimeSeries.ForecastData;
-using Linq;
-using Serialization;
 
 /// <summary>
 /// Represents a time series source that provides a default value to a <see cref="TimeSeries{TValue}"/>.
 /// </summary>
 /// <typeparam name="TValue">The type of the time series values.</typeparam>
-[DataContract(Name = TimeSeriesResources.TimeSeriesSource, Namespace = KnownNamespaces.Em2sSerializationNamespace)]
+[DataContract(Name = "TimeSeriesSourceOf{0}", Namespace = Em2sConstants.Em2sXmlNamespace)]
 public abstract class TimeSeriesSource<TValue> : TimeSeriesSource
 {
     /// <summary>

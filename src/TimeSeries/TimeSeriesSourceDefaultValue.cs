@@ -6,7 +6,7 @@ using Configuration;
 /// <summary>
 /// Represents the default value of a time series source.
 /// </summary>
-[DataContract(Name = TimeSeriesResources.TimeSeriesSourceDefaultValue, Namespace = Serialization.KnownNamespaces.Em2sSerializationNamespace)]
+[DataContract(Name = "TimeSeriesSourceDefaultValueOf{0}", Namespace = Em2sConstants.Em2sXmlNamespace)]
 [LocalizableDisplayName(typeof(TimeSeriesUIResources), nameof(TimeSeriesUIResources.DefaultSample))]
 public sealed class TimeSeriesSourceDefaultValue<TValue>
 {

@@ -13,7 +13,7 @@ namespace FendaVia.Em2s.TimeSeries
     /// <summary>
     /// Represents a source of data samples entered by users.
     /// </summary>
-    [DataContract(Namespace = ServiceContractHelper.NamespaceUri)]
+    [DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
     [LocalizableDisplayName(typeof(TimeSeriesUIResources), "UserInputTimeSeriesSource")]
     public class UserInputTimeSeriesSource : TimeSeriesSource<double>
     {

@@ -10,7 +10,7 @@ namespace FendaVia.Em2s.TimeSeries
     /// seconds. The state advances with the clock from its default to InProgress to Completed,
     /// unless canceled.
     /// </summary>
-    [DataContract(Name = "UserValidatorBase{0}", Namespace = ServiceContractHelper.NamespaceUri)]
+    [DataContract(Name = "UserValidatorBase{0}", Namespace = Em2sConstants.Em2sXmlNamespace)]
     public abstract class UserValidatorBase<TValue> : IObjectBase
     {
         private DateTime endTime;

@@ -31,7 +31,7 @@ namespace FendaVia.Em2s.TimeSeries
   /// nécessaire que cet appel soit fait en premier et ce, de façon générale.</para>
   /// </summary>
   /// <threadsafety static="true" instance="false"/>
-  [DataContract( Name = "ValidatorBaseOf{0}", Namespace = ConfigurationVersions.Version100Namespace )]
+  [DataContract( Name = "ValidatorBaseOf{0}", Namespace = Em2sConstants.Em2sXmlNamespace )]
   public abstract class ValidatorBase< TValue > : ValidatorBase, IValidator, ITimeSeriesObject, IDataSampleCacheObject< TValue >, IContextualValidatableObject, IConfigurationVersionValidatableObject
   {
     #region Fields
@@ -381,7 +381,7 @@ namespace FendaVia.Em2s.TimeSeries
   /// <summary>
   /// Classe de base non typée pour les validateurs de séries temporelles.
   /// </summary>
-  [DataContract( Name = "ValidatorBase", Namespace = ConfigurationVersions.Version100Namespace )]
+  [DataContract( Name = "ValidatorBase", Namespace = Em2sConstants.Em2sXmlNamespace )]
   public abstract class ValidatorBase
   {
     #region Constructors

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using FendaVia.Em2s.TimeSeries;
+using FendaVia.Em2s.TimeSeries.DataContainers;
 
 namespace FendaVia.Em2s.TimeSeries.ForecastData
 {

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using FendaVia.Em2s.TimeSeries;
+using FendaVia.Em2s.TimeSeries.DataContainers;
 
 namespace FendaVia.Em2s.TimeSeries.ForecastData
 {
