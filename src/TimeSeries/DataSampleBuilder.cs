@@ -137,6 +137,17 @@ namespace FendaVia.Em2s.TimeSeries
         }
 
         /// <summary>
+        /// Sets the time at which the data sample was stored; used by the stores.
+        /// </summary>
+        /// <param name="updatedTime">The time at which the data sample was stored, or <see langword="null"/>.</param>
+        /// <returns>This builder.</returns>
+        internal DataSampleBuilder<TValue> WithUpdatedTime(DateTime? updatedTime)
+        {
+            this.updatedTime = updatedTime;
+            return this;
+        }
+
+        /// <summary>
         /// Builds the data sample from the parts set so far.
         /// </summary>
         /// <returns>The data sample.</returns>

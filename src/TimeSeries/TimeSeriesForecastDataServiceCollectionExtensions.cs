@@ -30,6 +30,7 @@ public static class TimeSeriesForecastDataServiceCollectionExtensions
         // The time series manager registers this same contract too. When both are added, which
         // registration wins depends on how IEntityStoreServiceRegistration handles duplicates.
         configuration.RegisterEntityStoreService<ITimeSeriesDataContainerManager, TimeSeriesDataContainerManager>();
+        configuration.RegisterEntityStoreService<ITimeSeriesForecastDataRepositoryManager, MemoryTimeSeriesForecastDataRepositoryManager>();
 
         return new TimeSeriesForecastDataManagerBuilder(configuration);
     }

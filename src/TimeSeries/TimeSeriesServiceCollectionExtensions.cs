@@ -26,6 +26,7 @@ namespace FendaVia.Em2s.TimeSeries
             configuration.RegisterEntityStoreService<ITimeSeriesManager, T>();
             // This is the same container contract that the forecast data manager registers.
             configuration.RegisterEntityStoreService<ITimeSeriesDataContainerManager, TimeSeriesDataContainerManager>();
+            configuration.RegisterEntityStoreService<ITimeSeriesRepositoryManager, MemoryTimeSeriesRepositoryManager>();
 
             return new TimeSeriesManagerBuilder(configuration);
         }
