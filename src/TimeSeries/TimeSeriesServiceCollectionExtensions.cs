@@ -3,6 +3,7 @@ namespace FendaVia.Em2s.TimeSeries
 {
     using System;
     using Microsoft.Extensions.Options;
+    using FendaVia.Em2s.Execution;
 
     /// <summary>
     ///     Provides extension methods for <see cref="IServiceCollection"/> to create and configure <see cref="ITimeSeriesManager"/>.
@@ -25,6 +26,7 @@ namespace FendaVia.Em2s.TimeSeries
             configuration.RegisterEntityStoreService<ITimeSeriesManager, T>();
             // This is the same container contract that the forecast data manager registers.
             configuration.RegisterEntityStoreService<ITimeSeriesDataContainerManager, TimeSeriesDataContainerManager>();
+            configuration.RegisterEntityStoreService<ITimeSeriesRepositoryManager, MemoryTimeSeriesRepositoryManager>();
 
             return new TimeSeriesManagerBuilder(configuration);
         }
