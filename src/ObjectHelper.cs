@@ -91,12 +91,12 @@ namespace FendaVia.Em2s
         /// </summary>
         /// <param name="obj">The object to search for references.</param>
         /// <returns>A collection of references. It does not imply that all references are not null, they could also be uninitialized.</returns>
-        public static EntityReferenceProperty[] GetEntityReferences(IObjectBase obj, IObjectVisitorContext context)
+        public static EntityReferenceProperty[] GetEntityReferences(this IObjectBase obj, IObjectVisitorContext visitorContext)
         {
             ValidationHelper.IsNotNull(obj, nameof(obj));
-            ValidationHelper.IsNotNull(context, nameof(context));
+            ValidationHelper.IsNotNull(visitorContext, nameof(visitorContext));
 
-            return EntityReferenceVisitor.GetEntityReferences(obj, context);
+            return EntityReferenceVisitor.GetEntityReferences(obj, visitorContext);
         }
 
         /// <summary>
@@ -170,14 +170,14 @@ namespace FendaVia.Em2s
         /// The others will be recursively searched for.
         /// </summary>
         /// <param name="object">The object to search embedded entities in.</param>
-        /// <param name="context">The context.</param>
+        /// <param name="visitorContext">The context.</param>
         /// <returns>A colelction of embedded entities.</returns>
-        public static IEnumerable<EmbeddedEntityProperty> GetEmbeddedEntities(IObjectBase @object, IObjectVisitorContext context)
+        public static IEnumerable<EmbeddedEntityProperty> GetEmbeddedEntities(this IObjectBase @object, IObjectVisitorContext visitorContext)
         {
             ValidationHelper.IsNotNull(@object, nameof(@object));
-            ValidationHelper.IsNotNull(context, nameof(context));
+            ValidationHelper.IsNotNull(visitorContext, nameof(visitorContext));
 
-            return EmbeddedEntityVisitor.GetEmbeddedEntities(@object, context);
+            return EmbeddedEntityVisitor.GetEmbeddedEntities(@object, visitorContext);
         }
 
         /// <summary>

@@ -72,7 +72,7 @@ namespace FendaVia.Em2s.Data
 
 						// Only string properties accept operators other than Equal; any other
 						// operator on a non-string property throws.
-						if (!TypeHelper.IsString(property.PropertyType) && propertyCriteria.Operator != ObjectPropertyOperator.Equal)
+						if (!TypeHelper.IsString(property.PropertyType) && propertyCriteria.Operator != ObjectPropertyOperatorCriteria.Equal)
 						{
 							throw new ArgumentException(StringHelper.FormatCurrentCulture(DataResources.OperatorNotSupported, propertyCriteria.Operator, property.PropertyType, propertyCriteria.Name), "criteria");
 						}
@@ -379,7 +379,7 @@ namespace FendaVia.Em2s.Data
 			if (objectReferenceInDatabase.Object != @object)
 			{
 				ObjectComparer comparer = new ObjectComparer(new ObjectComparerOptions());
-				ObjectComparisonResult comparisionResult = comparer.Compare(objectReferenceInDatabase.Object, @object, this.context.ObjectVisitorContext);
+				ObjectComparerResults comparisionResult = comparer.Compare(objectReferenceInDatabase.Object, @object, this.context.ObjectVisitorContext);
 				if (!comparisionResult.AreEqual)
 				{
 					// Apply values

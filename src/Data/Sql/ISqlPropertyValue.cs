@@ -18,7 +18,7 @@ namespace FendaVia.Em2s.Data.Sql
         /// <summary>
         /// Sets Collection and Index together; the index may be null.
         /// </summary>
-        void AttachToCollection(SqlPropertyCollectionValue collection, int? index);
+        void AttachToCollection(SqlPropertyCollectionValue collection, int? index = null);
         TResult Accept<TResult>(ISqlPropertyValueVisitor<TResult> visitor);
         /// <summary>
         /// A hash of the value, for comparing values without looking at their contents.

@@ -156,7 +156,7 @@ internal sealed class SqlObjectRepositoryProvider : IObjectRepositoryProvider, I
         var originalObject = this.Get(@object.Id);
         if (originalObject == null)
         {
-            throw new ObjectNotFoundException(StringHelper.FormatCurrentCulture(SqlResources.ObjectForUpdateNotFound, @object.Id));
+            throw new ObjectNotFoundException(StringHelper.FormatCurrentCulture(SqlResources.ObjectForUpdateNotFound, @object.Id, context.RepositoryContext.ConfigurationVersionId));
         }
 
         var differies = SqlObjectComparer.GetDifferences(newObject, originalObject, context.CommandBuilder);
@@ -176,7 +176,7 @@ internal sealed class SqlObjectRepositoryProvider : IObjectRepositoryProvider, I
         var originalObject = this.Get(@object.Id);
         if (originalObject == null)
         {
-            throw new ObjectNotFoundException(StringHelper.FormatCurrentCulture(SqlResources.ObjectForDeletionNotFound, @object.Id));
+            throw new ObjectNotFoundException(StringHelper.FormatCurrentCulture(SqlResources.ObjectForDeletionNotFound, @object.Id, context.RepositoryContext.ConfigurationVersionId));
         }
 
         // Comparing null against the stored object makes every stored row come out as a delete.
@@ -281,7 +281,7 @@ internal sealed class SqlObjectRepositoryProvider : IObjectRepositoryProvider, I
         {
             if (command.Execute(this.currentTransaction) < 1)
             {
-                throw new InvalidOperationException(SqlResources.CommandExecutionError);
+                throw new InvalidOperationException(StringHelper.FormatCurrentCulture(SqlResources.CommandExecutionError, command.GetType().Name));
             }
         }
     }

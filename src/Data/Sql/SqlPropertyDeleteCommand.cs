@@ -112,8 +112,8 @@ namespace FendaVia.Em2s.Data.Sql
                     [SqlObjectTableDescription.Instance.EndConfigurationVersionIdColumn] = new SqlColumnValue(SqlObjectTableDescription.Instance.EndConfigurationVersionIdColumn, DbType.Int32, context.ConfigurationVersionId),
                     [SqlUserObjectTableDescription.Instance.ConflictedColumn] = new SqlColumnValue(SqlUserObjectTableDescription.Instance.ConflictedColumn, DbType.Boolean, false),
                     [SqlUserObjectTableDescription.Instance.FromAutoConfigColumn] = new SqlColumnValue(SqlUserObjectTableDescription.Instance.FromAutoConfigColumn, DbType.Boolean, context.FromAutoConfiguration)
-                }
-                );
+                },
+                GetWhereValues(property, value, SqlPropertyTableDescription.Instance).ToArray());
 
             builder.WriteLine();
             builder.Unindent();

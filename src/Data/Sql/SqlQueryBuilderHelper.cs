@@ -867,6 +867,11 @@ internal static class SqlQueryBuilderHelper
                 null,
                 PrecisionValue,
                 ScaleValue);
+
+            yield return new SqlColumnValue(
+                SqlPropertyTableDescription.Instance.StringValueColumn,
+                DbType.String,
+                null);
         }
 
         public IEnumerable<SqlColumnValue> Visit(SqlPropertyDateTimeValue value)
