@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
+using FendaVia.Em2s.DataAnnotations;
 
 #nullable enable
 

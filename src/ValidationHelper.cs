@@ -266,6 +266,22 @@ namespace FendaVia.Em2s
         #region Comparisons
 
         /// <summary>
+        /// Checks that a value differs from a refused value.
+        /// </summary>
+        /// <typeparam name="T">The type of the compared values.</typeparam>
+        /// <param name="value">The value to check.</param>
+        /// <param name="refused">The refused value.</param>
+        /// <param name="paramName">The name of the checked parameter.</param>
+        /// <exception cref="ArgumentException"><paramref name="value"/> equals <paramref name="refused"/>.</exception>
+        public static void AreNotEqual<T>(this T value, T refused, [CallerArgumentExpression(nameof(value))] string paramName = null)
+        {
+            if (EqualityComparer<T>.Default.Equals(value, refused))
+            {
+                throw new ArgumentException(string.Format(CultureInfo.CurrentCulture, "The value must not be {0}.", refused), paramName);
+            }
+        }
+
+        /// <summary>
         /// Checks that a value is strictly greater than a bound.
         /// </summary>
         /// <typeparam name="T">The type of the compared values.</typeparam>

@@ -4,6 +4,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Runtime.Serialization;
 using FendaVia.Em2s.Configuration;
+using FendaVia.Em2s.DataAnnotations;
 using FendaVia.Em2s.TimeSeries;
 using FendaVia.Em2s.TimeSeries.ComputeMethods;
 

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
 using FendaVia.Em2s.Configuration;
+using FendaVia.Em2s.DataAnnotations;
 namespace FendaVia.Em2s.Execution.Triggers.TimeSeriesChange;
 using System.Reactive.Concurrency;
 /// <summary>

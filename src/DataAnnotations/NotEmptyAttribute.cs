@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.ComponentModel.DataAnnotations;
 
-namespace FendaVia.Em2s
+namespace FendaVia.Em2s.DataAnnotations
 {
     /// <summary>
     /// Requires a text, a collection or an entity reference that is not empty.

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 
-namespace FendaVia.Em2s
+namespace FendaVia.Em2s.DataAnnotations
 {
     /// <summary>
     /// Requires a time span greater than zero, or not less than zero when <see cref="AllowZero"/> is set.

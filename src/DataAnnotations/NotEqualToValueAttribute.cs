@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 
-namespace FendaVia.Em2s
+namespace FendaVia.Em2s.DataAnnotations
 {
     /// <summary>
     /// Refuses one given value.

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 
-namespace FendaVia.Em2s
+namespace FendaVia.Em2s.DataAnnotations
 {
     /// <summary>
     /// Requires a value not less than the value of another property of the same object; a missing value on either side passes.
