@@ -16,6 +16,16 @@ namespace FendaVia.Em2s
         }
 
         /// <summary>
+        /// Reports the name of the current step, keeping the value.
+        /// </summary>
+        /// <param name="progress">The progress.</param>
+        /// <param name="operation">The name of the current step.</param>
+        public static void Report(this IProgress progress, string operation)
+        {
+            progress?.Report(null, operation);
+        }
+
+        /// <summary>
         /// Reports the progress as a number of steps done.
         /// </summary>
         /// <param name="progress">The progress.</param>

@@ -1,12 +1,17 @@
 namespace FendaVia.Em2s.ComputeMethods
 {
     /// <summary>
-    /// None is zero, the value an unset policy takes.
+    /// None is zero, the value an unset policy takes. Never, OnlyWhenBeginSampleIsMissing and
+    /// AlwaysGetExistingEvenWhenAfterStartTime are the names some callers give None,
+    /// WhenNoSampleAtStartTime and Always.
     /// </summary>
     public enum PreviousSampleQueryPolicy
     {
         None,
         WhenNoSampleAtStartTime,
-        Always
+        Always,
+        Never = None,
+        OnlyWhenBeginSampleIsMissing = WhenNoSampleAtStartTime,
+        AlwaysGetExistingEvenWhenAfterStartTime = Always
     }
 }

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Reactive;
 using System.Reactive.Linq;
 using FendaVia.Em2s.TimeSeries;
 
 namespace FendaVia.Em2s.Execution.Triggers.TimeSeriesChange;
+using System.Reactive;
 using System.Reactive.Concurrency;
 
 /// <summary>
