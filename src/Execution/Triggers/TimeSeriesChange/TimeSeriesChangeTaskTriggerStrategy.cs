@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reactive;
 using System.Reactive.Linq;
 using FendaVia.Em2s.TimeSeries;
 
 namespace FendaVia.Em2s.Execution.Triggers.TimeSeriesChange;
+using System.Reactive;
 using System.Reactive.Concurrency;
 
 /// <summary>
