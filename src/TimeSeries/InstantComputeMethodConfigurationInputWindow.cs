@@ -44,7 +44,7 @@ namespace FendaVia.Em2s.TimeSeries
             }
 
             var timeService = this.timeSeries.ServiceProviderInternal.TryGetService<ITimeService>();
-            var calendar = new ComputeMethods.RecurrentPeriodCalendar(this.BeforeDurationPeriod, timeService);
+            var calendar = new RecurrentPeriodCalendar(this.BeforeDurationPeriod, timeService);
             // Example: with a daily period, 14:00 gives 14 hours back to midnight; a one-hour
             // offset makes it 15 hours.
             return time - calendar.GetCurrent(time) + this.BeforeDurationPeriodOffset;
@@ -58,7 +58,7 @@ namespace FendaVia.Em2s.TimeSeries
             }
 
             var timeService = this.timeSeries.ServiceProviderInternal.TryGetService<ITimeService>();
-            var calendar = new ComputeMethods.RecurrentPeriodCalendar(this.AfterDurationPeriod, timeService);
+            var calendar = new RecurrentPeriodCalendar(this.AfterDurationPeriod, timeService);
             // Example: with a daily period, 14:00 gives 10 hours to the next midnight, plus the
             // offset.
             return calendar.GetNext(time) - time + this.AfterDurationPeriodOffset;

@@ -6,6 +6,7 @@ namespace FendaVia.Em2s.TimeSeries
   using DataAnnotations;
   using Configuration;
   using Execution;
+  using Metadata;
 
   /// <summary>
   /// <para>Un validateur d'amplitude absolue est un validateur permettant de déterminer si la valeur d'un
