@@ -12,12 +12,10 @@ namespace FendaVia.Em2s.Tests.Data
     /// </summary>
     public class ObjectRepositoryTests
     {
-        private const string ConnectionString = "Host=127.0.0.1;Port=55432;Database=em2s;Username=postgres";
-
         [Fact]
         public void EntitiesAreSavedReadInALaterVersionUpdatedDeletedAndFound()
         {
-            var factory = new SqlObjectRepositoryProviderFactory(SqlClientFactory.Instance, ConnectionString);
+            var factory = new SqlObjectRepositoryProviderFactory(SqlClientFactory.Instance, TestDatabase.ConnectionString);
             ObjectRepository Repository(int versionId, int? previousVersionId) =>
                 new ObjectRepository(factory, ObjectRepositoryContext.CreateConfigurationContext(versionId, previousVersionId, ConfigurationPersistableObjectVisitorContext.Instance));
             DataTestThing Get(ObjectRepository repository, Guid id) =>
