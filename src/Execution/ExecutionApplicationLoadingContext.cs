@@ -3,7 +3,7 @@ namespace FendaVia.Em2s.Execution
 	using System;
 
 	/// <summary>Represents context for <see cref="IExecutionApplicationModule"/> and <see cref="IExecutionApplicationService"/> after configuration sets have been loaded into memory for current simulation.</summary>
-	internal sealed class ExecutionApplicationLoadingContext : IExecutionApplicationModuleLoadingContext, IExecutionApplicationServiceLoadingContext
+	internal sealed class ExecutionApplicationLoadingContext : IExecutionApplicationModuleLoadingContext, IExecutionApplicationServiceLoadingContext, ISimulationLoadingContext
 	{
 		/// <summary>Initializes a new instance of the <see cref="ExecutionApplicationLoadingContext"/> class with specified application, simulation.</summary>
 		/// <param name="application">An <see cref="IExecutionApplication"/> object that represents execution application. This argument cannot be <see langword="null"/>.</param>.
