@@ -346,8 +346,8 @@ namespace FendaVia.Em2s.Configuration
                 }
 
                 var embeddedEntities = entity.GetEmbeddedEntities(visitorContext: ConfigurationPersistableObjectVisitorContext.Instance)
-                    .Where(e => e.Instance != null)
-                    .RecursiveSelect(e => e.Children);
+                    .RecursiveSelect(e => e.Children)
+                    .Where(e => e.Instance != null);
                 foreach (var embeddedEntityProperty in embeddedEntities)
                 {
                     entitiesToCompare.Add(new EntityToCompare((EntityBase)embeddedEntityProperty.Container,
@@ -365,7 +365,7 @@ namespace FendaVia.Em2s.Configuration
             foreach (var existingEntity in existingEntities)
             {
                 oldEntitiesToCompare.Add(new EntityToCompare(existingEntity));
-                var embeddedEntities = existingEntity.GetEmbeddedEntities(visitorContext: ConfigurationPersistableObjectVisitorContext.Instance).Where(e => e.Instance != null).RecursiveSelect(e => e.Children);
+                var embeddedEntities = existingEntity.GetEmbeddedEntities(visitorContext: ConfigurationPersistableObjectVisitorContext.Instance).RecursiveSelect(e => e.Children).Where(e => e.Instance != null);
                 foreach (var embeddedEntityProperty in embeddedEntities)
                 {
                     oldEntitiesToCompare.Add(new EntityToCompare((EntityBase)embeddedEntityProperty.Container,

@@ -382,6 +382,7 @@ public sealed class ConfigurationVersionManager : IConfigurationVersionManager, 
             LastChangesTime = version.LastChangesTime,
             LastAutoConfigurationTime = version.LastAutoConfigurationTime,
             LastValidationTime = version.LastValidationTime,
+            SaveAllEntitiesRequired = version.SaveAllEntitiesRequired,
             UserId = configurationUser,
         };
 

@@ -87,13 +87,15 @@ internal sealed class LegacyConfigurationRepositoriesFactory : IConfigurationRep
     /// <returns>The instance.</returns>
     private IConfigurationRepository CreateInstance(ConfigurationVersion version, bool fromAutoConfiguration, ConfigurationUser user = null)
     {
-        // The configured type needs a public constructor taking the application, version, flag and
-        // user in this order; otherwise Activator throws at run time, not at startup.
+        // The configured type needs a public constructor taking the application, version, flag,
+        // user and service provider in this order; otherwise Activator throws at run time, not at
+        // startup.
         return (IConfigurationRepository)Activator.CreateInstance(
             this.configurationRepositoryType,
             this.internalConfigurationApplication,
             version,
             fromAutoConfiguration,
-            user);
+            user,
+            null);
     }
 }
