@@ -62,7 +62,6 @@ public sealed class ComputeResults
 
     public void ThrowIfComputationCancelled(CancellationToken token)
     {
-        // Always throws, whether or not the token has been cancelled.
-        throw new OperationCanceledException(token);
+        token.ThrowIfCancellationRequested();
     }
 }

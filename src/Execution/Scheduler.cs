@@ -155,7 +155,7 @@ public sealed class Scheduler : IScheduler
 
 		foreach (var instance in instances)
 		{
-			instance.Wait(TimeSpan.MaxValue);
+			instance.Wait(TimeSpan.MaxValue, true);
 		}
 	}
 
@@ -196,7 +196,7 @@ public sealed class Scheduler : IScheduler
 		// queued.
 		options.Freeze();
 		
-        var definition = new TaskDefinition(this, name, workflow, options, Array.Empty<TaskTrigger>());
+        var definition = new TaskDefinition(this, name, workflow, options, Array.Empty<TaskTrigger>(), options.UniqueId);
 		
 		return QueueTask(definition);
 	}
@@ -309,7 +309,9 @@ public sealed class Scheduler : IScheduler
 		
 		foreach (ScheduledTaskDefinition scheduleTaskDefinition in configuration.ScheduledTasks)
 		{
-			var taskDefinition = new TaskDefinition(this, scheduleTaskDefinition.Name, scheduleTaskDefinition.Workflow, scheduleTaskDefinition.Options, scheduleTaskDefinition.Options.Triggers);
+			var taskDefinition = scheduleTaskDefinition.WorkflowFactory != null
+				? new TaskDefinition(this, scheduleTaskDefinition.Name, scheduleTaskDefinition.WorkflowFactory, executionContext.ServiceProvider, scheduleTaskDefinition.Options, scheduleTaskDefinition.Options.Triggers, scheduleTaskDefinition.Options.UniqueId)
+				: new TaskDefinition(this, scheduleTaskDefinition.Name, scheduleTaskDefinition.Workflow, scheduleTaskDefinition.Options, scheduleTaskDefinition.Options.Triggers, scheduleTaskDefinition.Options.UniqueId);
             tasks.Add(taskDefinition);
             engine!.ScheduleTask(taskDefinition);
 			ExecutionApplicationTrace.Source.TraceVerbose(SchedulerResources.TaskRegistered, taskDefinition.Name);
