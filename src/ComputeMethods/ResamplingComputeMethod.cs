@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
+using System.Linq;
 using System.Runtime.Serialization;
 using FendaVia.Em2s.Configuration;
 using FendaVia.Em2s.DataAnnotations;
@@ -123,6 +124,50 @@ public class ResamplingComputeMethod : RecurrentComputeMethodBase<double>, IMeth
     [LocalizableDisplayName(typeof(ComputeMethodResources), nameof(ComputeMethodResources.InputTimeSeries))]
     private EntityReference<ScalarTimeSeries> InputTimeSeriesReference { get; set; }
 
+
+    /// <summary>
+    /// Resamples the input at the period time from the latest sample at or before it and the
+    /// earliest sample at or after it, as <see cref="ResamplingType"/> says. When the sample after
+    /// is lacking and previous values are extended, the previous value is taken instead.
+    /// </summary>
+    /// <param name="inputDataSamples">The prepared input data samples.</param>
+    /// <param name="time">The period time.</param>
+    /// <param name="computeContext">The prepared compute context.</param>
+    /// <returns>The resampled data sample.</returns>
+    protected override DataSample<double> OnCompute(TimeSeriesInputsDataSamples inputDataSamples, DateTime time, IComputeMethodContext computeContext)
+    {
+        IEnumerable<DataSample<double>> dataSamples = inputDataSamples.Get(InputTimeSeries);
+        if (!UseLegacyMissingAndInvalidManagementRule(computeContext))
+        {
+            dataSamples = this.FilterInvalidOrMissingSamples(dataSamples);
+        }
+
+        var samples = dataSamples.ToArray();
+        var firstSample = samples.LastOrDefault(sample => sample.Time <= time);
+        var secondSample = samples.FirstOrDefault(sample => sample.Time >= time);
+
+        var resamplingType = ResamplingType;
+        if (resamplingType != ResamplingType.PreviousValue && secondSample is null && ExtendPreviousValue)
+        {
+            resamplingType = ResamplingType.PreviousValue;
+        }
+
+        // Each type needs its own neighbours: the previous value the sample before, the next
+        // value the sample after, and the interpolation both (one sample at the time will do).
+        var lacksNeighbour = resamplingType switch
+        {
+            ResamplingType.PreviousValue => firstSample is null,
+            ResamplingType.NextValue => secondSample is null,
+            _ => firstSample is null || secondSample is null,
+        };
+
+        if (lacksNeighbour)
+        {
+            return DataSample<double>.CreateMissing(time);
+        }
+
+        return TimeSeriesAggregation.Resample(resamplingType, time, firstSample, secondSample, MaxGap);
+    }
 
     /// <summary>
     /// Raises the <see cref="E:Initialize" /> event.

@@ -347,6 +347,9 @@ namespace FendaVia.Em2s.ComputeMethods
             PartitionSamples(dataSamples, computeDate, computeMethodContext, out var beforeSample, out var rangeSamples, out var afterSample);
 
             var result = default(T);
+            var computeInSeconds = computeMethodContext is not null
+                                           ? ((IServiceProvider)computeMethodContext).TryGetService<IOptions<ComputationOptions>>()?.Value.IntegralComputationInSeconds ?? false
+                                           : false;
             if (rangeSamples.Count == 0)
             {
                 // A period with no inner samples needs neighbours on both sides. The area is the
@@ -356,7 +359,8 @@ namespace FendaVia.Em2s.ComputeMethods
                     result = TrapezoidalArea(LinearInterpolate(beforeSample, afterSample, computeMethodContext.InputDataStartTime),
                                              LinearInterpolate(beforeSample, afterSample, computeMethodContext.InputDataEndTime),
                                              computeMethodContext.InputDataStartTime,
-                                             computeMethodContext.InputDataEndTime);
+                                             computeMethodContext.InputDataEndTime,
+                                             computeInSeconds);
 
                     return DataSample.Create(computeDate, result)
                                      .WithQuality(GetDataSampleQuality(dataSamples))
@@ -374,7 +378,8 @@ namespace FendaVia.Em2s.ComputeMethods
                 result = TrapezoidalArea(LinearInterpolate(beforeSample, af, computeMethodContext.InputDataStartTime),
                                          af.Value,
                                          computeMethodContext.InputDataStartTime,
-                                         af.Time);
+                                         af.Time,
+                                         computeInSeconds);
             }
 
             DataSample<T> previousSample = null;
@@ -382,7 +387,7 @@ namespace FendaVia.Em2s.ComputeMethods
             foreach (var dataSample in rangeSamples)
             {
                 if (previousSample is not null)
-                    result = TimeSeriesOperator<T>.Instance.Add(TrapezoidalArea(previousSample.Value, dataSample.Value, previousSample.Time, dataSample.Time), result);
+                    result = TimeSeriesOperator<T>.Instance.Add(TrapezoidalArea(previousSample.Value, dataSample.Value, previousSample.Time, dataSample.Time, computeInSeconds), result);
                 previousSample = dataSample;
             }
 
@@ -393,7 +398,8 @@ namespace FendaVia.Em2s.ComputeMethods
                 var ta = TrapezoidalArea(previousSample.Value,
                                          LinearInterpolate(previousSample, afterSample, computeMethodContext.InputDataEndTime),
                                          previousSample.Time,
-                                         computeMethodContext.InputDataEndTime);
+                                         computeMethodContext.InputDataEndTime,
+                                         computeInSeconds);
 
                 result = TimeSeriesOperator<T>.Instance.Add(result, ta);
             }
@@ -746,12 +752,11 @@ namespace FendaVia.Em2s.ComputeMethods
         /// <param name="secondValue">Second value</param>
         /// <param name="startTime">Start period instant</param>
         /// <param name="endTime">End period instant</param>
+        /// <param name="computeInSeconds">Period in seconds or hours</param>
         /// <returns>Value with aggregation resolution</returns>
-        private static T TrapezoidalArea<T>(T firstValue, T secondValue, DateTime startTime, DateTime endTime)
+        private static T TrapezoidalArea<T>(T firstValue, T secondValue, DateTime startTime, DateTime endTime, bool computeInSeconds)
         {
-            // Always in hours. The seconds option used by the rectangle integral does not apply to
-            // the trapezoid rule.
-            var weight = (endTime - startTime).TotalHours / 2;
+            var weight = ComputeWeight(startTime, endTime, computeInSeconds) / 2;
 
             var sum = TimeSeriesOperator<T>.Instance.Add(firstValue, secondValue);
 

@@ -94,6 +94,59 @@ namespace FendaVia.Em2s.TimeSeries
         }
 
         /// <summary>
+        /// Converts the input sample at the compute time (or, when previous values are extended, the
+        /// latest one before it, no older than <see cref="MaxGap"/>) through the conversion table.
+        /// The result keeps the input's quality and validity; it is missing when there is no such
+        /// input sample or the table gives no output for its value.
+        /// </summary>
+        /// <param name="inputDataSamples">The prepared input data samples.</param>
+        /// <param name="time">The compute time.</param>
+        /// <param name="computeContext">The prepared compute context.</param>
+        /// <returns>The converted data sample.</returns>
+        protected override DataSample<double> OnCompute(TimeSeriesInputsDataSamples inputDataSamples, DateTime time, IComputeMethodContext computeContext)
+        {
+            var dataSamples = inputDataSamples.GetBefore(this.InputTimeSeries, time);
+
+            // Under the newer rule ignored invalid and missing samples are dropped here; the legacy
+            // rule has already dropped them in the input filter.
+            if (!this.UseLegacyMissingAndInvalidManagementRule(computeContext))
+            {
+                dataSamples = this.FilterInvalidOrMissingSamples(dataSamples);
+            }
+
+            var inputDataSample = dataSamples.FirstOrDefault();
+            if (inputDataSample == null || inputDataSample.IsMissing || inputDataSample.ExceedsMaxGap(time, this.MaxGap))
+            {
+                return DataSample<double>.CreateMissing(time);
+            }
+
+            var outputValue = this.GetOutputValue(inputDataSample.Value);
+            if (!outputValue.HasValue)
+            {
+                return DataSample<double>.CreateMissing(time);
+            }
+
+            return DataSample.Create(time, outputValue.Value)
+                             .WithQuality(inputDataSample.Quality)
+                             .WithValidity(inputDataSample.IsValid);
+        }
+
+        /// <summary>
+        /// When previous values are extended, the input window reaches back by
+        /// <see cref="MaxGap"/>, rounded to seconds, so that the latest earlier sample is at hand.
+        /// </summary>
+        /// <param name="configuration">The compute method configuration.</param>
+        protected override void OnInitialize(IInstantComputeMethodConfiguration configuration)
+        {
+            base.OnInitialize(configuration);
+
+            if (this.BaseExtendPreviousValue && this.MaxGap.HasValue)
+            {
+                configuration.SetupInputWindow(this.InputTimeSeries).TakeBefore(this.MaxGap.Value.RoundToSeconds());
+            }
+        }
+
+        /// <summary>
         /// Serialization skips the constructor, so the table must be created before members are
         /// filled in.
         /// </summary>

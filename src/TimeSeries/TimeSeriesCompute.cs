@@ -781,8 +781,8 @@ namespace FendaVia.Em2s.TimeSeries
         {
             ValidationHelper.IsDefined(type, nameof(type));
             ValidationHelper.AllItemsAreNotNull(timeSeries, nameof(timeSeries));
-            ContractReboot.Requires<ArgumentOutOfRangeException>(options.ValidityThreshold >= 0 && options.ValidityThreshold <= 100, null);
             ValidationHelper.IsNotNull(options, nameof(options));
+            ContractReboot.Requires<ArgumentOutOfRangeException>(options.ValidityThreshold >= 0 && options.ValidityThreshold <= 100, null);
 
             var timeSerieArray = timeSeries.ToArray();
 
@@ -853,6 +853,10 @@ namespace FendaVia.Em2s.TimeSeries
 
                 return Count<T>(timeSeries, options);
             }
+            else if (type == AggregateType.Median || type == AggregateType.StandardDeviation)
+            {
+                return MedianOrStandardDeviation(type, timeSerieArray, options);
+            }
 
             // AggregateType.Average and any other type that is not listed above end up here.
             return Average(timeSeries, options);
@@ -880,6 +884,46 @@ namespace FendaVia.Em2s.TimeSeries
             // every rule lives in the options-based overloads.
             var options = new TimeSeriesComputeAggregationOptions { Time = time, ValidityThreshold = validityThreshold, QualityMethod = dataSampleQualityMethod}; 
             return Aggregate(type, timeSeries, options);
+        }
+
+        /// <summary>
+        /// Applies the median or the standard deviation of the valid samples, stamped at
+        /// <see cref="TimeSeriesComputeAggregationOptions.Time"/>, with the validity threshold and
+        /// quality of the other aggregations.
+        /// </summary>
+        /// <typeparam name="T">The type of the values.</typeparam>
+        /// <param name="type">Median or standard deviation.</param>
+        /// <param name="dataSamples">The data samples.</param>
+        /// <param name="options">The aggregation options.</param>
+        /// <returns>The aggregated data sample, or null when there is no sample.</returns>
+        private static DataSample<T> MedianOrStandardDeviation<T>(AggregateType type, DataSample<T>[] dataSamples, TimeSeriesComputeAggregationOptions options)
+        {
+            if (!options.Time.HasValue)
+            {
+                throw new ArgumentException(TimeSeriesResources.TimeNull, nameof(options));
+            }
+
+            if (dataSamples.Length == 0)
+            {
+                return null;
+            }
+
+            DataSample<T>[] validDataSamples = dataSamples.Where(ds => !ds.IsInvalidOrMissing()).ToArray();
+            if (validDataSamples.Length == 0)
+            {
+                return DataSample<T>.CreateMissing(options.Time.Value);
+            }
+
+            DataSample<T> result = FendaVia.Em2s.ComputeMethods.TimeSeriesAggregation.Aggregate(type, options.Time.Value, validDataSamples);
+            if (result.IsMissing)
+            {
+                return result;
+            }
+
+            return DataSample
+                .Create(options.Time.Value, result.Value)
+                .WithQuality(options.QualityMethod.Compute(dataSamples))
+                .WithValidity(GetTheDataSamplesValidity(options.ValidityThreshold, dataSamples.Length, dataSamples.Length - validDataSamples.Length));
         }
 
         /// <summary>

@@ -208,7 +208,7 @@ public class PeriodicIndexDifferenceComputeMethod : RecurrentComputeMethodBase<d
 
         // Across a rollover the later value is unwrapped by adding IndexMaximum + 1, interpolated,
         // then wrapped back. Example with IndexMaximum 999: 950 then 50 becomes 950 then 1050; the
-        // midpoint is 1000, which is returned as 1000 - 999 = 1.
+        // midpoint is 1000, which is returned as 1000 - 1000 = 0.
         var extraDataSample = lastDataSample.Value + IndexMaximum + 1;
         var interpolatedSample =
             TimeSeriesAggregation.LinearInterpolation(time, [firstDataSample, new DataSample<double>(lastDataSample.Time, extraDataSample)]);
@@ -219,7 +219,7 @@ public class PeriodicIndexDifferenceComputeMethod : RecurrentComputeMethodBase<d
             return interpolatedSample;
         }
 
-        var value = interpolatedSample.Value - IndexMaximum;
+        var value = interpolatedSample.Value - IndexMaximum - 1;
         return new DataSample<double>(interpolatedSample.Time, value);
     }
 
