@@ -10,6 +10,7 @@ using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.FeatureManagement;
 using FendaVia.Em2s.CentralApplication.Agents;
 using FendaVia.Em2s.Configuration;
+using FendaVia.Em2s.Data.Sql;
 using FendaVia.Em2s.Entities;
 using FendaVia.Em2s.Execution.Triggers.TimeSeriesChange;
 using FendaVia.Em2s.Geography;
@@ -238,6 +239,7 @@ namespace FendaVia.Em2s.Execution
                 .AddJsonFile(SettingsFileName, optional: true)
                 .Build());
             services.TryAddScoped<ISimulationRepository, SqlSimulationRepository>();
+            services.TryAddScoped<IConfigurationVersionRepository, SqlConfigurationVersionRepository>();
             services.TryAddSingleton<IConfigurationUserIdentityProvider>(provider => new DefaultConfigurationUserIdentityProvider(provider.GetService<IHttpContextAccessor>()));
             services.TryAddSingleton<ConfigurationVersionCache>();
             services.TryAddSingleton<IConfigurationApplication>(provider => provider.GetRequiredService<IConfigurationRepositoriesFactory>().Application);

@@ -1,6 +1,7 @@
 using FendaVia.Em2s.CentralApplication.Agents;
 using FendaVia.Em2s.Configuration;
 using FendaVia.Em2s.Execution;
+using FendaVia.Em2s.Tests.Configuration;
 using FendaVia.Em2s.TimeSeries;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -12,7 +13,7 @@ namespace FendaVia.Em2s.Tests.Execution
     /// The execution application on the PostgreSQL that stubs/postgres/start runs; each test closes
     /// a configuration version of its own, which the application then loads as the last closed one.
     /// </summary>
-    [Collection("Configuration versions")]
+    [Collection(ConfigurationVersionsCollection.Name)]
     public class ExecutionApplicationTests
     {
         private static readonly ExecutableApplicationStopInfo StopInfo = new(Progress.None);
@@ -39,7 +40,7 @@ namespace FendaVia.Em2s.Tests.Execution
         public void AModuleIsCalledAtEachStepAndItsServicesAreGiven()
         {
             var module = new ExecutionTestModule();
-            var series = new ScalarTimeSeries { Name = "series" };
+            var series = new ScalarTimeSeries { Name = "series", Source = new UserInputTimeSeriesSource() };
             using var application = CreateApplication(configuration => configuration.RegisterModule("test", module));
             CloseVersion(application, repository => repository.Add(series));
 
