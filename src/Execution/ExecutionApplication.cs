@@ -15,6 +15,8 @@ using FendaVia.Em2s.Entities;
 using FendaVia.Em2s.Execution.Triggers.TimeSeriesChange;
 using FendaVia.Em2s.Geography;
 using FendaVia.Em2s.Metadata;
+using FendaVia.Em2s.Metrics;
+using FendaVia.Em2s.TimeSeries;
 using FendaVia.Em2s.Traces;
 
 namespace FendaVia.Em2s.Execution
@@ -232,6 +234,10 @@ namespace FendaVia.Em2s.Execution
             services.AddMetrics();
             services.TryAddSingleton<IInternalEventBus, InternalEventBus>();
             services.TryAddSingleton<System.Reactive.Concurrency.IScheduler>(System.Reactive.Concurrency.Scheduler.Default);
+            services.TryAddSingleton<SchedulerInstrumentations>();
+            services.TryAddSingleton<SchedulerInstrumentationsEventHandler>();
+            services.AddSingleton<IInternalEventHandler<ITaskCompleted>>(provider => provider.GetRequiredService<SchedulerInstrumentationsEventHandler>());
+            services.AddSingleton<IInternalEventHandler<ITaskProgressUpdated>>(provider => provider.GetRequiredService<SchedulerInstrumentationsEventHandler>());
 
             // Storage.
             services.TryAddSingleton<IConfiguration>(_ => new ConfigurationBuilder()
@@ -250,6 +256,9 @@ namespace FendaVia.Em2s.Execution
             services.TryAddSingleton<TimeSeriesChangeEventMonitoringService>();
             services.TryAddSingleton<ITimeSeriesChangeEventService>(provider => provider.GetRequiredService<TimeSeriesChangeEventMonitoringService>());
             services.TryAddSingleton<ITimeSeriesChangeEventPublisher>(provider => provider.GetRequiredService<TimeSeriesChangeEventMonitoringService>());
+            services.TryAddSingleton<TimeSeriesChangeEventHandler>();
+            services.AddSingleton<IInternalEventHandler<IScalarTimeSeriesDataSamplesSaved>>(provider => provider.GetRequiredService<TimeSeriesChangeEventHandler>());
+            services.AddSingleton<IInternalEventHandler<IScalarTimeSeriesDataSampleDeleted>>(provider => provider.GetRequiredService<TimeSeriesChangeEventHandler>());
             services.TryAddSingleton<ComputeManagerInstrumentation>();
             services.TryAddSingleton<TimeSeriesActivitySourcePublisher>();
 

@@ -180,6 +180,8 @@ namespace FendaVia.Em2s.Execution
 			configuration.RegisterService<ITimeService, TimeService>();
 			configuration.RegisterService<IEnvironment, DefaultEnvironment>();
 			configuration.RegisterService<ITaskInstanceFactory, TaskInstanceFactory>();
+			// Schedules the task entities of the configuration when the simulation starts.
+			configuration.RegisterService<TaskEntitiesService>();
 			// The purge service is placed in the entity store list, not the application list; the
 			// two lists must never share a contract type.
 			configuration.RegisterEntityStoreService<ITimeSeriesPurgeService, TimeSeriesPurgeService>();
