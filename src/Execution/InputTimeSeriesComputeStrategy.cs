@@ -112,9 +112,10 @@ namespace FendaVia.Em2s.Execution
             }
 
             graphBuilder.AddComputeInterval(dependency.Successor, intervalTime);
-            // An ordering edge is added only when the predecessor is itself computed. Plain input
-            // series have nothing to wait for.
-            if (dependency.Predecessor.ComputeMethodInternal != null)
+            // An ordering edge is added only when the predecessor has a node of its own: a computed
+            // series, or a source whose validation has inputs (its node saves its deferred samples
+            // and validates them). Plain input series have nothing to wait for.
+            if (dependency.Predecessor.ComputeMethodInternal != null || timeSeriesDependencyGraph.GetPredecessors(dependency.Predecessor).Count > 0)
             {
                 graphBuilder.AddComputeDependency(dependency.Predecessor,
                     dependency.Successor);

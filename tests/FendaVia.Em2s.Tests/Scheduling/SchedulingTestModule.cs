@@ -4,7 +4,7 @@ using FendaVia.Em2s.TimeSeries;
 namespace FendaVia.Em2s.Tests.Scheduling
 {
     /// <summary>
-    /// A module that adds the time-series manager and, when the simulation starts, does what the
+    /// A module that adds the time-series and forecast managers and, when the simulation starts, does what the
     /// test gives it (registering tasks).
     /// </summary>
     public sealed class SchedulingTestModule(Action<IExecutionApplicationModuleStartingContext> starting = null) : IExecutionApplicationModule
@@ -13,7 +13,11 @@ namespace FendaVia.Em2s.Tests.Scheduling
         {
         }
 
-        public void Setup(ExecutionApplicationModuleSetup setup) => setup.AddTimeSeriesManager();
+        public void Setup(ExecutionApplicationModuleSetup setup)
+        {
+            setup.AddTimeSeriesManager();
+            setup.AddTimeSeriesForecastDataManager();
+        }
 
         public void Loading(IExecutionApplicationModuleLoadingContext context)
         {
