@@ -16,7 +16,9 @@ using FendaVia.Em2s.Execution.Triggers.TimeSeriesChange;
 using FendaVia.Em2s.Geography;
 using FendaVia.Em2s.Metadata;
 using FendaVia.Em2s.Metrics;
+using FendaVia.Em2s.Runtime;
 using FendaVia.Em2s.TimeSeries;
+using FendaVia.Em2s.TimeSeries.Dependencies;
 using FendaVia.Em2s.Traces;
 
 namespace FendaVia.Em2s.Execution
@@ -266,6 +268,30 @@ namespace FendaVia.Em2s.Execution
             services.TryAddScoped<IScopedApplicationContext, ScopedApplicationContext>();
             services.TryAddScoped<IApplicationContext, ApplicationContext>();
             services.TryAddSingleton<IVersionedApplicationContext, ExecutionVersionedApplicationContext>();
+
+            // The entity service of the stateless mode, with its query handlers: those the
+            // configuration registers, then the default ones (the first one of a query and entity
+            // type is kept).
+            services.TryAddSingleton<IRootServiceProvider>(provider => new RootServiceProvider(provider));
+            services.TryAddSingleton<EntityServiceCache>();
+            services.TryAddScoped<IEntityService, EntityService>();
+            services.TryAddScoped<ITimeSeriesDependenciesRepository, SqlTimeSeriesDependenciesRepository>();
+            Type[] defaultHandlers =
+            [
+                typeof(EntityByIdQueryHandler<>),
+                typeof(EntitiesByTypeQueryHandler<>),
+                typeof(EntitiesHierarchyQueryHandler),
+                typeof(GetComputedSeriesSourcesQueryHandler),
+                typeof(GetComputedSeriesTargetsQueryHandler),
+            ];
+            foreach (Type handler in this.configuration.ServicesType.Select(service => service.ImplementationType ?? service.Instance.GetType()).Concat(defaultHandlers))
+            {
+                EntitiesQueryHandlerRegistration registration = EntitiesQueryHandlerRegistrationExtensions.GetRegistration(handler);
+                if (registration != null)
+                {
+                    services.AddSingleton(registration);
+                }
+            }
 
             // The rest the code reads.
             services.TryAddSingleton<ITextGeometryServices, TextGeometryServices>();
