@@ -467,9 +467,10 @@ namespace FendaVia.Em2s.TimeSeries
 				// Samples were already added to the cache under the writer lock. If the inner save
 				// fails, the cache is reloaded from the store so it does not hold unsaved data,
 				// and the error is rethrown.
+				SavedTimeSeriesDataSamples<TValue> saved;
 				try
 				{
-					return (await innerRepository.SaveDataSamplesAsync(dataContainer, new TimeSeriesDataSamples<TValue>[] { timeSeriesDataSamples }, cancellationToken).ConfigureAwait(false)).TimeSeries.Single();
+					saved = (await innerRepository.SaveDataSamplesAsync(dataContainer, new TimeSeriesDataSamples<TValue>[] { timeSeriesDataSamples }, cancellationToken).ConfigureAwait(false)).TimeSeries.Single();
 				}
 				catch
 				{
@@ -477,6 +478,18 @@ namespace FendaVia.Em2s.TimeSeries
 
 					throw;
 				}
+
+				// The cache keeps each sample as the store saved it, not as it was requested.
+				foreach (SavedDataSample<TValue> savedDataSample in saved.DataSamples)
+				{
+					if (cache.GetValues(savedDataSample.Final.Time).Any())
+					{
+						cache.Remove(savedDataSample.Final);
+						cache.Add(savedDataSample.Final);
+					}
+				}
+
+				return saved;
 			}
 		}
 
@@ -619,7 +632,7 @@ namespace FendaVia.Em2s.TimeSeries
 				lock (dataContainersCache)
 					dataContainerCaches = dataContainersCache.Values.ToArray();
 
-				Task.WhenAll(dataContainerCaches.Select(dataContainerCache => dataContainerCache.ClearObsoleteDataSamplesAsync()));
+				Task.WhenAll(dataContainerCaches.Select(dataContainerCache => dataContainerCache.ClearObsoleteDataSamplesAsync())).GetAwaiter().GetResult();
 			}
 			finally
 			{

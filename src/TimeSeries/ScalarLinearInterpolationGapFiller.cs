@@ -34,9 +34,9 @@ namespace FendaVia.Em2s.TimeSeries
                 return results;
             }
 
-            // Unlike the forward step filler, this lookup does not exclude missing samples here,
-            // so the IsMissing test below drops a missing match.
-            DataSample<double> dataSamplePrevious = inputs.Get(TimeSeries).LastOrDefault(s => s.Time < dataSamples.Min(d => d.Time) && s.IsValid);
+            // As in the forward step filler, the left point is the last valid, non-missing input
+            // sample before the earliest sample to fill.
+            DataSample<double> dataSamplePrevious = inputs.Get(TimeSeries).LastOrDefault(s => s.Time < dataSamples.Min(d => d.Time) && !s.IsMissing && s.IsValid);
 
             // Samples are walked in time order; missing or invalid ones are buffered until a valid
             // sample closes the gap.

@@ -457,9 +457,9 @@ namespace FendaVia.Em2s.TimeSeries
                 foreach (TimeSeriesDataSamplesStatusRecordsDeletion timeSerieDataSamples in criteria.TimeSeries)
                 {
                     DateTime? lockTime = await timeSerieDataSamples.TimeSeries.GetLockTimeAsync(dataContainer, cancellationToken);
-                    // Here only the start of the interval is compared. A start at or before the
-                    // lock time throws, whatever the end is.
-                    if (lockTime != null && timeSerieDataSamples.Criteria.IntervalTime.Start <= lockTime.Value)
+                    // As with sample deletion, an interval that reaches into the locked range
+                    // (no start, ending at the lock time) is refused.
+                    if (lockTime != null && timeSerieDataSamples.Criteria.IntervalTime.IntersectsWith(new IntervalTime(null, lockTime.Value)))
                     {
                         throw new TimeSeriesLockException(StringHelper.FormatCurrentUICulture(
                             TimeSeriesUIResources.DataSamplesStatusRecordsDeletionBeforeLockTime,

@@ -82,10 +82,10 @@ namespace FendaVia.Em2s.TimeSeries
         #region Internal Methods
         internal UserValidatorResult<TValue> Validate(DataSample<TValue> dataSample)
         {
-            // SingleOrDefault throws if two windows contain the sample time, so the trimming in
-            // Add must keep windows apart.
+            // A cancelled override no longer applies. SingleOrDefault throws if two windows
+            // contain the sample time, so the trimming in Add must keep windows apart.
             UserValidatorBase<TValue> foundValidator = validators.SingleOrDefault(
-                uv => uv.StartTime <= dataSample.Time && dataSample.Time <= uv.EndTime);
+                uv => uv.State != UserValidatorState.Canceled && uv.StartTime <= dataSample.Time && dataSample.Time <= uv.EndTime);
 
             if (foundValidator != null)
             {
