@@ -174,21 +174,22 @@ public sealed class EntityPropertyChange
 
         if (typeof(IEntityReference).IsAssignableFrom(memberPath.ReturnType))
         {
-            var oldEntityReference = ((IEntityReference)oldValue);
-            var newEntityReference = ((IEntityReference)NewValue);
+            // The comparer gives a reference's Id, or the reference itself when the other side has none.
+            var oldEntityReferenceId = oldValue is IEntityReference oldEntityReference ? oldEntityReference.Id : (Guid?)oldValue;
+            var newEntityReferenceId = newValue is IEntityReference newEntityReference ? newEntityReference.Id : (Guid?)newValue;
             // References print by Id only, so two changes between different instances that share
             // an Id look the same.
             if (oldValue != null && newValue != null)
             {
-                return StringHelper.FormatCurrentCulture("{0}: {1} => {2}", memberPath, StringHelper.ToString(oldEntityReference.Id), StringHelper.ToString(newEntityReference.Id));
+                return StringHelper.FormatCurrentCulture("{0}: {1} => {2}", memberPath, StringHelper.ToString(oldEntityReferenceId), StringHelper.ToString(newEntityReferenceId));
             }
             else if (newValue != null)
             {
-                return StringHelper.FormatCurrentCulture("{0}: null => {1}", memberPath, StringHelper.ToString(newEntityReference.Id));
+                return StringHelper.FormatCurrentCulture("{0}: null => {1}", memberPath, StringHelper.ToString(newEntityReferenceId));
             }
             else if (oldValue != null)
             {
-                return StringHelper.FormatCurrentCulture("{0}: {1} => null", memberPath, StringHelper.ToString(oldEntityReference.Id));
+                return StringHelper.FormatCurrentCulture("{0}: {1} => null", memberPath, StringHelper.ToString(oldEntityReferenceId));
             }
             else
             {

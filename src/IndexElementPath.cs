@@ -88,7 +88,7 @@ namespace FendaVia.Em2s
             // InvalidMemberPathException naming the path and the type.
             var condition = Expression.Condition(Expression.Equal(propertyVariable, Expression.Constant(null, propertyVariable.Type)),
                 CreateException(type, dynamicObject),
-                Expression.Call(propertyVariable, GetValueMethod, target, Expression.NewArrayInit(typeof(object), Expression.Constant(Index))));
+                Expression.Call(propertyVariable, GetValueMethod, target, Expression.NewArrayInit(typeof(object), Expression.Constant(Index, typeof(object)))));
             return Expression.Block(new[] { propertyVariable }, assign, condition);
         }
 

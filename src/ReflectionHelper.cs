@@ -54,7 +54,9 @@ namespace FendaVia.Em2s
             return ShortTypeNames.GetOrAdd(type, t =>
             {
                 var builder = new StringBuilder();
-                AppendTypeName(builder, t);
+                // A path's stand-in for a type known only at run time (DynamicObjectType) answers
+                // nothing but its name, its assembly and its system type, which is object.
+                AppendTypeName(builder, t.UnderlyingSystemType);
                 // Array, pointer and closed generic types live in the assembly of their element
                 // type or generic definition, which Type.Assembly reports.
                 builder.Append(", ").Append(t.Assembly.GetName().Name);

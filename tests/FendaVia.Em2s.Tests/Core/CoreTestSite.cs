@@ -4,7 +4,7 @@ using FendaVia.Em2s.Configuration;
 namespace FendaVia.Em2s.Tests.Core
 {
     /// <summary>
-    /// An entity that owns pumps through a collection of references.
+    /// An entity that owns pumps through a collection of references, and a list of tags.
     /// </summary>
     [DataContract(Namespace = Em2sConstants.Em2sXmlNamespace)]
     public class CoreTestSite : EntityBase
@@ -12,5 +12,9 @@ namespace FendaVia.Em2s.Tests.Core
         [DataMember]
         [ConfigurationPersistable]
         public EntityCollection<CoreTestPump> Pumps { get; set; } = new EntityCollection<CoreTestPump>();
+
+        [DataMember]
+        [ConfigurationPersistable]
+        public List<string> Tags { get; set; } = new List<string>();
     }
 }

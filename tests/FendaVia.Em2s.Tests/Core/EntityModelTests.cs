@@ -1,0 +1,105 @@
+using System.Runtime.Serialization;
+using System.Text;
+using FendaVia.Em2s.Configuration;
+using FendaVia.Em2s.Extensions;
+using FendaVia.Em2s.Geography;
+using FendaVia.Em2s.TimeSeries;
+using NetTopologySuite.Geometries;
+using Xunit;
+
+namespace FendaVia.Em2s.Tests.Core
+{
+    /// <summary>
+    /// The entity-model jobs: clone, compare, member paths, validation, metadata, geometry text, units, attached types.
+    /// </summary>
+    public class EntityModelTests
+    {
+        [Fact]
+        public void ComparingTwoEntitiesListsTheChangedPropertiesWithTheirTexts()
+        {
+            TextGeometryServiceProvider.Instance = new TextGeometryServices();
+            var site = new CoreTestSite { Name = "site" };
+            var before = new CoreTestPump { Name = "pump", Flow = 1, Levels = [1, 2], Shape = new Point(1, 2) };
+            CoreTestPump after = before.DeepCloneByPreservingReferences();
+            after.Name = "pump 2";
+            after.Flow = 1 + 1e-15;
+            after.Aggregate = AggregateType.Sum;
+            after.Levels = [1, 3, 4];
+            after.Site.Instance = site;
+
+            // The flow moved within the comparer's tolerance; the longer list shows its extra item.
+            var changes = before.GetEntityPropertiesChanges(after).Select(c => c.ToString().ReplaceLineEndings("|"));
+
+            Assert.Equal(["Aggregate: Minimum => Sum", "Levels:|[0] 1 => 1|[1] 2 => 3|[2] => 4|", "Levels[1]: 2 => 3",
+                          "Name: \"pump\" => \"pump 2\"", $"Site: null => {site.Id}"], changes);
+        }
+
+        [Fact]
+        public void AGeometryChangeTravelsAsWellKnownTextAndComesBackAsAGeometry()
+        {
+            TextGeometryServiceProvider.Instance = new TextGeometryServices();
+            var before = new CoreTestPump { Name = "pump", Shape = new Point(1, 2) };
+            CoreTestPump after = before.DeepCloneByPreservingReferences();
+            after.Shape = new LineString([new Coordinate(1, 2), new Coordinate(3, 4)]);
+            EntityPropertyChange change = before.GetEntityPropertiesChanges(after).Single();
+
+            var serializer = new DataContractSerializer(typeof(EntityPropertyChange));
+            using var stream = new MemoryStream();
+            serializer.WriteObject(stream, change);
+            Assert.Contains("LINESTRING (1 2, 3 4)", Encoding.UTF8.GetString(stream.ToArray()));
+            stream.Position = 0;
+            var read = (EntityPropertyChange)serializer.ReadObject(stream);
+
+            Assert.Equal("Shape", read.MemberPath.ToString());
+            Assert.True(((Geometry)read.OldValue).EqualsExact(before.Shape));
+            Assert.True(((Geometry)read.NewValue).EqualsExact(after.Shape));
+        }
+
+        [Fact]
+        public void MemberPathsReadAndWriteThroughIndexesAndReferencesAndValuesApplyFromAChangedCopy()
+        {
+            var site = new CoreTestSite { Name = "site" };
+            var pumps = new[] { new CoreTestPump { Name = "a" }, new CoreTestPump { Name = "b" }, new CoreTestPump { Name = "c", Levels = [5, 6] } };
+            pumps.ForEach(site.Pumps.Collection.Add);
+
+            site.Tags.AddRange(["x", "y"]);
+            MemberPath.FromString("Tags[1]", typeof(CoreTestSite)).SetValue(site, "z");
+            Assert.Equal("z", MemberPath.FromString("Tags[1]", typeof(CoreTestSite)).GetValue(site));
+            pumps[1].Parent = site;
+            Assert.Equal("site", MemberPath.FromString("Parent.Name", typeof(CoreTestPump)).GetValue(pumps[1]));
+            MemberPath.FromString("Site", typeof(CoreTestPump)).SetValue(pumps[0], site.Id);
+            MemberPath.FromString("Name", typeof(CoreTestPump)).SetValue(pumps[0], "a2");
+            Assert.Equal((site.Id, "a2"), (pumps[0].Site.Id, pumps[0].Name));
+
+            EntityReferenceProperty[] references = site.GetEntityReferences(ConfigurationPersistableObjectVisitorContext.Instance);
+            Assert.Equal(["Pumps[0]", "Pumps[1]", "Pumps[2]"], references.Select(r => r.Path));
+            Assert.Same(site.Pumps.ElementAt(2), ObjectHelper.GetPropertyValue(references[2], site));
+            Assert.Same(site.Pumps, ObjectHelper.GetPropertyValue(references[2], site, ignoreFinalIndex: true));
+
+            CoreTestPump changed = pumps[2].DeepCloneByPreservingReferences();
+            changed.Levels = [7];
+            changed.Site.Id = site.Id;
+            ObjectHelper.ApplyValues(pumps[2], changed, ConfigurationPersistableObjectVisitorContext.Instance);
+            Assert.Equal([7d], pumps[2].Levels);
+            Assert.Equal(site.Id, pumps[2].Site.Id);
+        }
+
+        [Fact]
+        public void ValidatingAnEntityGathersItsAnnotationsRequiredReferenceAndOwnChecksAndItsUniqueCodeMakesItsKey()
+        {
+            var pump = new CoreTestPump { Code = "P1", Flow = 150 };
+
+            ObjectValidationResults results = pump.Validate(new CoreTestApplication(typeof(CoreTestPump)));
+
+            Assert.True(results.HasErrors && results.HasWarnings);
+            Assert.Equal(["Error. : The field Value must be between 0 and 100.", "Error. : EntityReferenceRequiredAttribute",
+                          "Error. : The Name field is required.", "Warning. : The Levels field is required."],
+                         results.Errors.Select(e => e.ToString()));
+            Assert.Equal(["Flow", "Site", "Name", "Levels"], results.Errors.Cast<PropertyObjectValidationError>().Select(e => e.PropertyName));
+
+            Assert.Equal(pump.GetKey(), new CoreTestPump { Code = "P1" }.GetKey());
+            Assert.NotEqual(pump.GetKey(), new CoreTestPump { Code = "P2" }.GetKey());
+            Assert.IsType<IdEntityKey>(new CoreTestSite().GetKey());
+        }
+    }
+}
