@@ -1,8 +1,10 @@
+using System.Globalization;
 using System.Runtime.Serialization;
 using System.Text;
 using FendaVia.Em2s.Configuration;
 using FendaVia.Em2s.Extensions;
 using FendaVia.Em2s.Geography;
+using FendaVia.Em2s.Metadata;
 using FendaVia.Em2s.TimeSeries;
 using NetTopologySuite.Geometries;
 using Xunit;
@@ -100,6 +102,46 @@ namespace FendaVia.Em2s.Tests.Core
             Assert.Equal(pump.GetKey(), new CoreTestPump { Code = "P1" }.GetKey());
             Assert.NotEqual(pump.GetKey(), new CoreTestPump { Code = "P2" }.GetKey());
             Assert.IsType<IdEntityKey>(new CoreTestSite().GetKey());
+        }
+
+        [Fact]
+        public void AModelListsItsTypesWithTheirBasesPropertiesDisplayNamesAndClientMetadata()
+        {
+            var model = new ModelMetadata([typeof(CoreTestSite), typeof(CoreTestPump)], false);
+
+            var pump = (TypeMetadata)model.GetTypeMetadata(typeof(CoreTestPump));
+            Assert.Same(pump, model.GetTypeMetadata(Em2sConstants.Em2sXmlNamespace.ToUpperInvariant() + "/CoreTestPump"));
+            Assert.Equal((false, true), (pump.IsAutomaticRegistration, pump.BaseType.IsAutomaticRegistration));
+            Assert.Equal(["Flow=Value", "ParentReference=Parent Reference", "VersionId=Version Id"],
+                         pump.Properties.Where(p => p.Name is "Flow" or "ParentReference" or "VersionId").Select(p => p.Name + "=" + p.DisplayName));
+            Assert.Equal("Value", model.GetDisplayName(typeof(CoreTestPump), "Flow").Value);
+            Assert.Equal("Value", model.GetDisplayName<CoreTestPump>(p => p.Flow).Value);
+            Assert.Equal([typeof(EntityBase), typeof(CoreTestPump), typeof(CoreTestSite)], model.GetTypesAndTheirChildren([typeof(EntityBase)]));
+
+            ClientTypeMetadataBase client = model.GetClientTypesMetadata().Single(c => c.DataContractName == "CoreTestPump");
+            Assert.Equal(["Aggregate", "Code", "Description", "AttachedProperties", "Flow", "Id", "Levels", "Mnemonic", "Name", "Parent", "Shape", "Site", "VersionId"],
+                         client.Members.Select(m => m.DataMemberName));
+        }
+
+        [Fact]
+        public void UnitsOfOneDimensionConvertAndQuantitiesShowSamplesInTheirDisplayUnit()
+        {
+            CultureInfo.CurrentUICulture = CultureInfo.InvariantCulture;
+            var temperature = new Dimension("Temperature");
+            Unit celsius = Unit.CreateDefaultUnit(temperature, "Celsius", "", "°C");
+            var fahrenheit = new Unit(temperature, "Fahrenheit", "", "°F", 1.8, 32);
+            var metre = Unit.CreateDefaultUnit(new Dimension("Length"), "Metre", "", "m");
+
+            Assert.Equal(212, celsius.ConvertTo(100, fahrenheit), 9);
+            Assert.Equal(100, celsius.ConvertFrom(212, fahrenheit), 9);
+            Assert.Equal("Dimension of Unit is not same as Quantity", Assert.Throws<ArgumentException>(() => metre.ConvertTo(1, celsius)).Message);
+
+            var quantity = new Quantity { Unit = celsius, DisplayConfiguration = new QuantityDisplayConfiguration { DisplayUnit = fahrenheit, DecimalPlaces = 1 } };
+            var time = new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            FormattedDataSample<double> shown = quantity.ConvertAndFormatToDisplayUnit(new DataSample<double>(time, 1000));
+            Assert.Equal((1832d, "1,832.0", "1,832.0 °F", time), (shown.Value, shown.FormattedValue, shown.FormattedValueWithSymbol, shown.Time));
+            Assert.Equal(1000, quantity.ConvertFromDisplayUnit(new DataSample<double>(time, 1832)).Value, 9);
+            Assert.Equal("1,000.0 °F", quantity.FormatToDisplayUnit(new DataSample<double>(time, 1000)).FormattedValueWithSymbol);
         }
     }
 }
