@@ -17,6 +17,24 @@ namespace FendaVia.Em2s.Tests.Core
     public class EntityModelTests
     {
         [Fact]
+        public void ClonesFollowCyclesAndUseTheClonerRegisteredForABaseType()
+        {
+            EntityCloner.RegisterCloner<Geometry>(geometry => geometry.Copy());
+            var site = new CoreTestSite { Name = "site" };
+            var pump = new CoreTestPump { Name = "pump", Shape = new Point(1, 2), Parent = site };
+            site.Pumps.Collection.Add(pump);
+
+            CoreTestSite clone = site.DeepCloneByPreservingReferences();
+
+            CoreTestPump pumpClone = Assert.Single(clone.Pumps.Collection);
+            Assert.NotSame(pump, pumpClone);
+            Assert.Same(clone, pumpClone.Parent);
+            Assert.NotSame(pump.Shape, pumpClone.Shape);
+            Assert.Same(pump.Shape.Factory, pumpClone.Shape.Factory);
+            Assert.True(pump.Shape.EqualsExact(pumpClone.Shape));
+        }
+
+        [Fact]
         public void ComparingTwoEntitiesListsTheChangedPropertiesWithTheirTexts()
         {
             TextGeometryServiceProvider.Instance = new TextGeometryServices();
@@ -142,6 +160,32 @@ namespace FendaVia.Em2s.Tests.Core
             Assert.Equal((1832d, "1,832.0", "1,832.0 °F", time), (shown.Value, shown.FormattedValue, shown.FormattedValueWithSymbol, shown.Time));
             Assert.Equal(1000, quantity.ConvertFromDisplayUnit(new DataSample<double>(time, 1832)).Value, 9);
             Assert.Equal("1,000.0 °F", quantity.FormatToDisplayUnit(new DataSample<double>(time, 1000)).FormattedValueWithSymbol);
+        }
+
+        [Fact]
+        public void RegisteredAttachedPropertiesEntitiesAndTimeSeriesExtendAnEntityOnce()
+        {
+            ConfigurationApplicationConfiguration configuration = ConfigurationApplicationConfiguration.CreateDefaultConfiguration();
+            var flowTag = AttachedEntityTag.Create("flow", LocalizableString.FromString("Flow quantity"));
+            var levelTag = AttachedEntityTag.Create("level", LocalizableString.FromString("Level"));
+            configuration.RegisterAttachedProperty(typeof(CoreTestPump), typeof(CoreTestPumpNote));
+            configuration.RegisterAttachedEntity<Quantity>(typeof(CoreTestPump), flowTag, context => context.Entity.Symbol = "m3/h");
+            configuration.RegisterAttachedScalarTimeSeries(typeof(CoreTestPump), levelTag);
+            IEntityExtensionService service = new EntityExtensionServiceConfiguration(configuration);
+            var repository = new CoreTestRepository();
+            var pump = new CoreTestPump { Name = "pump" };
+
+            service.ExtendEntities(repository, [pump]);
+            pump.AttachedProperty<CoreTestPumpNote>().Text = "kept";
+            service.ExtendEntities(repository, [pump]);
+
+            Assert.Same(pump, pump.AttachedProperty<CoreTestPumpNote>().Entity);
+            Assert.Equal("kept", Assert.Single(pump.AttachedProperties.Cast<CoreTestPumpNote>()).Text);
+            var flow = Assert.Single(repository.Entities.OfType<AttachedEntityMapping<Quantity>>());
+            Assert.Equal(("flow", pump, "Flow quantity", pump, "m3/h"), (flow.Tag, flow.OwnerEntity, flow.Entity.Name, flow.Entity.Parent, flow.Entity.Symbol));
+            var level = Assert.Single(repository.Entities.OfType<AttachedScalarTimeSeriesMapping>());
+            Assert.Equal(("level", "Level", pump), (level.Tag, level.TimeSeries.Name, level.TimeSeries.Parent));
+            Assert.Equal(4, repository.Entities.Count);
         }
     }
 }
