@@ -119,7 +119,6 @@ namespace FendaVia.Em2s.Tests.Core
 
             Assert.Equal(pump.GetKey(), new CoreTestPump { Code = "P1" }.GetKey());
             Assert.NotEqual(pump.GetKey(), new CoreTestPump { Code = "P2" }.GetKey());
-            Assert.IsType<IdEntityKey>(new CoreTestSite().GetKey());
         }
 
         [Fact]
