@@ -594,7 +594,7 @@ public sealed class ConfigurationVersionManager : IConfigurationVersionManager, 
                     new ObjectValidationError(
                         ObjectValidationErrorType.Error,
                         StringHelper.FormatCurrentCulture(
-                            ConfigurationResources.TimeSeriesDependencyCycleFound,
+                            TimeSeriesResources.TimeSeriesDependencyCycleFound,
                             timeSeriesDependencyCycle.Path));
 
                 // A cycle error is attached to the first time series in the cycle.

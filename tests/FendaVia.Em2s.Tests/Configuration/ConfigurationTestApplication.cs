@@ -9,12 +9,14 @@ namespace FendaVia.Em2s.Tests.Configuration
     internal static class ConfigurationTestApplication
     {
         /// <summary>
-        /// Starts an application from the default configuration, with the test database's connection strings.
+        /// Starts an application from the default configuration, with the test database's connection strings
+        /// and the test entities in its model.
         /// </summary>
         public static ConfigurationApplication Start(Action<ConfigurationApplicationConfiguration> configure = null)
         {
             var configuration = ConfigurationApplicationConfiguration.CreateDefaultConfiguration();
             configuration.RegisterService(typeof(IConfiguration), TestDatabase.Configuration);
+            configuration.RegisterObject<ConfigurationTestThing>();
             configure?.Invoke(configuration);
             return new ConfigurationApplication(configuration);
         }
