@@ -45,13 +45,16 @@ CREATE INDEX simulation_configurationversionid ON em2s.simulation (configuration
 
 -- Objects (SqlObjectTableDescription). A root has RootId = Id; an inner object has its root's
 -- Id. Execution inserts write no StartConfigurationVersionId (NULL, visible to every version).
+-- Id is not unique: an object deleted in one version (its row closed) and added again in a later
+-- one (an import keeps the ids) has a row for each span of versions.
 CREATE TABLE object (
-    id                          uuid    NOT NULL PRIMARY KEY,
+    id                          uuid    NOT NULL,
     typename                    text    NOT NULL,
     rootid                      uuid    NOT NULL,
     startconfigurationversionid integer NULL,
     endconfigurationversionid   integer NULL
 );
+CREATE INDEX object_id ON object (id);
 CREATE INDEX object_rootid ON object (rootid);
 
 -- Property values (SqlPropertyTableDescription). One row per value; a collection is one row

@@ -32,6 +32,9 @@ namespace FendaVia.Em2s.Data.Sql
         private const string SameVersionedPropertyValue = SamePropertyValue +
             " AND (u.[StartConfigurationVersionId] = {0}.[StartConfigurationVersionId] OR (u.[StartConfigurationVersionId] IS NULL AND {0}.[StartConfigurationVersionId] IS NULL))";
 
+        /// <summary>A user's object row (u) that stands for the shared row of the same span.</summary>
+        private const string SameObject = "u.[Id] = [Object].[Id] AND u.[StartConfigurationVersionId] = [Object].[StartConfigurationVersionId]";
+
         private const string PropertyColumns =
             "[Name], [Index], [StringValue], [DecimalValue], [DateTimeValue], [GeometryValue], [GuidValue], [BinaryValue], [ObjectValue], [IsInnerObject], [CollectionValue], [ObjectId], [CollectionId], [StartConfigurationVersionId], [EndConfigurationVersionId]";
 
@@ -172,13 +175,14 @@ namespace FendaVia.Em2s.Data.Sql
                     " FROM [UserObjectProperty] u WHERE u.[UserId] = @userId AND u.[EndConfigurationVersionId] IS NULL;" +
                     // Objects deleted in the draft: those of the open version go, the older ones are closed.
                     "DELETE FROM [Object] WHERE [StartConfigurationVersionId] = " + CurrentVersionId +
-                    " AND EXISTS (SELECT 1 FROM [UserObject] u WHERE u.[UserId] = @userId AND u.[Id] = [Object].[Id] AND u.[EndConfigurationVersionId] IS NOT NULL);" +
-                    "UPDATE [Object] SET [TypeName] = (SELECT u.[TypeName] FROM [UserObject] u WHERE u.[UserId] = @userId AND u.[Id] = [Object].[Id])," +
-                    " [EndConfigurationVersionId] = (SELECT u.[EndConfigurationVersionId] FROM [UserObject] u WHERE u.[UserId] = @userId AND u.[Id] = [Object].[Id])" +
-                    " WHERE EXISTS (SELECT 1 FROM [UserObject] u WHERE u.[UserId] = @userId AND u.[Id] = [Object].[Id]);" +
+                    " AND EXISTS (SELECT 1 FROM [UserObject] u WHERE u.[UserId] = @userId AND " + SameObject + " AND u.[EndConfigurationVersionId] IS NOT NULL);" +
+                    "UPDATE [Object] SET [TypeName] = (SELECT u.[TypeName] FROM [UserObject] u WHERE u.[UserId] = @userId AND " + SameObject + ")," +
+                    " [EndConfigurationVersionId] = (SELECT u.[EndConfigurationVersionId] FROM [UserObject] u WHERE u.[UserId] = @userId AND " + SameObject + ")" +
+                    " WHERE EXISTS (SELECT 1 FROM [UserObject] u WHERE u.[UserId] = @userId AND " + SameObject + ");" +
                     "INSERT INTO [Object] ([Id], [TypeName], [RootId], [StartConfigurationVersionId], [EndConfigurationVersionId])" +
                     " SELECT u.[Id], u.[TypeName], u.[RootId], u.[StartConfigurationVersionId], u.[EndConfigurationVersionId] FROM [UserObject] u" +
-                    " WHERE u.[UserId] = @userId AND u.[EndConfigurationVersionId] IS NULL AND NOT EXISTS (SELECT 1 FROM [Object] o WHERE o.[Id] = u.[Id]);" +
+                    " WHERE u.[UserId] = @userId AND u.[EndConfigurationVersionId] IS NULL" +
+                    " AND NOT EXISTS (SELECT 1 FROM [Object] o WHERE o.[Id] = u.[Id] AND o.[StartConfigurationVersionId] = u.[StartConfigurationVersionId]);" +
                     // The other users' drafts of what this user changed are now in conflict.
                     "UPDATE [UserObject] SET [Conflicted] = 1 WHERE [UserId] <> @userId AND [Id] IN (SELECT u.[Id] FROM [UserObject] u WHERE u.[UserId] = @userId);" +
                     "UPDATE [UserObjectProperty] SET [Conflicted] = 1 WHERE [UserId] <> @userId AND EXISTS (SELECT 1 FROM [UserObjectProperty] u WHERE u.[UserId] = @userId AND " +

@@ -1,0 +1,61 @@
+using System.Xml;
+using FendaVia.Em2s.Configuration;
+using Xunit;
+
+namespace FendaVia.Em2s.Tests.Configuration
+{
+    [Collection(ConfigurationVersionsCollection.Name)]
+    public class ExportImportTests
+    {
+        [Fact]
+        public void AVersionExportedToXmlAndImportedIntoANewVersionBringsTheSameEntitiesBack()
+        {
+            using var application = ConfigurationTestApplication.Start();
+            var manager = application.VersionManager;
+            var exported = ConfigurationTestApplication.CreateVersion(application);
+            var parent = new ConfigurationTestThing { Id = Guid.NewGuid(), Name = "parent", Text = "kept", Tags = { "a", "b" } };
+            var child = new ConfigurationTestThing { Id = Guid.NewGuid(), Name = "child", Parent = parent };
+            child.Other.Id = parent.Id;
+            using (var repository = application.RepositoriesFactory.CreateConfigurationRepository(exported))
+            {
+                repository.Add(new[] { parent, child });
+                repository.SaveChanges();
+            }
+
+            manager.CloseCurrent(new ConfigurationVersionClosingOptions { SkipValidation = true });
+            var xml = new StringWriter();
+            using (var exporter = new XmlConfigurationVersionExporter(xml, new XmlWriterSettings()))
+            {
+                manager.Export(exported, exporter, new ConfigurationVersionExportationOptions());
+            }
+
+            // The new version loses the child and changes the parent; the import puts both back.
+            var imported = ConfigurationTestApplication.CreateVersion(application);
+            using (var repository = application.RepositoriesFactory.CreateConfigurationRepository(imported))
+            {
+                repository.Get<ConfigurationTestThing>(parent.Id).Text = "changed";
+                repository.Update(repository.Get<ConfigurationTestThing>(parent.Id));
+                repository.Delete(child.Id);
+                repository.SaveChanges();
+            }
+
+            using (var importer = new XmlConfigurationVersionImporter(new StringReader(xml.ToString()), new XmlReaderSettings()))
+            {
+                var changes = manager.Import(importer, new ConfigurationVersionImportationOptions { ApplyChanges = true });
+                Assert.Empty(changes.Errors);
+            }
+
+            using (var repository = application.RepositoriesFactory.CreateConfigurationRepository(imported))
+            {
+                var readParent = repository.Get<ConfigurationTestThing>(parent.Id);
+                var readChild = repository.Get<ConfigurationTestThing>(child.Id);
+                Assert.Equal(("kept", "a,b"), (readParent.Text, string.Join(",", readParent.Tags)));
+                Assert.Equal((parent.Id, parent.Id), (readChild.Parent.Id, readChild.Other.Id));
+            }
+
+            manager.DeleteCurrent();
+            manager.OpenLast();
+            manager.DeleteCurrent();
+        }
+    }
+}
