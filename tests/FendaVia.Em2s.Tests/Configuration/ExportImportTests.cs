@@ -1,4 +1,5 @@
 using System.Xml;
+using System.Xml.Linq;
 using FendaVia.Em2s.Configuration;
 using Xunit;
 
@@ -39,7 +40,10 @@ namespace FendaVia.Em2s.Tests.Configuration
                 repository.SaveChanges();
             }
 
-            using (var importer = new XmlConfigurationVersionImporter(new StringReader(xml.ToString()), new XmlReaderSettings()))
+            // Only this test's entities are imported: the version also holds what other tests left.
+            var document = XDocument.Parse(xml.ToString());
+            document.Root.Elements().Where(entity => !new[] { parent.Id, child.Id }.Contains(Guid.Parse((string)entity.Attribute("id")))).Remove();
+            using (var importer = new XmlConfigurationVersionImporter(new StringReader(document.ToString()), new XmlReaderSettings()))
             {
                 var changes = manager.Import(importer, new ConfigurationVersionImportationOptions { ApplyChanges = true });
                 Assert.Empty(changes.Errors);
