@@ -7,13 +7,11 @@ namespace FendaVia.Em2s.Tests.Configuration
     public class AutoConfigurationTests
     {
         [Fact]
-        public void RegisteredAutoConfiguratorsRunAndMissingSingletonsAreCreated()
+        public void AutoConfiguratorsThatAModuleRegistersRunAndMissingSingletonsAreCreated()
         {
-            using var application = ConfigurationTestApplication.Start(configuration =>
-            {
-                configuration.RegisterSingletonEntity<ConfigurationTestSingleton>();
-                configuration.RegisterAutoConfigurator<ConfigurationTestAutoConfigurator>();
-            });
+            var module = new ConfigurationTestModule();
+            using var application = ConfigurationTestApplication.Start(configuration => configuration.RegisterModule("test", module));
+            Assert.Same(application, module.StartedIn);
             var version = ConfigurationTestApplication.CreateVersion(application);
             var thing = new ConfigurationTestThing { Id = Guid.NewGuid(), Name = "thing" };
             using (var repository = application.RepositoriesFactory.CreateConfigurationRepository(version))

@@ -32,5 +32,29 @@ namespace FendaVia.Em2s.Tests.Configuration
             reader.VersionManager.OpenLast();
             reader.VersionManager.DeleteCurrent();
         }
+
+        [Fact]
+        public void AConfigurationThatDoesNotValidateLeavesNoVersion()
+        {
+            using var application = ConfigurationTestApplication.Start();
+            if (application.VersionManager.GetCurrent() != null)
+            {
+                application.VersionManager.DeleteCurrent();
+            }
+
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            File.WriteAllText(path, "<ConfigurationVersion name='x' applicationVersion='" + application.Version + "' xmlns='http://schemas.fendavia.com/em2s/1.0.0'>" +
+                "<Entity type='FendaVia.Em2s.Tests.Configuration.ConfigurationTestThing, FendaVia.Em2s.Tests' id='" + Guid.NewGuid() + "' /></ConfigurationVersion>");
+            var output = new StringWriter();
+
+            Assert.Equal(1, ConfigureCommand.Run(TestDatabase.Configuration, path, output));
+            Assert.Contains("deleted: nothing was configured", output.ToString());
+            using (var after = ConfigurationTestApplication.Start())
+            {
+                Assert.Null(after.VersionManager.GetCurrent());
+            }
+
+            File.Delete(path);
+        }
     }
 }

@@ -32,5 +32,42 @@ namespace FendaVia.Em2s.Tests.Configuration
             manager.DeleteCurrent();
             Assert.Empty(manager.Get(new ConfigurationVersionCriteria { VersionId = version.Id }));
         }
+
+        [Fact]
+        public void ADeletedVersionTakesItsChangesWithIt()
+        {
+            using var application = ConfigurationTestApplication.Start();
+            var manager = application.VersionManager;
+            var kept = new ConfigurationTestThing { Id = Guid.NewGuid(), Name = "kept", Text = "first" };
+            var added = new ConfigurationTestThing { Id = Guid.NewGuid(), Name = "added" };
+            var first = ConfigurationTestApplication.CreateVersion(application);
+            using (var repository = application.RepositoriesFactory.CreateConfigurationRepository(first))
+            {
+                repository.Add(kept);
+                repository.SaveChanges();
+            }
+
+            manager.CloseCurrent(new ConfigurationVersionClosingOptions { SkipValidation = true });
+            var deleted = ConfigurationTestApplication.CreateVersion(application);
+            using (var repository = application.RepositoriesFactory.CreateConfigurationRepository(deleted))
+            {
+                repository.Get<ConfigurationTestThing>(kept.Id).Text = "second";
+                repository.Update(repository.Get<ConfigurationTestThing>(kept.Id));
+                repository.Add(added);
+                repository.SaveChanges();
+            }
+
+            manager.DeleteCurrent();
+            var next = ConfigurationTestApplication.CreateVersion(application);
+            using (var repository = application.RepositoriesFactory.CreateConfigurationRepository(next))
+            {
+                Assert.Equal("first", repository.Get<ConfigurationTestThing>(kept.Id).Text);
+                Assert.Null(repository.Get<ConfigurationTestThing>(added.Id));
+            }
+
+            manager.DeleteCurrent();
+            manager.OpenLast();
+            manager.DeleteCurrent();
+        }
     }
 }
