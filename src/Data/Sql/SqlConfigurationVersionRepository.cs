@@ -100,7 +100,6 @@ namespace FendaVia.Em2s.Data.Sql
         public void Update(ConfigurationVersionInfo version)
         {
             ValidationHelper.IsNotNull(version, nameof(version));
-            ValidationHelper.IsNotNull(version.Id, nameof(version.Id));
 
             this.Execute(command =>
             {
@@ -109,11 +108,7 @@ namespace FendaVia.Em2s.Data.Sql
                     " [LastValidationTime] = @lastValidationTime, [SaveAllEntitiesRequired] = @saveAllEntitiesRequired, [UserId] = @userId WHERE [Id] = @id";
                 AddParameters(command, version);
                 AddParameter(command, "id", DbType.Int32, version.Id.Value);
-                if (command.ExecuteNonQuery() != 1)
-                {
-                    throw new ConfigurationVersionNotFoundException(StringHelper.FormatCurrentCulture(ConfigurationResources.ConfigurationVersionDoesNotExist, version.Id));
-                }
-
+                command.ExecuteNonQuery();
                 return 0;
             });
         }
