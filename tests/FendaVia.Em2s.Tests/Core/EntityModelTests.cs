@@ -5,6 +5,7 @@ using FendaVia.Em2s.Configuration;
 using FendaVia.Em2s.Extensions;
 using FendaVia.Em2s.Geography;
 using FendaVia.Em2s.Metadata;
+using FendaVia.Em2s.Tests.Configuration;
 using FendaVia.Em2s.TimeSeries;
 using NetTopologySuite.Geometries;
 using Xunit;
@@ -14,6 +15,7 @@ namespace FendaVia.Em2s.Tests.Core
     /// <summary>
     /// The entity-model jobs: clone, compare, member paths, validation, metadata, geometry text, units, attached types.
     /// </summary>
+    [Collection(ConfigurationVersionsCollection.Name)]
     public class EntityModelTests
     {
         [Fact]
@@ -164,27 +166,42 @@ namespace FendaVia.Em2s.Tests.Core
         [Fact]
         public void RegisteredAttachedPropertiesEntitiesAndTimeSeriesExtendAnEntityOnce()
         {
-            ConfigurationApplicationConfiguration configuration = ConfigurationApplicationConfiguration.CreateDefaultConfiguration();
-            var flowTag = AttachedEntityTag.Create("flow", LocalizableString.FromString("Flow quantity"));
-            var levelTag = AttachedEntityTag.Create("level", LocalizableString.FromString("Level"));
-            configuration.RegisterAttachedProperty(typeof(CoreTestPump), typeof(CoreTestPumpNote));
-            configuration.RegisterAttachedEntity<Quantity>(typeof(CoreTestPump), flowTag, context => context.Entity.Symbol = "m3/h");
-            configuration.RegisterAttachedScalarTimeSeries(typeof(CoreTestPump), levelTag);
-            IEntityExtensionService service = new EntityExtensionServiceConfiguration(configuration);
-            var repository = new CoreTestRepository();
-            var pump = new CoreTestPump { Name = "pump" };
+            using var application = ConfigurationTestApplication.Start(configuration =>
+            {
+                configuration.RegisterAttachedProperty(typeof(CoreTestPump), typeof(CoreTestPumpNote));
+                configuration.RegisterAttachedEntity<Quantity>(typeof(CoreTestPump), AttachedEntityTag.Create("flow", LocalizableString.FromString("Flow quantity")),
+                                                               context => context.Entity.Symbol = "m3/h");
+                configuration.RegisterAttachedScalarTimeSeries(typeof(CoreTestPump), AttachedEntityTag.Create("level", LocalizableString.FromString("Level")));
+            });
+            var version = ConfigurationTestApplication.CreateVersion(application);
+            var pump = new CoreTestPump { Id = Guid.NewGuid(), Name = "pump" };
+            using (var repository = application.RepositoriesFactory.CreateConfigurationRepository(version))
+            {
+                repository.Add(pump);
+                pump.AttachedProperty<CoreTestPumpNote>().Text = "kept";
+                repository.SaveChanges();
+            }
 
-            service.ExtendEntities(repository, [pump]);
-            pump.AttachedProperty<CoreTestPumpNote>().Text = "kept";
-            service.ExtendEntities(repository, [pump]);
+            // Updating the entity read back extends it again: what is attached already is kept, nothing is added.
+            using (var repository = application.RepositoriesFactory.CreateConfigurationRepository(version))
+            {
+                repository.Update(repository.Get<CoreTestPump>(pump.Id));
+                repository.SaveChanges();
+            }
 
-            Assert.Same(pump, pump.AttachedProperty<CoreTestPumpNote>().Entity);
-            Assert.Equal("kept", Assert.Single(pump.AttachedProperties.Cast<CoreTestPumpNote>()).Text);
-            var flow = Assert.Single(repository.Entities.OfType<AttachedEntityMapping<Quantity>>());
-            Assert.Equal(("flow", pump, "Flow quantity", pump, "m3/h"), (flow.Tag, flow.OwnerEntity, flow.Entity.Name, flow.Entity.Parent, flow.Entity.Symbol));
-            var level = Assert.Single(repository.Entities.OfType<AttachedScalarTimeSeriesMapping>());
-            Assert.Equal(("level", "Level", pump), (level.Tag, level.TimeSeries.Name, level.TimeSeries.Parent));
-            Assert.Equal(4, repository.Entities.Count);
+            using (var repository = application.RepositoriesFactory.CreateConfigurationRepository(version))
+            {
+                // References resolve to the entities read in the same repository.
+                var read = repository.Get<CoreTestPump>(pump.Id);
+                Assert.Same(read, read.AttachedProperty<CoreTestPumpNote>().Entity);
+                Assert.Equal("kept", Assert.Single(read.AttachedProperties.Cast<CoreTestPumpNote>()).Text);
+                var flow = Assert.Single(repository.FindAll<AttachedEntityMapping<Quantity>>(), m => m.OwnerEntity == read);
+                var level = Assert.Single(repository.FindAll<AttachedScalarTimeSeriesMapping>(), m => m.OwnerEntity == read);
+                Assert.Equal(("flow", "Flow quantity", read, "m3/h"), (flow.Tag, repository.Get<Quantity>(flow.AttachedEntityId.Value).Name, flow.Entity.Parent, flow.Entity.Symbol));
+                Assert.Equal(("level", "Level", read), (level.Tag, repository.Get<ScalarTimeSeries>(level.AttachedEntityId.Value).Name, level.TimeSeries.Parent));
+            }
+
+            application.VersionManager.DeleteCurrent();
         }
     }
 }
