@@ -12,7 +12,9 @@ namespace FendaVia.Em2s.Host
         private const string Usage =
             "Usage:\n" +
             "  configure FILE.xml   imports the configuration into a new version, validates and closes it\n" +
-            "  export FILE.xml      exports the last version";
+            "  export FILE.xml      exports the last version\n" +
+            "  run [SAMPLES.csv]    runs the last closed version until the end of the input or Ctrl+C,\n" +
+            "                       first saving the samples and computing from them";
 
         private static int Main(string[] args)
         {
@@ -29,6 +31,8 @@ namespace FendaVia.Em2s.Host
                         return ConfigureCommand.Run(settings, args[1], Console.Out);
                     case "export" when args.Length == 2:
                         return ExportCommand.Run(settings, args[1], Console.Out);
+                    case "run" when args.Length <= 2:
+                        return RunCommand.Run(settings, args.ElementAtOrDefault(1), Console.In, Console.Out);
                     default:
                         Console.Error.WriteLine(Usage);
                         return 2;
