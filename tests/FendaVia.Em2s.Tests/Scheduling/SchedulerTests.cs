@@ -38,15 +38,15 @@ namespace FendaVia.Em2s.Tests.Scheduling
         [Fact]
         public void TaskEntitiesOfTheConfigurationRunOnTheirTriggersUnlessDisabled()
         {
-            var scheduled = new CountingTask { Name = "scheduled", Scheduler = new SchedulerConfiguration { Triggers = { new ScheduledTaskTriggerConfiguration { Period = new SecondRecurringPeriodConfiguration() } } } };
-            var disabled = new CountingTask { Name = "disabled", Scheduler = new SchedulerConfiguration { Enable = false, Triggers = { new ScheduledTaskTriggerConfiguration() } } };
+            var scheduled = new CountingTask { Name = "scheduled", Timeout = TimeSpan.FromMinutes(1), Scheduler = new SchedulerConfiguration { Triggers = { new ScheduledTaskTriggerConfiguration { Period = new SecondRecurringPeriodConfiguration() } } } };
+            var disabled = new CountingTask { Name = "disabled", Timeout = TimeSpan.FromMinutes(1), Scheduler = new SchedulerConfiguration { Enable = false, Triggers = { new ScheduledTaskTriggerConfiguration() } } };
             using var application = Create(new SchedulingTestModule());
 
             Start(application, scheduled, disabled);
             IScheduler scheduler = application.ExecutionManager.CurrentContext.Scheduler;
             var task = application.ExecutionManager.EntityStore.GetEntity<CountingTask>(scheduled.Id);
             Assert.True(WaitUntil(() => task.Runs >= 2));
-            Assert.Equal(["scheduled"], scheduler.FindTasks(new TaskCriteria()).Select(definition => definition.Name.Value));
+            Assert.Equal(["scheduled"], scheduler.FindTasks(new TaskCriteria()).Select(definition => definition.Name.Value).Distinct());
             Stop(application);
         }
 

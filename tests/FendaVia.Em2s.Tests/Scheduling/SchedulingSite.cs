@@ -31,8 +31,8 @@ namespace FendaVia.Em2s.Tests.Scheduling
         }
 
         /// <summary>
-        /// Closes a version holding the entities given (a version another test left open is closed
-        /// first), then starts the application on it.
+        /// Closes a version holding the entities given, and none of the task entities of the versions
+        /// before (a version another test left open is closed first), then starts the application on it.
         /// </summary>
         public static void Start(ExecutionApplication application, params EntityBase[] entities)
         {
@@ -47,6 +47,8 @@ namespace FendaVia.Em2s.Tests.Scheduling
             versions.Create(version);
             using (IConfigurationRepository repository = application.RepositoriesFactory.CreateConfigurationRepository(version))
             {
+                // The task entities an earlier test left would run too.
+                repository.Delete(repository.FindAll<CountingTask>());
                 foreach (EntityBase entity in entities)
                 {
                     repository.Add(entity);

@@ -23,7 +23,7 @@ namespace FendaVia.Em2s.Tests.Scheduling
                 new() { RunImmediatelyAfterStartup = false, Triggers = { new TimeSeriesChangeTaskTrigger(strategy, [store.GetEntity<ScalarTimeSeries>(watched.Id)]) } };
             using var application = Create(new SchedulingTestModule(context =>
             {
-                context.RegisterTask(LocalizableString.FromString("calm"), calm, On(context.EntityStore, new CalmStrategyConfiguration { Delay = TimeSpan.FromMilliseconds(300) }));
+                context.RegisterTask(LocalizableString.FromString("calm"), calm, On(context.EntityStore, new CalmStrategyConfiguration { Delay = TimeSpan.FromSeconds(1) }));
                 context.RegisterTask(LocalizableString.FromString("immediate"), immediate, On(context.EntityStore, new ImmediateStrategyConfiguration { Delay = TimeSpan.FromSeconds(5), IgnoreChangesDuringDelayPeriod = true }));
             }));
             Start(application, watched, other);

@@ -12,6 +12,12 @@ namespace Lordetro.Em2s.Bus
     public sealed class InternalEventBus : IInternalEventBus
     {
         private readonly IServiceProvider serviceProvider;
+        private readonly object sync = new object();
+
+        /// <summary>
+        /// The handing on of the last event published without waiting.
+        /// </summary>
+        private Task last = Task.CompletedTask;
 
         /// <summary>
         /// Creates the bus.
@@ -22,11 +28,18 @@ namespace Lordetro.Em2s.Bus
             this.serviceProvider = serviceProvider;
         }
 
-        /// <inheritdoc />
+        /// <summary>
+        /// Hands the event on away from the publisher's thread, after the events published before it
+        /// (a handler, such as an Rx subject's, receives them one at a time, in their order).
+        /// </summary>
         public Task PublishAsync<TEvent>(TEvent @event, CancellationToken cancellationToken = default)
             where TEvent : IInternalEvent
         {
-            _ = Task.Run(() => this.PublishAndWaitAsync(@event, cancellationToken), cancellationToken);
+            lock (this.sync)
+            {
+                this.last = this.last.ContinueWith(_ => this.PublishAndWaitAsync(@event, cancellationToken), cancellationToken, TaskContinuationOptions.None, TaskScheduler.Default).Unwrap();
+            }
+
             return Task.CompletedTask;
         }
 
