@@ -24,7 +24,7 @@ namespace FendaVia.Em2s.Tests.Scheduling
             {
                 context.RegisterTask(LocalizableString.FromString("immediate"), immediate, hourly);
                 context.RegisterTask(LocalizableString.FromString("single"), single, EachSecond());
-                context.RegisterTask(LocalizableString.FromString("parallel"), parallel, EachSecond(allowConcurrentExecution: true));
+                context.RegisterTask(LocalizableString.FromString("parallel"), _ => parallel, EachSecond(allowConcurrentExecution: true));
             }));
 
             Start(application);
