@@ -270,8 +270,8 @@ namespace FendaVia.Em2s.Execution
             services.TryAddSingleton<IVersionedApplicationContext, ExecutionVersionedApplicationContext>();
 
             // The entity service of the stateless mode, with its query handlers: those the
-            // configuration registers, then the default ones (the first one of a query and entity
-            // type is kept).
+            // configuration registers as services (a module's RegisterService<THandler>()), then the
+            // default ones (the first one of a query and entity type is kept).
             services.TryAddSingleton<IRootServiceProvider>(provider => new RootServiceProvider(provider));
             services.TryAddSingleton<EntityServiceCache>();
             services.TryAddScoped<IEntityService, EntityService>();
@@ -286,7 +286,7 @@ namespace FendaVia.Em2s.Execution
             ];
             foreach (Type handler in this.configuration.ServicesType.Select(service => service.ImplementationType ?? service.Instance.GetType()).Concat(defaultHandlers))
             {
-                EntitiesQueryHandlerRegistration registration = EntitiesQueryHandlerRegistrationExtensions.GetRegistration(handler);
+                EntitiesQueryHandlerRegistration registration = EntitiesQueryHandlerRegistrations.From(handler);
                 if (registration != null)
                 {
                     services.AddSingleton(registration);
