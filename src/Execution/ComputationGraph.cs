@@ -66,8 +66,10 @@ namespace FendaVia.Em2s.Execution
             CheckObjectState();
 
             // All nodes are started before any is awaited, so independent nodes can run
-            // concurrently and each node orders itself on its predecessors.
-            foreach (var node in nodes!)
+            // concurrently and each node orders itself on its predecessors. The nodes that follow
+            // others get their context before any root starts, so no predecessor can finish first
+            // and run a successor whose context is still unset.
+            foreach (var node in nodes!.OrderBy(node => node.IsRoot))
             {
                 node.Compute(context);
             }

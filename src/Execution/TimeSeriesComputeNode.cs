@@ -160,6 +160,11 @@ namespace FendaVia.Em2s.Execution
         public TimeSeriesComputeNodeStatus Status => status;
 
         /// <summary>
+        /// Gets whether the node has no previous node, so that <see cref="Compute"/> starts it.
+        /// </summary>
+        public bool IsRoot => previousNodes.Count == 0;
+
+        /// <summary>
         /// Gets computing exception.
         /// </summary>
         public Exception? Exception => exception;
