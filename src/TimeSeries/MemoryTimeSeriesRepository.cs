@@ -50,15 +50,7 @@ namespace FendaVia.Em2s.TimeSeries
             ValidationHelper.IsNotNull(query, nameof(query));
             cancellationToken.ThrowIfCancellationRequested();
 
-            var result = new TimeSeriesDataSamples<TValue>[timeSeries.Count];
-            for (int index = 0; index < result.Length; index++)
-            {
-                TimeSeriesData data = Find(dataContainer, timeSeries[index]);
-                result[index] = new TimeSeriesDataSamples<TValue>(timeSeries[index],
-                    data?.GetDataSamples(query) ?? Array.Empty<DataSample<TValue>>());
-            }
-
-            return Task.FromResult<IReadOnlyList<TimeSeriesDataSamples<TValue>>>(result);
+            return Read(dataContainer, timeSeries, data => data.GetDataSamples(query));
         }
 
         /// <inheritdoc />
@@ -70,12 +62,21 @@ namespace FendaVia.Em2s.TimeSeries
             ValidationHelper.IsNotNull(query, nameof(query));
             cancellationToken.ThrowIfCancellationRequested();
 
+            return Read(dataContainer, timeSeries, data => data.GetDataSamples(query));
+        }
+
+        /// <summary>
+        /// Reads the samples of each series with the given read; a series with nothing stored gives none.
+        /// </summary>
+        private Task<IReadOnlyList<TimeSeriesDataSamples<TValue>>> Read(TimeSeriesDataContainer dataContainer,
+            IReadOnlyList<ITimeSeries<TValue>> timeSeries, Func<TimeSeriesData, IReadOnlyList<DataSample<TValue>>> read)
+        {
             var result = new TimeSeriesDataSamples<TValue>[timeSeries.Count];
             for (int index = 0; index < result.Length; index++)
             {
                 TimeSeriesData data = Find(dataContainer, timeSeries[index]);
                 result[index] = new TimeSeriesDataSamples<TValue>(timeSeries[index],
-                    data?.GetDataSamples(query) ?? Array.Empty<DataSample<TValue>>());
+                    data == null ? Array.Empty<DataSample<TValue>>() : read(data));
             }
 
             return Task.FromResult<IReadOnlyList<TimeSeriesDataSamples<TValue>>>(result);
