@@ -237,6 +237,10 @@ namespace FendaVia.Em2s.Data.Sql
             commandBuilder.WriteColumn(this.propertyTableDescription.ObjectValueColumn, this.propertyTableDescription.Name);
             commandBuilder.WriteOperator("=");
             commandBuilder.WriteColumn(this.objectTableDescription.IdColumn, ObjectReferencedAlias);
+            // An object added again after its deletion has a row for each span of versions: only
+            // the row that the version sees is joined, so that each property row comes once.
+            commandBuilder.WriteOperator("AND");
+            this.context.CommandBuilder.FilterObjects(ObjectReferencedAlias, commandBuilder);
             commandBuilder.WriteCloseParenthesis();
 
             // LEFT OUTER JOIN

@@ -1,6 +1,7 @@
 using System.Xml;
 using System.Xml.Linq;
 using FendaVia.Em2s.Configuration;
+using FendaVia.Em2s.TimeSeries;
 using Xunit;
 
 namespace FendaVia.Em2s.Tests.Configuration
@@ -17,9 +18,12 @@ namespace FendaVia.Em2s.Tests.Configuration
             var parent = new ConfigurationTestThing { Id = Guid.NewGuid(), Name = "parent", Text = "kept", Tags = { "a", "b" } };
             var child = new ConfigurationTestThing { Id = Guid.NewGuid(), Name = "child", Parent = parent };
             child.Other.Id = parent.Id;
+            var a = new ScalarTimeSeries { Id = Guid.NewGuid(), Name = "a" };
+            var b = new ScalarTimeSeries { Id = Guid.NewGuid(), Name = "b" };
+            var sum = new ScalarTimeSeries { Id = Guid.NewGuid(), Name = "sum", ComputeMethod = new ScalarAggregation { Input = { a, b } } };
             using (var repository = application.RepositoriesFactory.CreateConfigurationRepository(exported))
             {
-                repository.Add(new[] { parent, child });
+                repository.Add(new EntityBase[] { parent, child, a, b, sum });
                 repository.SaveChanges();
             }
 
@@ -30,19 +34,23 @@ namespace FendaVia.Em2s.Tests.Configuration
                 manager.Export(exported, exporter, new ConfigurationVersionExportationOptions());
             }
 
-            // The new version loses the child and changes the parent; the import puts both back.
+            // The new version loses the child and the series, and changes the parent; the import puts all back.
             var imported = ConfigurationTestApplication.CreateVersion(application);
             using (var repository = application.RepositoriesFactory.CreateConfigurationRepository(imported))
             {
                 repository.Get<ConfigurationTestThing>(parent.Id).Text = "changed";
                 repository.Update(repository.Get<ConfigurationTestThing>(parent.Id));
-                repository.Delete(child.Id);
+                foreach (var id in new[] { child.Id, a.Id, b.Id, sum.Id })
+                {
+                    repository.Delete(id);
+                }
+
                 repository.SaveChanges();
             }
 
             // Only this test's entities are imported: the version also holds what other tests left.
             var document = XDocument.Parse(xml.ToString());
-            document.Root.Elements().Where(entity => !new[] { parent.Id, child.Id }.Contains(Guid.Parse((string)entity.Attribute("id")))).Remove();
+            document.Root.Elements().Where(entity => !new[] { parent.Id, child.Id, a.Id, b.Id, sum.Id }.Contains(Guid.Parse((string)entity.Attribute("id")))).Remove();
             using (var importer = new XmlConfigurationVersionImporter(new StringReader(document.ToString()), new XmlReaderSettings()))
             {
                 var changes = manager.Import(importer, new ConfigurationVersionImportationOptions { ApplyChanges = true });
@@ -55,6 +63,9 @@ namespace FendaVia.Em2s.Tests.Configuration
                 var readChild = repository.Get<ConfigurationTestThing>(child.Id);
                 Assert.Equal(("kept", "a,b"), (readParent.Text, string.Join(",", readParent.Tags)));
                 Assert.Equal((parent.Id, parent.Id), (readChild.Parent.Id, readChild.Other.Id));
+                // The inputs, added again too, come back once each, in their places.
+                var inputs = repository.Get<ScalarTimeSeries>(sum.Id).GetEntityReferences(ConfigurationPersistableObjectVisitorContext.Instance);
+                Assert.Equal(new Guid?[] { a.Id, b.Id }, inputs.Select(input => input.Reference.Id));
             }
 
             manager.DeleteCurrent();
