@@ -4,6 +4,7 @@ using System.Linq;
 using FendaVia.Em2s.Data.Sql;
 using FendaVia.Em2s.Geography;
 using FendaVia.Em2s.Metadata;
+using FendaVia.Em2s.TimeSeries.Dependencies;
 using Lordetro.Em2s.Bus;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Configuration;
@@ -160,6 +161,10 @@ namespace FendaVia.Em2s.Configuration
             services.AddSingleton<ITextGeometryServices, TextGeometryServices>();
             services.AddSingleton<IInternalEventBus, InternalEventBus>();
             services.AddSingleton<IConfigurationUserIdentityProvider>(provider => new DefaultConfigurationUserIdentityProvider(provider.GetService<IHttpContextAccessor>()));
+            // In stateless mode, saving or deleting a time series writes its dependencies in a scope
+            // of the version.
+            services.AddScoped<IScopedApplicationContext, ScopedApplicationContext>();
+            services.AddScoped<ITimeSeriesDependenciesRepository, SqlTimeSeriesDependenciesRepository>();
 
             // The version manager reads the validators and auto-configurators as enumerations, in
             // registration order.

@@ -25,7 +25,6 @@ namespace FendaVia.Em2s.Tests.Scheduling
             configuration.RegisterService<IConfigurationRepositoryEntitySavingContextFactory, ConfigurationRepositoryEntitySavingContextFactory>();
             configuration.RegisterService<IConfigurationRepositoryEntityCreationContextFactory, ConfigurationRepositoryEntityCreationContextFactory>();
             configuration.RegisterObject<CountingTask>();
-            configuration.RegisterObject<StatelessFolder>();
             configuration.RegisterModule("scheduling", module);
             return new ExecutionApplication(configuration);
         }
