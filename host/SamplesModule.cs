@@ -95,7 +95,7 @@ namespace FendaVia.Em2s.Host
             {
                 var interval = computed.IntervalsTime.Aggregate(FiniteIntervalTime.Merge);
                 var values = ((ScalarTimeSeries)computed.TimeSeries).GetDataSamples(new IntervalTimeSeriesQuery(interval.Start, interval.End))
-                    .Select(sample => $"{sample.Time:u} {(sample.IsValid ? sample.Value.ToString(CultureInfo.InvariantCulture) : "invalid")}");
+                    .Select(sample => $"{sample.Time:u} {(sample.IsMissing ? "missing" : sample.IsValid ? sample.Value.ToString(CultureInfo.InvariantCulture) : "invalid")}");
                 this.output.WriteLine($"Computed \"{computed.TimeSeries.Name}\": {string.Join(", ", values)}");
             }
 

@@ -86,7 +86,9 @@ namespace FendaVia.Em2s {
             indexerType = typeof(string);
             index = token;
           }
-          PropertyInfo propertyInfo = FindProperty(currentType, ReflectionHelper.GetProperties(currentType).Where(prop => prop.Name == "Item" && prop.GetIndexParameters().Length == 1 && prop.GetIndexParameters()[0].ParameterType == indexerType).ToArray());
+          // An entity collection is indexed through its Collection property, as IndexElementPath does.
+          Type indexedType = TypeHelper.IsEntityCollection(currentType) ? currentType.GetProperty("Collection").PropertyType : currentType;
+          PropertyInfo propertyInfo = FindProperty(indexedType, ReflectionHelper.GetProperties(indexedType).Where(prop => prop.Name == "Item" && prop.GetIndexParameters().Length == 1 && prop.GetIndexParameters()[0].ParameterType == indexerType).ToArray());
           // With no matching indexer the element is indexed dynamically and the rest of the path
           // is typed as object.
           if (propertyInfo == null) {

@@ -97,7 +97,10 @@ namespace FendaVia.Em2s.Configuration
 
 				if (currentVersion != exportedVersion)
 				{
-					throw new InvalidOperationException(StringHelper.FormatCurrentUICulture(ConfigurationUIResources.ImportConfigurationVersionWithDifferentApplicationVersion, exportedVersion, currentVersion));
+					// The imported version is the first, the current version the second.
+					string exportedName = (string)configurationVersionElement.Attribute(XmlConfigurationVersion.NameAttribute);
+					string currentName = application.VersionManager.GetCurrent()?.Name;
+					throw new InvalidOperationException(StringHelper.FormatCurrentUICulture(ConfigurationUIResources.ImportConfigurationVersionWithDifferentApplicationVersion, exportedName, $" \"{exportedName}\"", exportedVersion, $" \"{currentName}\"", currentVersion));
 				}
 			}
 

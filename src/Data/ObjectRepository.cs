@@ -93,10 +93,11 @@ namespace FendaVia.Em2s.Data
 				objects = objects.Where(o => !(o is AttachedEntityMapping)).ToArray();
 			}
 
-			// Update loaded objects
+			// Update loaded objects; the latest published objects are not the copies the tracker
+			// holds for this repository's user, so they are not tracked.
 			lock (this.tracker)
 			{
-				for (int i = 0; i < objects.Length; i++)
+				for (int i = 0; i < objects.Length && criteria.Latest != true; i++)
 				{
 					// Track swaps in an already-tracked instance when one exists, so callers never
 					// get a second copy of an object the tracker holds.

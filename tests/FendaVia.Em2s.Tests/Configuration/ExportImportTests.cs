@@ -57,6 +57,13 @@ namespace FendaVia.Em2s.Tests.Configuration
                 Assert.Empty(changes.Errors);
             }
 
+            document.Root.SetAttributeValue("applicationVersion", "0.1");
+            using (var importer = new XmlConfigurationVersionImporter(new StringReader(document.ToString()), new XmlReaderSettings()))
+            {
+                var error = Assert.Throws<InvalidOperationException>(() => manager.Import(importer, new ConfigurationVersionImportationOptions()));
+                Assert.Contains($"\"{exported.Name}\" has application version 0.1 but the second version \"{imported.Name}\" has {application.Version}.", error.Message);
+            }
+
             using (var repository = application.RepositoriesFactory.CreateConfigurationRepository(imported))
             {
                 var readParent = repository.Get<ConfigurationTestThing>(parent.Id);

@@ -62,7 +62,7 @@ namespace FendaVia.Em2s.Tests.Configuration
             using (var repository = application.RepositoriesFactory.CreateConfigurationRepository(version))
             {
                 var conflict = Assert.Single(repository.GetAllConflictedEntities());
-                Assert.Equal((shared.Id, "bob"), (conflict.EntityId, ((ConfigurationTestThing)conflict.UserVersion).Text));
+                Assert.Equal((shared.Id, "bob", "alice"), (conflict.EntityId, ((ConfigurationTestThing)conflict.UserVersion).Text, ((ConfigurationTestThing)conflict.LatestVersion).Text));
             }
 
             // Bob drops his draft.

@@ -87,6 +87,10 @@ namespace FendaVia.Em2s.Tests.Core
             site.Tags.AddRange(["x", "y"]);
             MemberPath.FromString("Tags[1]", typeof(CoreTestSite)).SetValue(site, "z");
             Assert.Equal("z", MemberPath.FromString("Tags[1]", typeof(CoreTestSite)).GetValue(site));
+            var second = MemberPath.FromString("Pumps[1]", typeof(CoreTestSite));
+            Assert.Same(pumps[1], second.GetValue(site));
+            second.SetValue(site, pumps[1] = new CoreTestPump { Name = "b2" });
+            Assert.Same(pumps[1], site.Pumps.Collection[1]);
             pumps[1].Parent = site;
             Assert.Equal("site", MemberPath.FromString("Parent.Name", typeof(CoreTestPump)).GetValue(pumps[1]));
             MemberPath.FromString("Site", typeof(CoreTestPump)).SetValue(pumps[0], site.Id);

@@ -40,7 +40,7 @@ namespace FendaVia.Em2s.Tests.Scheduling
             string printed = Printed();
             Assert.Contains("Saved 4 samples to \"Inflow A\".", printed);
             Assert.Contains("Computed \"Total inflow\": 2026-01-01 00:00:00Z 15, 2026-01-01 00:10:00Z 18, 2026-01-01 00:20:00Z 19, 2026-01-01 00:30:00Z 22", printed);
-            Assert.Contains("Computed \"Daily mean inflow\": 2025-12-31 00:00:00Z 0, 2026-01-01 00:00:00Z 18.5", printed);
+            Assert.Contains("Computed \"Daily mean inflow\": 2025-12-31 00:00:00Z missing, 2026-01-01 00:00:00Z 18.5, 2026-01-02 00:00:00Z missing", printed);
             Assert.Contains("Task \"Save samples and compute\" Completed", printed);
             Assert.Contains("State: Stopped", printed);
         }
