@@ -19,7 +19,6 @@ namespace FendaVia.Em2s
         private readonly ReadOnlyCollection<ApplicationServiceConfiguration> servicesTypeCollection;
 
         private readonly List<WebServiceDescription> webServices;
-        private readonly ReadOnlyCollection<WebServiceDescription> webServicesCollection;
 
         /// <summary>
         /// Set once by <see cref="Freeze"/>; there is no way back.
@@ -35,18 +34,12 @@ namespace FendaVia.Em2s
             servicesTypeCollection = new ReadOnlyCollection<ApplicationServiceConfiguration>(servicesType);
 
             webServices = new List<WebServiceDescription>();
-            webServicesCollection = new ReadOnlyCollection<WebServiceDescription>(webServices);
         }
 
         /// <summary>
         /// Gets the registered application services, in registration order.
         /// </summary>
         public ReadOnlyCollection<ApplicationServiceConfiguration> ServicesType => servicesTypeCollection;
-
-        /// <summary>
-        /// Gets the registered web services, in registration order.
-        /// </summary>
-        public ReadOnlyCollection<WebServiceDescription> WebServices => webServicesCollection;
 
         /// <summary>
         /// Registers a service by its implementation type. Registering a contract again replaces

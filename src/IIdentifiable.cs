@@ -6,9 +6,5 @@ namespace FendaVia.Em2s
     /// <typeparam name="T">The type of the identifier.</typeparam>
     public interface IIdentifiable<out T>
     {
-        /// <summary>
-        /// Gets the identifier.
-        /// </summary>
-        T Id { get; }
     }
 }

@@ -13,12 +13,5 @@ namespace FendaVia.Em2s
         /// <param name="time">The time, in UTC.</param>
         /// <returns>The value, or <c>null</c> when none was set before that time.</returns>
         ITimeStampedValue GetValue(DateTime time);
-
-        /// <summary>
-        /// Sets a value from a given time.
-        /// </summary>
-        /// <param name="time">The time, in UTC.</param>
-        /// <param name="value">The value.</param>
-        void AddValue(DateTime time, object value);
     }
 }

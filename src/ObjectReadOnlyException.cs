@@ -14,15 +14,5 @@ namespace FendaVia.Em2s
             : base("The object is read-only.")
         {
         }
-
-        /// <summary>
-        /// Initializes a new instance of the <see cref="ObjectReadOnlyException"/> class with a
-        /// given message.
-        /// </summary>
-        /// <param name="message">The message of the exception.</param>
-        public ObjectReadOnlyException(string message)
-            : base(message)
-        {
-        }
     }
 }

@@ -10,15 +10,6 @@ namespace FendaVia.Em2s
         /// </summary>
         private static readonly SiteApplication defaultSite = new SiteApplication(false);
 
-        /// <summary>
-        /// Initializes a new instance of the <see cref="SiteApplication"/> class for a site that
-        /// is not installed yet.
-        /// </summary>
-        public SiteApplication()
-            : this(true)
-        {
-        }
-
         private SiteApplication(bool isNew)
         {
             IsNew = isNew;

@@ -37,20 +37,6 @@ namespace FendaVia.Em2s.DataAnnotations {
         }
         
         /// <summary>
-        ///   Overrides the current thread's CurrentUICulture property for all
-        ///   resource lookups using this strongly typed resource class.
-        /// </summary>
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        public static global::System.Globalization.CultureInfo Culture {
-            get {
-                return resourceCulture;
-            }
-            set {
-                resourceCulture = value;
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to EntityReferenceRequiredAttribute.
         /// </summary>
         public static string EntityReferenceRequiredAttribute {

@@ -26,11 +26,6 @@ namespace FendaVia.Em2s.Diagnostics
         /// </summary>
         public PerformanceCounterDescription Description { get; }
 
-        /// <summary>
-        /// Gets the current value of the counter.
-        /// </summary>
-        public long RawValue => Interlocked.Read(ref rawValue);
-
         /// <inheritdoc />
         public void Increment()
         {

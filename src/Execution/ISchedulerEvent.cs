@@ -5,9 +5,5 @@ namespace FendaVia.Em2s.Execution
     /// </summary>
     public interface ISchedulerEvent
     {
-        /// <summary>
-        /// Gets the name of the event.
-        /// </summary>
-        string Name { get; }
     }
 }

@@ -14,12 +14,6 @@ namespace FendaVia.Em2s.TimeSeries
         TimeSpan Period { get; }
 
         /// <summary>
-        /// Gets the offset of the period starts.
-        /// </summary>
-        /// <value>The offset.</value>
-        TimeSpan Offset { get; }
-
-        /// <summary>
         /// Gives a calendar of the same kind and period with another offset; this calendar is not changed.
         /// </summary>
         /// <param name="offset">The offset; it cannot be negative.</param>

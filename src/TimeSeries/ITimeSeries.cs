@@ -11,12 +11,6 @@ namespace FendaVia.Em2s.TimeSeries
     public interface ITimeSeries : IEntityBase
     {
         /// <summary>
-        /// Gets a value indicating whether the time series is disabled; the data samples of a
-        /// disabled time series are neither read nor written.
-        /// </summary>
-        bool IsDisabled { get; }
-
-        /// <summary>
         /// Gets the time up to which the data samples of the time series are locked, in the given
         /// data container.
         /// </summary>

@@ -26,12 +26,6 @@ public sealed class SqlCommand : DbCommand
         CommandText = commandText;
     }
 
-    public SqlCommand(string? commandText, SqlConnection? connection)
-    {
-        CommandText = commandText;
-        Connection = connection;
-    }
-
     [AllowNull]
     public override string CommandText
     {
@@ -81,7 +75,6 @@ public sealed class SqlCommand : DbCommand
     }
 
     public new SqlDataReader ExecuteReader() => (SqlDataReader)ExecuteDbDataReader(CommandBehavior.Default);
-    public new SqlDataReader ExecuteReader(CommandBehavior behavior) => (SqlDataReader)ExecuteDbDataReader(behavior);
 
     public override int ExecuteNonQuery()
     {

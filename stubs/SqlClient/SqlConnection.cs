@@ -22,7 +22,6 @@ public sealed class SqlClientFactory : DbProviderFactory
 
     public override DbCommand CreateCommand() => new SqlCommand();
     public override DbConnection CreateConnection() => new SqlConnection();
-    public override DbConnectionStringBuilder CreateConnectionStringBuilder() => new SqlConnectionStringBuilder();
     public override DbParameter CreateParameter() => new SqlParameter();
 }
 
@@ -51,7 +50,7 @@ public sealed class SqlConnection : DbConnection
         }
     }
 
-    /// <summary>Seconds; SQL Server's default is 15. The given code also uses it as command timeout.</summary>
+    /// <summary>Seconds; SQL Server's default is 15. The project's commands also take it as their timeout.</summary>
     public override int ConnectionTimeout => new SqlConnectionStringBuilder(connectionString).ConnectTimeout;
 
     public override string Database => inner.Database;
@@ -62,7 +61,6 @@ public sealed class SqlConnection : DbConnection
     internal NpgsqlConnection Inner => inner;
 
     public new SqlTransaction BeginTransaction() => (SqlTransaction)BeginDbTransaction(IsolationLevel.Unspecified);
-    public new SqlTransaction BeginTransaction(IsolationLevel isolationLevel) => (SqlTransaction)BeginDbTransaction(isolationLevel);
 
     public override void ChangeDatabase(string databaseName) => inner.ChangeDatabase(databaseName);
     public override void Close() => inner.Close();
@@ -92,7 +90,6 @@ public sealed class SqlTransaction : DbTransaction
         Inner = inner;
     }
 
-    public new SqlConnection Connection => connection;
     public override IsolationLevel IsolationLevel => Inner.IsolationLevel;
     internal NpgsqlTransaction Inner { get; }
     protected override DbConnection DbConnection => connection;
@@ -133,30 +130,6 @@ public sealed class SqlConnectionStringBuilder : DbConnectionStringBuilder
     {
         get => Get("Type System Version") ?? "Latest";
         set => this["Type System Version"] = value;
-    }
-
-    public string DataSource
-    {
-        get => Get("Data Source", "Server", "Address", "Addr", "Network Address", "Host") ?? "";
-        set => this["Data Source"] = value;
-    }
-
-    public string InitialCatalog
-    {
-        get => Get("Initial Catalog", "Database") ?? "";
-        set => this["Initial Catalog"] = value;
-    }
-
-    public string UserID
-    {
-        get => Get("User ID", "UID", "User", "Username") ?? "";
-        set => this["User ID"] = value;
-    }
-
-    public string Password
-    {
-        get => Get("Password", "PWD") ?? "";
-        set => this["Password"] = value;
     }
 
     public int ConnectTimeout

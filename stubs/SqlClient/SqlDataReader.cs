@@ -90,17 +90,7 @@ public sealed class SqlDataReader : DbDataReader
     public override DateTime GetDateTime(int ordinal) =>
         DateTime.SpecifyKind(inner.GetDateTime(ordinal), DateTimeKind.Utc);
 
-    public DateTimeOffset GetDateTimeOffset(int ordinal) => new(GetDateTime(ordinal));
-
     public override Stream GetStream(int ordinal) => new MemoryStream(inner.GetFieldValue<byte[]>(ordinal), writable: false);
-
-    public override T GetFieldValue<T>(int ordinal)
-    {
-        if (typeof(T) == typeof(DateTimeOffset)) return (T)(object)GetDateTimeOffset(ordinal);
-        if (typeof(T) == typeof(DateTime)) return (T)(object)GetDateTime(ordinal);
-        if (typeof(T) == typeof(object)) return (T)GetValue(ordinal);
-        return inner.GetFieldValue<T>(ordinal);
-    }
 
     public override IEnumerator GetEnumerator() => new DbEnumerator(this);
 

@@ -181,18 +181,6 @@ public sealed class SqlParameterCollection : DbParameterCollection
     public override int Count => items.Count;
     public override object SyncRoot => ((ICollection)items).SyncRoot;
 
-    public new SqlParameter this[int index]
-    {
-        get => items[index];
-        set => items[index] = value;
-    }
-
-    public new SqlParameter this[string parameterName]
-    {
-        get => items[IndexOfOrThrow(parameterName)];
-        set => items[IndexOfOrThrow(parameterName)] = value;
-    }
-
     public SqlParameter Add(SqlParameter value)
     {
         items.Add(value);

@@ -35,9 +35,7 @@ internal sealed class Token(TokenKind kind, string text, string value)
     public bool IsSignificant => Kind is not (TokenKind.Space or TokenKind.Comment);
     public bool Is(string word) => Kind == TokenKind.Word && string.Equals(Value, word, StringComparison.OrdinalIgnoreCase);
     public bool IsSymbol(string symbol) => Kind == TokenKind.Symbol && Text == symbol;
-    public bool IsName => Kind is TokenKind.Word or TokenKind.Quoted;
     public static Token Raw(string text) => new(TokenKind.Raw, text, text);
-    public override string ToString() => Text;
 }
 
 internal abstract class Unit;

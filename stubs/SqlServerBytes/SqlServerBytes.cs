@@ -15,12 +15,6 @@ public class SqlServerBytesReader
         ArgumentNullException.ThrowIfNull(stream);
         return new WKBReader().Read(stream);
     }
-
-    public Geometry Read(byte[] bytes)
-    {
-        ArgumentNullException.ThrowIfNull(bytes);
-        return new WKBReader().Read(bytes);
-    }
 }
 
 /// <summary>Writes a geometry as bytes that <see cref="SqlServerBytesReader"/> reads back.</summary>

@@ -37,20 +37,6 @@ namespace FendaVia.Em2s.Data.Text {
         }
         
         /// <summary>
-        ///   Overrides the current thread's CurrentUICulture property for all
-        ///   resource lookups using this strongly typed resource class.
-        /// </summary>
-        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Globalization.CultureInfo Culture {
-            get {
-                return resourceCulture;
-            }
-            set {
-                resourceCulture = value;
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to TextFileLineParserExceptionMessage.
         /// </summary>
         internal static string TextFileLineParserExceptionMessage {

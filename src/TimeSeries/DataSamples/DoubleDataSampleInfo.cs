@@ -23,13 +23,6 @@ namespace FendaVia.Em2s.TimeSeries.DataSamples
         }
 
         /// <summary>
-        /// An empty constructor for serialization.
-        /// </summary>
-        private DoubleDataSampleInfo()
-        {
-        }
-
-        /// <summary>
         /// Gets or sets the time of the data sample.
         /// </summary>
         public DateTime Time { get; set; }

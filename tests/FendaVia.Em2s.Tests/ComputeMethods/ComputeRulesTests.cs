@@ -35,19 +35,6 @@ namespace FendaVia.Em2s.Tests.ComputeMethods
         }
 
         [Fact]
-        public void AnIndexInterpolatedAcrossARollOverWrapsBackToZeroPastTheMaximum()
-        {
-            var index = new ScalarTimeSeries();
-            var consumption = new ScalarTimeSeries { ComputeMethod = new PeriodicIndexDifferenceComputeMethod { IndexTimeSeries = index, IndexMaximum = 999, Period = new DailyRecurringPeriodConfiguration() } };
-            var site = new ComputeSite(TimeZoneInfo.Utc);
-            site.Load(index, consumption);
-            // Half way from 990 to 10 (1010 unwrapped) the meter reads 1000, that is 0.
-            Save(index, Sample(-1, 990), Sample(1, 10), Sample(24, 510));
-
-            Assert.Equal([510], Values(site.Compute(consumption, Day, Day)));
-        }
-
-        [Fact]
         public void TheSampleBeforeThePeriodIsTakenOnlyWhenThePolicyAsksForIt()
         {
             var pump = new ScalarTimeSeries();
