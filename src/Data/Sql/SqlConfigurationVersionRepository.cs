@@ -127,7 +127,10 @@ namespace FendaVia.Em2s.Data.Sql
             this.Execute(command =>
             {
                 command.CommandText =
-                    "DELETE FROM [ObjectProperty] WHERE [StartConfigurationVersionId] = @id OR [ObjectId] IN (SELECT [Id] FROM [Object] WHERE [StartConfigurationVersionId] = @id);" +
+                    // The values with no version of an object it started go with it, unless the object was
+                    // there in another version too (added again here after a deletion).
+                    "DELETE FROM [ObjectProperty] WHERE [StartConfigurationVersionId] = @id OR ([ObjectId] IN (SELECT [Id] FROM [Object] WHERE [StartConfigurationVersionId] = @id)" +
+                    " AND [ObjectId] NOT IN (SELECT [Id] FROM [Object] WHERE [StartConfigurationVersionId] <> @id));" +
                     "UPDATE [ObjectProperty] SET [EndConfigurationVersionId] = NULL WHERE [EndConfigurationVersionId] = " + PreviousVersionId + ";" +
                     "DELETE FROM [Object] WHERE [StartConfigurationVersionId] = @id;" +
                     "UPDATE [Object] SET [EndConfigurationVersionId] = NULL WHERE [EndConfigurationVersionId] = " + PreviousVersionId + ";" +

@@ -75,7 +75,14 @@ namespace FendaVia.Em2s.Tests.Configuration
                 Assert.Equal(new Guid?[] { a.Id, b.Id }, inputs.Select(input => input.Reference.Id));
             }
 
+            // Deleting the version that added them again leaves the first version's entities whole.
             manager.DeleteCurrent();
+            using (var repository = application.RepositoriesFactory.CreateConfigurationRepository(exported))
+            {
+                var readSum = repository.Get<ScalarTimeSeries>(sum.Id);
+                Assert.Equal(("sum", 2), (readSum.Name, readSum.GetEntityReferences(ConfigurationPersistableObjectVisitorContext.Instance).Length));
+            }
+
             manager.OpenLast();
             manager.DeleteCurrent();
         }
