@@ -85,8 +85,7 @@ namespace FendaVia.Em2s.ComputeMethods
 
                 var sample = dataSample.Create();
 
-                // The time is moved only on the copy; the pair below still uses the original
-                // dataSample as its end.
+                // The time is moved only on the copy; the pair below uses that copy as its end.
                 if (extendPreviousSampleToStartDate && dataSample.Time < periodStartTime)
                 {
                     // on change la date de l'échantillon à la date de début de période
@@ -96,7 +95,7 @@ namespace FendaVia.Em2s.ComputeMethods
                 if (previousSample != null)
                 {
                     // on n'a fait le traitement que s'il y a un état précédent
-                    var stateSwitchPair = new StateSwitchPair(previousSample, dataSample, onState);
+                    var stateSwitchPair = new StateSwitchPair(previousSample, (DataSample<double>)sample, onState);
 
                     yield return stateSwitchPair;
                 }
