@@ -87,7 +87,7 @@ public class TimePeriodOffset : TimePeriodBase
         // Get value
         var value = recurringPeriod.GetPrevious(computeDate.AddSeconds(1), TimeZoneInfo.Utc);
 
-        // Example: with Value 2, Negate false and compute date 15 March, each step goes back one
+        // Example: with Value 2, Negate false and compute date 15 March, each step goes forward one
         // monthly boundary.
         var dateToBeComputed = computeDate;
 
@@ -96,7 +96,7 @@ public class TimePeriodOffset : TimePeriodBase
         {
             // Each step moves one second off the current boundary so that the next call returns a
             // different boundary instead of the same one.
-            dateToBeComputed = Negate ? recurringPeriod.GetNext(dateToBeComputed.AddSeconds(1), TimeZoneInfo.Utc) : recurringPeriod.GetPrevious(dateToBeComputed.AddSeconds(-1), TimeZoneInfo.Utc);
+            dateToBeComputed = Negate ? recurringPeriod.GetPrevious(dateToBeComputed.AddSeconds(-1), TimeZoneInfo.Utc) : recurringPeriod.GetNext(dateToBeComputed.AddSeconds(1), TimeZoneInfo.Utc);
 
             // The anchor day was clamped to 28, so the original day is restored in each month that
             // is long enough, for example the 31st in a 31 day month.
@@ -107,7 +107,7 @@ public class TimePeriodOffset : TimePeriodBase
         }
 
         // The duration is measured from the current boundary, not from computeDate, so with Negate
-        // false it is negative.
+        // false it is positive.
         return new TimeSpan(dateToBeComputed.Ticks - value.Ticks);
     }
 }

@@ -74,6 +74,12 @@ namespace FendaVia.Em2s.Tests.Time
             Assert.Equal(Utc(2025, 1, 1, 0), years.Calendar.GetNext(Utc(2024, 1, 1, 0)));
             Assert.Equal(Utc(2023, 12, 31, 0), years.GetInputDataStartTime(Utc(2024, 1, 1, 0)));
             Assert.Equal(Utc(2024, 12, 31, 0), years.GetInputDataEndTime(Utc(2024, 1, 1, 0)));
+
+            // A month's offset moves the window's start back a month, as a day's does a day.
+            var monthly = new PeriodicTimeWindowCalendar(new MonthlyRecurringPeriod(MonthlyRecurringPeriodValue.Each1Months, RecurringPeriodDayOffset.Day1, TimeSpan.Zero),
+                                                         new TimePeriod(1, TimePeriodUnit.Months), new TimePeriodOffset(1, TimePeriodUnit.Months, false),
+                                                         new TimeService(TimeZoneInfo.Utc));
+            Assert.Equal(Utc(2023, 12, 15, 0), monthly.GetInputDataStartTime(Utc(2024, 1, 15, 0)));
         }
 
         [Fact]
