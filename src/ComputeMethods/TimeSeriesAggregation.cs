@@ -163,7 +163,7 @@ namespace FendaVia.Em2s.ComputeMethods
                 }
 
                 case ResamplingType.LinearInterpolation:
-                    return LinearInterpolation(computeDate, new[] { firstSample, secondSample });
+                    return LinearInterpolation(computeDate, new[] { firstSample, secondSample }.Where(s => s is not null).ToArray());
                 
                 // For NextValue the gap is measured from the compute instant forward to the
                 // following sample, not between the two samples.
