@@ -532,7 +532,7 @@ namespace FendaVia.Em2s.Configuration
             }
 
             this.entityExtensionService.CompleteAttachedProperties(result);
-            this.entityAdditionalInformationProvider.CompleteAdditionalInformation(this, criteria, result);
+            this.entityAdditionalInformationProvider?.CompleteAdditionalInformation(this, criteria, result);
             return result;
         }
 
