@@ -202,11 +202,10 @@ public static class ConfigurationVersionImporterExtensions
                     "reference");
             }
 
-            // The returned property is compared with the one in the expression; identity is
-            // treated as not found.
+            // A null result means the property was not found.
             PropertyInfo referencePropertyInfo = ReflectionHelper.GetPropertyFromDataMemberName(
                 referenceProperty.ReflectedType!, referenceProperty.Name);
-            if (referencePropertyInfo == referenceProperty)
+            if (referencePropertyInfo == null)
             {
                 throw new ArgumentException(
                     StringHelper.FormatCurrentCulture(ConfigurationResources.EntityReferencePropertyNotFound,
@@ -273,7 +272,7 @@ public static class ConfigurationVersionImporterExtensions
         // The property is looked up on the runtime type of the owner, which may differ from the
         // declared type.
         PropertyInfo propertyInfo = ReflectionHelper.GetPropertyFromDataMemberName(parent.GetType(), property.Name);
-        if (propertyInfo == property)
+        if (propertyInfo == null)
         {
             throw new ArgumentException(
                 StringHelper.FormatCurrentCulture(ConfigurationResources.EntityReferencePropertyNotFound,
