@@ -147,7 +147,7 @@ namespace FendaVia.Em2s.Configuration
             // Builds the resource name from the class's namespace followed by the fixed schema
             // path.
             string schemaResourceName = StringHelper.FormatCurrentCulture(
-                "{0}.FendaVia.Em2s.Configuration.ConfigurationVersion.Schema.xsd",
+                "{0}.ConfigurationVersion.Schema.xsd",
                 typeof(XmlConfigurationVersion).Namespace);
 
             var schema = XmlSchema.Read(
