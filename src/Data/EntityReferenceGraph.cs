@@ -103,9 +103,13 @@ namespace FendaVia.Em2s.Data
             {
                 referencedObjects.Remove(embeddedEntityId);
 
-                // When the root already has its own referencing set, the moved set is not merged
-                // into it and is dropped.
-                if (!referencedObjects.ContainsKey(rootId))
+                // When the root already has its own referencing set, the moved set is merged
+                // into it.
+                if (referencedObjects.TryGetValue(rootId, out var rootSet))
+                {
+                    rootSet.UnionWith(referencedSet);
+                }
+                else
                 {
                     referencedObjects.Add(rootId, referencedSet);
                 }
