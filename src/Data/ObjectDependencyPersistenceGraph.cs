@@ -72,8 +72,16 @@ namespace FendaVia.Em2s.Data
                     }
                     else
                     {
-                        // For a delete, the referenced object's action comes before it.
-                        objectsGraph.AddEdge(referenceNode, node);
+                        // For a delete, a deleted referenced object goes after it; any other
+                        // action of the referenced object comes before it.
+                        if (referenceNode.Value.Type == ObjectPersistenceActionType.Delete)
+                        {
+                            objectsGraph.AddEdge(node, referenceNode);
+                        }
+                        else
+                        {
+                            objectsGraph.AddEdge(referenceNode, node);
+                        }
                     }
                 }
             }
