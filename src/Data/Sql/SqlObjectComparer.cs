@@ -131,6 +131,15 @@ internal sealed class SqlObjectComparer
                 this.VisitPropertyValue(property, property.Value, existingProperty, existingProperty.Value);
             }
         }
+
+        // Les propriétés présentes en base mais absentes en mémoire doivent être supprimées
+        foreach (SqlPropertyRow storedProperty in existingObject.Properties)
+        {
+            if (!@object.Properties.Any(p => p.Name == storedProperty.Name))
+            {
+                this.DeletePropertyValue(storedProperty, storedProperty.Value);
+            }
+        }
     }
 
     private void VisitPropertyValue(SqlPropertyRow property, ISqlPropertyValue value, SqlPropertyRow existingProperty, ISqlPropertyValue existingValue)
