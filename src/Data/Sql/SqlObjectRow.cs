@@ -162,6 +162,17 @@ internal sealed class SqlObjectRow
             this.AddEntityReferences(item.Value);
         }
 
+        protected override void ClearItems()
+        {
+            foreach (SqlPropertyRow property in this.Items)
+            {
+                property.Object = null;
+            }
+
+            this.@object.entityReferences.Clear();
+            base.ClearItems();
+        }
+
         protected override void RemoveItem(int index)
         {
             SqlPropertyRow property = this.Items[index];
