@@ -388,7 +388,8 @@ internal sealed class SqlObjectSerializer
 
         // If it is an array and the number of new values to be added differ from the 
         // number of previously existing values, we must instance a new collection.
-        if (collectionType.IsArray && numberOfReusedElements != index)
+        if (collectionType.IsArray && (numberOfReusedElements != index ||
+            (currentCollection is Array existingArray && existingArray.Length != index)))
         {
             currentCollection = CollectionHelper.Instantiate(collectionType, index);
         }
@@ -576,7 +577,7 @@ internal sealed class SqlObjectSerializer
             // Setting collection version
             if (context.IsConfiguration &&
                 AttributesCache.Get<ConfigurationPersistableAttribute>(member,
-                    true).IsVersioned)
+                    true)?.IsVersioned == true)
             {
                 collectionValue.Version = context.ConfigurationVersionId;
             }
