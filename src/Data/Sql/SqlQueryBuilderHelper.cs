@@ -430,6 +430,7 @@ internal static class SqlQueryBuilderHelper
         commandBuilder.WriteLine();
 
         commandBuilder.WriteOperator("AND");
+        commandBuilder.WriteOpenParenthesis();
 
         for (int i = 0; i < propertiesCriteria.Count; i++)
         {
@@ -446,6 +447,8 @@ internal static class SqlQueryBuilderHelper
             commandBuilder.WriteLine();
             commandBuilder.WriteOperator("OR");
         }
+
+        commandBuilder.WriteCloseParenthesis();
 
         commandBuilder.Unindent();
 

@@ -32,6 +32,10 @@ namespace FendaVia.Em2s.Tests.Configuration
             Assert.Equal(Ids(child), Find(new ObjectCriteria { ParentCriteria = new ObjectParentCriteria { ParentId = parent.Id } }));
 #pragma warning restore CS0618
             Assert.Equal(Ids(other), Find(new ObjectCriteria { ReferenceId = child.Id }));
+            // Null criteria look at each object's own values only.
+            var withoutValues = Find(new ObjectCriteria { Types = { typeof(ConfigurationTestThing) }, Properties = { new ObjectPropertyCriteria("Text", null), new ObjectPropertyCriteria("Other", null) } });
+            Assert.Contains(parent.Id, withoutValues);
+            Assert.DoesNotContain(other.Id, withoutValues);
 
             // Read afresh: the repository gives back the instances it tracks.
             using var reader = application.RepositoriesFactory.CreateConfigurationRepository(version);
