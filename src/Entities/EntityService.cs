@@ -110,7 +110,8 @@ namespace FendaVia.Em2s.Entities
             }
             while (currentType != null)
             {
-                if (entityServiceCache.TryGetValue(currentType, out entitiesHandler))
+                if (entityServiceCache.TryGetValue(currentType, out entitiesHandler)
+                    || (currentType.IsGenericType && entityServiceCache.TryGetValue(currentType.GetGenericTypeDefinition(), out entitiesHandler)))
                 {
                     return true;
                 }
