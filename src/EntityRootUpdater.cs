@@ -41,9 +41,9 @@ namespace FendaVia.Em2s
                 {
                     if (item.Instance != null)
                     {
-                        // The pushed root is the current entity, so each embedded entity gets its
-                        // direct parent, not the top-level entity.
-                        stack.Push((current, item.Instance));
+                        // The pushed root is the top-level entity, so each embedded entity at any
+                        // depth gets the same root.
+                        stack.Push((root, item.Instance));
                     }
                 }
             }
