@@ -118,7 +118,14 @@ internal sealed class ComputeIntervalTime
     {
         // The dependency recomputes its own interval from the new upstream interval, which can
         // cascade further down the chain.
-        this.Update(this.dependency.GetOutputIntervalTime(dependencyInterval));
+        FiniteIntervalTime outputIntervalTime = this.dependency.GetOutputIntervalTime(dependencyInterval);
+        // A null output interval means the dependency has nothing to compute, so nothing is updated.
+        if (outputIntervalTime == null)
+        {
+            return;
+        }
+
+        this.Update(outputIntervalTime);
     }
 
     private void UpdateFollowingDependencies()
