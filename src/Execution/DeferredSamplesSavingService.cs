@@ -119,13 +119,19 @@ namespace FendaVia.Em2s.Execution
                 return;
             }
 
-            while (deferredActions.TryDequeue(out var saveAsync))
+            while (deferredActions.TryPeek(out var saveAsync))
             {
-                // A failing save is logged and skipped so the rest of the queue still runs.
-                // Cancellation also lands here, and the loop goes on to the next action.
+                // A failing save is logged and skipped so the rest of the queue still runs. A
+                // cancelled one and the actions after it are put back ahead of any queued since,
+                // and the cancellation is passed to the caller.
                 try
                 {
                     await saveAsync(cancellationToken);
+                }
+                catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested)
+                {
+                    RequeueUnsaved(deferredActionsByTimeSeriesId, timeSeriesId, deferredActions);
+                    throw;
                 }
                 catch (Exception ex)
                 {
@@ -135,7 +141,18 @@ namespace FendaVia.Em2s.Execution
                         timeSeries.GetFullName(),
                         timeSeries.Id);
                 }
+
+                deferredActions.TryDequeue(out _);
             }
+        }
+
+        private static void RequeueUnsaved<TTimeSeriesId>(
+            ConcurrentDictionary<TTimeSeriesId, ConcurrentQueue<Func<CancellationToken, Task>>>
+                deferredActionsByTimeSeriesId,
+            TTimeSeriesId timeSeriesId, ConcurrentQueue<Func<CancellationToken, Task>> unsaved)
+        {
+            deferredActionsByTimeSeriesId.AddOrUpdate(timeSeriesId, unsaved,
+                (_, queuedLater) => new ConcurrentQueue<Func<CancellationToken, Task>>(unsaved.Concat(queuedLater)));
         }
 
         /// <summary>
