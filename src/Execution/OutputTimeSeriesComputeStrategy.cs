@@ -96,7 +96,7 @@ internal sealed class OutputTimeSeriesComputeStrategy {
 
     // Add compute interval itself
     graphBuilder.AddComputeInterval(
-      timeSeries, new ComputeIntervalTime(new FiniteIntervalTime(startTimeToCompute, endTime)));
+      timeSeries, new ComputeIntervalTime(new FiniteIntervalTime(computeStartTime, endTime)));
 
     // Add recursively input time series to compute
     var validPredecessor = from tsd in timeSeriesDependencyGraph.GetPredecessors(timeSeries)
