@@ -100,7 +100,7 @@ public sealed class ScheduledTaskTrigger : TaskTrigger
                 TimeZoneInfo timeZone = GetTimeZone(timeService);
                 
                 DateTime currentExecutionTime = Period.GetNext(currentTime, timeZone);
-                await timeService.DelayUntilAsync(currentExecutionTime, cancellationToken).ConfigureAwait(false);
+                await (timeService ?? new TimeService()).DelayUntilAsync(currentExecutionTime, cancellationToken).ConfigureAwait(false);
                 
                 context.QueueTask(Period.GetNext(currentExecutionTime, timeZone));
             }
