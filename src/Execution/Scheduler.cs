@@ -443,7 +443,10 @@ public sealed class Scheduler : IScheduler
         // Wait a little time in case we want to query on task execution in manager 
         await Task.Delay(delayBeforeRemovingEndedTask).ConfigureAwait(false);
 
-        instance.Task.RemoveInstance(instance);
+        lock (sync)
+        {
+            instance.Task.RemoveInstance(instance);
+        }
         
         // Remove manual task when completed
         if (instance.Task.Options is ManualTaskOptions)
