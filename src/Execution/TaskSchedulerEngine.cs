@@ -28,9 +28,15 @@ namespace FendaVia.Em2s.Execution
             ValidationHelper.IsNotNull(options, nameof(options));
 
             // Triggers are started in the order tasks were scheduled, and each trigger of a task
-            // gets its own context. The list is read here without the lock that OnScheduleTask
-            // takes, so tasks added while starting can make the enumeration throw.
-            foreach (var scheduledTask in this.scheduledTasks)
+            // gets its own context. The list is copied under the lock that OnScheduleTask
+            // takes, so tasks added while starting are not started here.
+            TaskDefinition[] tasksToStart;
+            lock (this.scheduledTasks)
+            {
+                tasksToStart = this.scheduledTasks.ToArray();
+            }
+
+            foreach (var scheduledTask in tasksToStart)
             {
                 foreach (var taskTrigger in scheduledTask.Triggers)
                 {
@@ -45,9 +51,15 @@ namespace FendaVia.Em2s.Execution
         [Obsolete("This class is used internally for compatibility reasons and will merge later in the Scheduler class")]
         protected override void OnStop()
         {
-            // Stop walks the same lists as OnStart, so a task added after start still has its
-            // triggers' Stop called even though they were never started.
-            foreach (var scheduledTask in this.scheduledTasks)
+            // Stop walks the same lists as OnStart, copied under the same lock, so a task added
+            // after start still has its triggers' Stop called even though they were never started.
+            TaskDefinition[] tasksToStop;
+            lock (this.scheduledTasks)
+            {
+                tasksToStop = this.scheduledTasks.ToArray();
+            }
+
+            foreach (var scheduledTask in tasksToStop)
             {
                 foreach (var taskTrigger in scheduledTask.Triggers)
                 {
