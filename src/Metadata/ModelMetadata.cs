@@ -229,8 +229,12 @@ public sealed class ModelMetadata : IModelMetadata
 
     public void Dispose()
     {
-        // Clears only the static singleton; registered types stay in this instance.
-        current = null;
+        // Clears only the static singleton, and only when it is this instance; registered types
+        // stay in this instance.
+        if (ReferenceEquals(current, this))
+        {
+            current = null;
+        }
         GC.SuppressFinalize(this);
     }
 
