@@ -746,14 +746,15 @@ namespace FendaVia.Em2s
                 if (this.indexesToRemove != null && this.indexesToRemove.Count > 0)
                 {
                     var list = collection.Cast<object>().ToList();
-                    // Arrays keep their length, so matched elements lose their instance instead of
-                    // being removed. Lists drop them, going backwards so earlier indexes stay
+                    // Arrays keep their length, so matched elements lose their instance and id
+                    // instead of being removed. Lists drop them, going backwards so earlier indexes stay
                     // valid.
                     if (collection.GetType().IsArray)
                     {
                         for (int i = 0; i < this.indexesToRemove.Count; i++)
                         {
                             ((IEntityReference)list[this.indexesToRemove[i]]).Instance = null;
+                            ((IEntityReference)list[this.indexesToRemove[i]]).Id = null;
                         }
                     }
                     else
