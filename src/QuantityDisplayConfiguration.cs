@@ -28,12 +28,12 @@ namespace FendaVia.Em2s
         {
             get
             {
-                return DisplayUnitReference.Instance;
+                return DisplayUnitReference?.Instance;
             }
 
             set
             {
-                DisplayUnitReference.Instance = value;
+                (DisplayUnitReference ??= new EntityReference<Unit>()).Instance = value;
             }
         }
 
