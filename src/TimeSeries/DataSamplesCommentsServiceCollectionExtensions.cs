@@ -38,9 +38,9 @@ public static class DataSamplesCommentsServiceCollectionExtensions
 
         public void RegisterEntityStoreService(Type contractType, object instance)
         {
-            // The same instance is returned for every resolution even though the registration is
-            // transient, and the container disposes it when it implements IDisposable.
-            this.services.AddTransient(contractType, _ => instance);
+            // The same instance is returned for every resolution, and the container does not
+            // dispose it because it was supplied by the caller.
+            this.services.AddSingleton(contractType, instance);
         }
     }
 }
