@@ -177,7 +177,7 @@ namespace FendaVia.Em2s.TimeSeries
         [DataMember(Name = "CriticalUpperThresholdTimeSeries")]
         [Configuration.ConfigurationPersistable]
         [LocalizableDisplayName(typeof(TimeSeriesUIResources), "CriticalUpperThreshold")]
-        public EntityReference<ScalarTimeSeries> CriticalUpperThresholdReference { get; set; }
+        public EntityReference<ScalarTimeSeries> CriticalUpperThresholdReference { get; set; } = new EntityReference<ScalarTimeSeries>(false);
 
         /// <summary>
         /// Gets or sets the warning upper threshold reference.
@@ -186,7 +186,7 @@ namespace FendaVia.Em2s.TimeSeries
         [DataMember(Name = "WarningUpperThresholdTimeSeries")]
         [Configuration.ConfigurationPersistable]
         [LocalizableDisplayName(typeof(TimeSeriesUIResources), "WarningUpperThreshold")]
-        public EntityReference<ScalarTimeSeries> WarningUpperThresholdReference { get; set; }
+        public EntityReference<ScalarTimeSeries> WarningUpperThresholdReference { get; set; } = new EntityReference<ScalarTimeSeries>(false);
 
         /// <summary>
         /// Gets or sets the critical lower threshold reference.
@@ -195,7 +195,7 @@ namespace FendaVia.Em2s.TimeSeries
         [DataMember(Name = "CriticalLowerThresholdTimeSeries")]
         [Configuration.ConfigurationPersistable]
         [LocalizableDisplayName(typeof(TimeSeriesUIResources), "CriticalLowerThreshold")]
-        public EntityReference<ScalarTimeSeries> CriticalLowerThresholdReference { get; set; }
+        public EntityReference<ScalarTimeSeries> CriticalLowerThresholdReference { get; set; } = new EntityReference<ScalarTimeSeries>(false);
 
         /// <summary>
         /// Gets or sets the warning lower threshold reference.
@@ -204,7 +204,7 @@ namespace FendaVia.Em2s.TimeSeries
         [DataMember(Name = "WarningLowerThresholdTimeSeries")]
         [Configuration.ConfigurationPersistable]
         [LocalizableDisplayName(typeof(TimeSeriesUIResources), "WarningLowerThreshold")]
-        public EntityReference<ScalarTimeSeries> WarningLowerThresholdReference { get; set; }
+        public EntityReference<ScalarTimeSeries> WarningLowerThresholdReference { get; set; } = new EntityReference<ScalarTimeSeries>(false);
 
         /// <summary>
         /// Gets or sets the target reference.
@@ -213,6 +213,6 @@ namespace FendaVia.Em2s.TimeSeries
         [DataMember(Name = "TargetTimeSeries")]
         [Configuration.ConfigurationPersistable]
         [LocalizableDisplayName(typeof(TimeSeriesUIResources), "Target")]
-        public EntityReference<ScalarTimeSeries> TargetReference { get; set; }
+        public EntityReference<ScalarTimeSeries> TargetReference { get; set; } = new EntityReference<ScalarTimeSeries>(false);
     }
 }
