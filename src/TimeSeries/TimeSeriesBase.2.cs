@@ -1436,7 +1436,7 @@ namespace FendaVia.Em2s.TimeSeries
                     {
                         var correctedSample = ExecuteGapFilling(validator.ReplacementFunction, monoSample,
                             inputsTimeSeries, intervalTime, timeSeriesManager,
-                            dataSamplesInValidationSession?.Where(s => s.Time == sampleToValidate.Time))
+                            dataSamplesInValidationSession?.Where(s => s.Time != sampleToValidate.Time))
                             .FirstOrDefault();
 
                         // A repaired sample clears the invalid flag and becomes the input for the
