@@ -48,6 +48,10 @@ namespace FendaVia.Em2s.TimeSeries
             // Missing samples are dropped here, so the span across a gap is charged to the last
             // present value before it.
             DataSample<T>[] validDataSamples = validDataSamplesCollection.Where(ds => !ds.IsMissing).ToArray();
+            if (validDataSamples.Length == 1)
+            {
+                return DataSample<T>.CreateMissing(options.Time.Value);
+            }
             // Samples are taken in the order they are given, with no sorting. An out-of-order pair
             // gives a negative span, and that interval then subtracts from the total.
             for (var i = 1; i < validDataSamples.Length; i++)

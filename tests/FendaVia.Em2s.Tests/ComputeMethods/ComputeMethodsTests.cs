@@ -25,6 +25,8 @@ namespace FendaVia.Em2s.Tests.ComputeMethods
             Assert.Equal([17, 5.666667, 2, 9, 6, 2.867442, 5, 74.5], types.Select(type => Math.Round(Compute(type).Value, 6)));
             Assert.True(Compute(AggregateType.Sum).IsValid);
             Assert.False(Compute(AggregateType.Sum, threshold: 61).IsValid);
+            // One present sample bounds no interval, whatever missing samples come with it.
+            Assert.True(TimeSeriesCompute.Aggregate(AggregateType.RectangleIntegral, [samples[0], samples[2]], new TimeSeriesComputeAggregationOptions { Time = Day }).IsMissing);
 
             Assert.True(TimeSeriesAggregation.Aggregate(AggregateType.Sum, Day, samples).IsMissing);
             var median = TimeSeriesAggregation.Aggregate(AggregateType.Median, Day, samples.Where(sample => !sample.IsMissing).ToArray());
