@@ -186,9 +186,9 @@ namespace FendaVia.Em2s.TimeSeries
                     {
                         TimeSeriesObjectDependencies validatorRepalcementDependency = new TimeSeriesObjectDependencies(source, validator.ReplacementFunction, dependencies);
 
-                        // The validator itself is asked for the inputs, but the edges are recorded
-                        // against the replacement function as the dependency object.
-                        validator.InitializeDependencies(entities, validatorRepalcementDependency);
+                        // The replacement function is asked for its own inputs, and the edges are
+                        // recorded against it as the dependency object.
+                        validator.ReplacementFunction.InitializeDependencies(entities, validatorRepalcementDependency);
                     }
                 }
 
