@@ -137,7 +137,7 @@ public abstract class TimeSeriesSource<TValue> : TimeSeriesSource
             // The switch is read only on this path, so sources whose series has no dependency
             // sources never query the feature manager. Deferred saving returns missing
             // placeholders, so callers must not treat the returned values as stored data.
-            var isSamplesSavingDeferred = await this.IsDeferRawSamplesSavingBeforeComputationEnabled();
+            var isSamplesSavingDeferred = await this.IsDeferRawSamplesSavingBeforeComputationEnabled().ConfigureAwait(false);
             if (isSamplesSavingDeferred)
             {
                 this.TimeSeries.ServiceProviderInternal
@@ -216,7 +216,7 @@ public abstract class TimeSeriesSource<TValue> : TimeSeriesSource
 
         if (this.HasTimeSeriesValidatorsOrGapFillerWithInputDependencies())
         {
-            var isSamplesSavingDeferred = await this.IsDeferRawSamplesSavingBeforeComputationEnabled();
+            var isSamplesSavingDeferred = await this.IsDeferRawSamplesSavingBeforeComputationEnabled().ConfigureAwait(false);
             if (isSamplesSavingDeferred)
             {
                 this.TimeSeries.ServiceProviderInternal
@@ -285,7 +285,7 @@ public abstract class TimeSeriesSource<TValue> : TimeSeriesSource
         }
         else
         {
-            var isEnabled = await featureManager.IsEnabledAsync("DeferRawSamplesSavingBeforeComputation");
+            var isEnabled = await featureManager.IsEnabledAsync("DeferRawSamplesSavingBeforeComputation").ConfigureAwait(false);
 
             this.deferRawSampleSaving = isEnabled;
         }
