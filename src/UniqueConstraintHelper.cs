@@ -14,8 +14,8 @@ static class UniqueConstraintHelper
 {
     /// <summary>
     /// The cache is keyed by the exact runtime type, so each derived type holds its own list,
-    /// including copies of the inherited constraints. Writers take a lock on this dictionary, while
-    /// the first lookup in GetUniqueConstraints reads it without the lock.
+    /// including copies of the inherited constraints. Writers and readers take a lock on this
+    /// dictionary, including the first lookup in GetUniqueConstraints.
     /// </summary>
     private static readonly IDictionary<Type, ICollection<UniqueConstraint>> uniqueConstraints =
         new Dictionary<Type, ICollection<UniqueConstraint>>();
@@ -45,10 +45,17 @@ static class UniqueConstraintHelper
     {
         ValidationHelper.IsNotNull(objectType, nameof(objectType));
 
-        // This is double-checked locking. The unlocked read is the fast path, and the second
-        // lookup inside the lock keeps two threads from both building and adding the same type,
-        // which would make Dictionary.Add throw.
-        if (!uniqueConstraints.TryGetValue(objectType, out var constraints))
+        // The first read is taken under the lock, and the second lookup inside the lock keeps
+        // two threads from both building and adding the same type, which would make
+        // Dictionary.Add throw.
+        ICollection<UniqueConstraint> constraints;
+        bool cached;
+        lock (UniqueConstraintHelper.uniqueConstraints)
+        {
+            cached = UniqueConstraintHelper.uniqueConstraints.TryGetValue(objectType, out constraints);
+        }
+
+        if (!cached)
         {
             lock (UniqueConstraintHelper.uniqueConstraints)
             {
