@@ -747,8 +747,8 @@ namespace FendaVia.Em2s
                 {
                     var list = collection.Cast<object>().ToList();
                     // Arrays keep their length, so matched elements lose their instance and id
-                    // instead of being removed. Lists drop them, going backwards so earlier indexes stay
-                    // valid.
+                    // instead of being removed. Lists drop them, going backwards so earlier
+                    // indexes stay valid.
                     if (collection.GetType().IsArray)
                     {
                         for (int i = 0; i < this.indexesToRemove.Count; i++)
