@@ -30,13 +30,7 @@ namespace FendaVia.Em2s.Execution
             // Triggers are started in the order tasks were scheduled, and each trigger of a task
             // gets its own context. The list is copied under the lock that OnScheduleTask
             // takes, so tasks added while starting are not started here.
-            TaskDefinition[] tasksToStart;
-            lock (this.scheduledTasks)
-            {
-                tasksToStart = this.scheduledTasks.ToArray();
-            }
-
-            foreach (var scheduledTask in tasksToStart)
+            foreach (var scheduledTask in this.GetScheduledTasks())
             {
                 foreach (var taskTrigger in scheduledTask.Triggers)
                 {
@@ -53,13 +47,7 @@ namespace FendaVia.Em2s.Execution
         {
             // Stop walks the same lists as OnStart, copied under the same lock, so a task added
             // after start still has its triggers' Stop called even though they were never started.
-            TaskDefinition[] tasksToStop;
-            lock (this.scheduledTasks)
-            {
-                tasksToStop = this.scheduledTasks.ToArray();
-            }
-
-            foreach (var scheduledTask in tasksToStop)
+            foreach (var scheduledTask in this.GetScheduledTasks())
             {
                 foreach (var taskTrigger in scheduledTask.Triggers)
                 {
@@ -79,6 +67,18 @@ namespace FendaVia.Em2s.Execution
             lock (this.scheduledTasks)
             {
                 this.scheduledTasks.Add(task);
+            }
+        }
+
+        /// <summary>
+        /// Copies the scheduled tasks under the lock that OnScheduleTask takes.
+        /// </summary>
+        [Obsolete("This class is used internally for compatibility reasons and will merge later in the Scheduler class")]
+        private TaskDefinition[] GetScheduledTasks()
+        {
+            lock (this.scheduledTasks)
+            {
+                return this.scheduledTasks.ToArray();
             }
         }
 
