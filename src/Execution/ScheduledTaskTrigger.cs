@@ -90,7 +90,7 @@ public sealed class ScheduledTaskTrigger : TaskTrigger
 	{
         try
         {
-            ITimeService? timeService = context.GetService<ITimeService>();
+            ITimeService timeService = context.GetService<ITimeService>() ?? new TimeService();
             
             while (!cancellationToken.IsCancellationRequested)
             {
@@ -100,7 +100,7 @@ public sealed class ScheduledTaskTrigger : TaskTrigger
                 TimeZoneInfo timeZone = GetTimeZone(timeService);
                 
                 DateTime currentExecutionTime = Period.GetNext(currentTime, timeZone);
-                await (timeService ?? new TimeService()).DelayUntilAsync(currentExecutionTime, cancellationToken).ConfigureAwait(false);
+                await timeService.DelayUntilAsync(currentExecutionTime, cancellationToken).ConfigureAwait(false);
                 
                 context.QueueTask(Period.GetNext(currentExecutionTime, timeZone));
             }
