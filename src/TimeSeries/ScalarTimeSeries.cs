@@ -16,13 +16,9 @@ namespace FendaVia.Em2s.TimeSeries
         /// </summary>
         public ScalarTimeSeries()
         {
-            // Every reference starts as an empty reference, so the wrapper properties below can
-            // read and write through them without null checks.
-            CriticalUpperThresholdReference = new EntityReference<ScalarTimeSeries>(false);
-            WarningUpperThresholdReference = new EntityReference<ScalarTimeSeries>(false);
-            CriticalLowerThresholdReference = new EntityReference<ScalarTimeSeries>(false);
-            WarningLowerThresholdReference = new EntityReference<ScalarTimeSeries>(false);
-            TargetReference = new EntityReference<ScalarTimeSeries>(false);
+            // Every reference starts as an empty reference, set by its property's initializer for
+            // every constructor, so the wrapper properties below can read and write through them
+            // without null checks.
         }
 
         /// <summary>
