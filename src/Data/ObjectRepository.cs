@@ -173,13 +173,13 @@ namespace FendaVia.Em2s.Data
 			lock (this.tracker)
 			{
 				this.tracker.Delete(@object, otherObjects);
-			}
 
-			// Each other object referencing the deleted one gets a constraint tying its id to the
-			// deleted id; the deleted object itself is excluded so it never constrains itself.
-			foreach (IObjectBase o in otherObjects.Where(o => o.Id != @object.Id))
-			{
-				this.persistancesConstraints.Add(new ObjectDependencyPersistenceConstraint(o.Id, @object.Id));
+				// Each other object referencing the deleted one gets a constraint tying its id to the
+				// deleted id; the deleted object itself is excluded so it never constrains itself.
+				foreach (IObjectBase o in otherObjects.Where(o => o.Id != @object.Id))
+				{
+					this.persistancesConstraints.Add(new ObjectDependencyPersistenceConstraint(o.Id, @object.Id));
+				}
 			}
 		}
 
