@@ -29,7 +29,7 @@ namespace FendaVia.Em2s
             ValidationHelper.IsNotNull(instance, nameof(instance));
 
             if (convertedNodes == null)
-                convertedNodes = new Dictionary<object, object>();
+                convertedNodes = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
 
             // A node seen before returns its earlier clone, so shared and circular references map
             // to one copy and the walk ends on cycles.
@@ -135,16 +135,20 @@ namespace FendaVia.Em2s
             Array? typedArray = instance as Array;
             // The new array keeps the element type of the source, so an array typed by a base type
             // can still hold elements of derived types.
-            Array? clonedArray = Array.CreateInstance(elementType, typedArray.Length); ;
+            Array? clonedArray = Array.CreateInstance(elementType, Enumerable.Range(0, typedArray.Rank).Select(typedArray.GetLength).ToArray());
             convertedNodes[instance] = clonedArray;
 
             for (int i = 0; i < typedArray.Length; i++)
             {
-                object? element = typedArray.GetValue(i);
+                // The flat position is turned into one index per dimension, the last varying fastest.
+                int[] indices = new int[typedArray.Rank];
+                for (int d = indices.Length - 1, rest = i; d >= 0; rest /= typedArray.GetLength(d), d--)
+                    indices[d] = rest % typedArray.GetLength(d);
+                object? element = typedArray.GetValue(indices);
 
                 // Null elements are left as the default of the new array.
                 if (element is not null)
-                    clonedArray.SetValue(DeepCloneByPreservingReferences(element, convertedNodes), i);
+                    clonedArray.SetValue(DeepCloneByPreservingReferences(element, convertedNodes), indices);
             }
 
             return (T)(object)clonedArray;

@@ -34,6 +34,11 @@ namespace FendaVia.Em2s.Tests.Core
             Assert.NotSame(pump.Shape, pumpClone.Shape);
             Assert.Same(pump.Shape.Factory, pumpClone.Shape.Factory);
             Assert.True(pump.Shape.EqualsExact(pumpClone.Shape));
+
+            // Two equal but distinct shapes in a two-dimensional array keep a clone each.
+            var shapes = new Geometry[,] { { new Point(1, 2), new Point(1, 2) } };
+            Geometry[,] shapesClone = shapes.DeepCloneByPreservingReferences();
+            Assert.NotSame(shapesClone[0, 0], shapesClone[0, 1]);
         }
 
         [Fact]
