@@ -159,7 +159,7 @@ namespace FendaVia.Em2s.TimeSeries.ComputeMethods {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Switch to off.
+        ///   Looks up a localized string similar to Switch to on.
         /// </summary>
         internal static string EquipmentChangeStateOffToOn {
             get {
@@ -168,7 +168,7 @@ namespace FendaVia.Em2s.TimeSeries.ComputeMethods {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Switch to on.
+        ///   Looks up a localized string similar to Switch to off.
         /// </summary>
         internal static string EquipmentChangeStateOnToOff {
             get {

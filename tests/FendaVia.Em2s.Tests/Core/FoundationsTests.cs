@@ -1,3 +1,4 @@
+using FendaVia.Em2s.ComputeMethods.State;
 using FendaVia.Em2s.Metadata;
 using FendaVia.Em2s.TimeSeries;
 using Xunit;
@@ -14,6 +15,8 @@ namespace FendaVia.Em2s.Tests.Core
         {
             var model = new ModelMetadata([typeof(AggregateType)], false);
             Assert.Equal("Rectangle integral", model.GetDisplayName(AggregateType.RectangleIntegral).Value);
+            var states = new ModelMetadata([typeof(EquipmentChangeState)], false);
+            Assert.Equal("Switch to on", states.GetDisplayName(EquipmentChangeState.OffToOn).Value);
         }
     }
 }
