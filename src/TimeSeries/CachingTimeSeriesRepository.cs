@@ -583,8 +583,10 @@ namespace FendaVia.Em2s.TimeSeries
 					if (result.Count == query.DataSampleCount)
 						return new TimeSeriesDataSamples<TValue>(timeSeries, result);
 
+					// The cache holds every sample after its first one, so the inner store has no
+					// more after the requested time either.
 					if (query.AfterTime)
-						return new TimeSeriesDataSamples<TValue>(timeSeries, NoDataSamples);
+						return new TimeSeriesDataSamples<TValue>(timeSeries, result);
 				}
 			}
 

@@ -173,6 +173,7 @@ namespace FendaVia.Em2s.Tests.TimeSeries
 
             Assert.Equal([1, 2, 3], Read(new IntervalTimeSeriesQuery(T(0), T(48 * 60))));
             Assert.Equal([2, 1], Read(new InstantTimeSeriesQuery(T(24 * 60)) { DataSampleCount = 2 }));
+            Assert.Equal([3], Read(new InstantTimeSeriesQuery(T(24 * 60)) { AfterTime = true, DataSampleCount = 2 }));
             caching.DeleteDataSamplesAsync(container, new TimeSeriesDataSamplesDeletionCriteria { TimeSeries = { new TimeSeriesDataSamplesDeletion(a, new DataSamplesDeletionCriteria(T(12 * 60))) } }, new TimeSeriesDataSamplesDeletionOptions()).Wait();
             Assert.Equal([1], Read(new IntervalTimeSeriesQuery(T(0), T(48 * 60))));
             Assert.Equal([1], Values(a.GetDataSamples(new IntervalTimeSeriesQuery(T(0), T(48 * 60)))));
