@@ -79,20 +79,29 @@ namespace FendaVia.Em2s
                 for (long i = 0; i < array.LongLength; i++)
                 {
                     array.SetValue(reader.ReadBoolean() ? serializer.Deserialize(reader) : zero, indices);
-
-                    // Steps to the next index in row-major order: the last index varies fastest.
-                    for (int dimension = indices.Length - 1; dimension >= 0; dimension--)
-                    {
-                        if (++indices[dimension] < lengths[dimension])
-                        {
-                            break;
-                        }
-
-                        indices[dimension] = 0;
-                    }
+                    MoveToNextIndex(indices, array);
                 }
 
                 return array;
+            }
+        }
+
+        /// <summary>
+        /// Steps the indices of an array to its next element in row-major order: the last index
+        /// varies fastest.
+        /// </summary>
+        /// <param name="indices">One index per dimension of the array.</param>
+        /// <param name="array">The array, with zero lower bounds.</param>
+        internal static void MoveToNextIndex(int[] indices, Array array)
+        {
+            for (int dimension = indices.Length - 1; dimension >= 0; dimension--)
+            {
+                if (++indices[dimension] < array.GetLength(dimension))
+                {
+                    return;
+                }
+
+                indices[dimension] = 0;
             }
         }
 

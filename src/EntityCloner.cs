@@ -138,17 +138,16 @@ namespace FendaVia.Em2s
             Array? clonedArray = Array.CreateInstance(elementType, Enumerable.Range(0, typedArray.Rank).Select(typedArray.GetLength).ToArray());
             convertedNodes[instance] = clonedArray;
 
+            int[] indices = new int[typedArray.Rank];
             for (int i = 0; i < typedArray.Length; i++)
             {
-                // The flat position is turned into one index per dimension, the last varying fastest.
-                int[] indices = new int[typedArray.Rank];
-                for (int d = indices.Length - 1, rest = i; d >= 0; rest /= typedArray.GetLength(d), d--)
-                    indices[d] = rest % typedArray.GetLength(d);
                 object? element = typedArray.GetValue(indices);
 
                 // Null elements are left as the default of the new array.
                 if (element is not null)
                     clonedArray.SetValue(DeepCloneByPreservingReferences(element, convertedNodes), indices);
+
+                ArrayHelper.MoveToNextIndex(indices, typedArray);
             }
 
             return (T)(object)clonedArray;
